@@ -1,0 +1,76 @@
+using UnityEngine;
+using Client.UI;
+
+namespace Client.MainMenu.UI.Leaderboard
+{
+    class LeaderboardTable
+    {
+        ITextMeshProUGUIAdapter firstPlacesRanks;
+        ITextMeshProUGUIAdapter firstPlacesNames;
+        ITextMeshProUGUIAdapter firstPlacesPoints;
+
+        ITextMeshProUGUIAdapter otherPlacesRanks;
+        ITextMeshProUGUIAdapter otherPlacesNames;
+        ITextMeshProUGUIAdapter otherPlacesPoints;
+
+        int localPlayerIndex = -1;
+
+        public LeaderboardTable(Transform transform)
+        {
+            firstPlacesRanks = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "FirstPlacesRanks");
+            firstPlacesNames = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "FirstPlacesNames");
+            firstPlacesPoints = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "FirstPlacesPoints");
+
+            otherPlacesRanks = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "OtherPlacesRanks");
+            otherPlacesNames = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "OtherPlacesNames");
+            otherPlacesPoints = UiExtensions.FindChildComponent<ITextMeshProUGUIAdapter>(transform, "OtherPlacesPoints");
+        }
+
+        public void Init(LeaderboardParticipant[] participants)
+        {
+            localPlayerIndex = -1;
+            string ranks, names, places;
+            GetPartisipantsString(participants, 0, 3, out ranks, out names, out places);
+            firstPlacesRanks.Text = ranks;
+            firstPlacesNames.Text = names;
+            firstPlacesPoints.Text = places;
+
+            GetPartisipantsString(participants, 3, participants.Length, out ranks, out names, out places);
+            otherPlacesRanks.Text = ranks;
+            otherPlacesNames.Text = names;
+            otherPlacesPoints.Text = places;
+        }
+
+        public int GetLocalPlayerIndex()
+        {
+            return localPlayerIndex;
+        }
+
+        void GetPartisipantsString(LeaderboardParticipant[] participants, int startIdx, int endIdx, 
+                                   out string ranks, out string names, out string places)
+        {
+            ranks = string.Empty;
+            names = string.Empty;
+            places = string.Empty;
+            for (int i = startIdx; i < endIdx && i < participants.Length; i++)
+            {
+                if(!participants[i].isLocalPlayer && i > 2)
+                {
+                    ranks += string.Format("{0}.\n", participants[i].rank.ToString());
+                    names += string.Format("{0}\n", participants[i].displayName);
+                    places += string.Format("{0}\n", participants[i].score);
+                }
+                else
+                {
+                    ranks += string.Format("<color=white>{0}.</color>\n", participants[i].rank.ToString());
+                    names += string.Format("<color=white>{0}</color>\n", participants[i].displayName);
+                    places += string.Format("<color=white>{0}</color>\n", participants[i].score);
+                }
+                if (participants[i].isLocalPlayer)
+                {
+                    localPlayerIndex = i;
+                }
+            }
+        }
+    }
+}

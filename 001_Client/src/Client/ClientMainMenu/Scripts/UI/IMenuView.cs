@@ -1,0 +1,15 @@
+namespace Client.UI
+{
+    public interface IMenuView
+    {
+        /// <summary>
+        /// Показывает меню.
+        /// </summary>
+        void Show();
+
+        /// <summary>
+        /// Прячет меню.
+        /// </summary>
+        void Hide();
+    }
+}

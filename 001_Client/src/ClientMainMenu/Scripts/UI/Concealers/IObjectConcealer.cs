@@ -1,0 +1,13 @@
+using UnityEngine.UI;
+
+namespace Client.UI.Concealers
+{
+    interface IObjectConcealer
+    {
+        bool IsVisible { get; }
+        void Show();
+        void Hide();
+        Button.ButtonClickedEvent OnShownUp { get; }
+        Button.ButtonClickedEvent OnHiddenDown { get; }
+    }
+}

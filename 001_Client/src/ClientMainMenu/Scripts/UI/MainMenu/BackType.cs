@@ -1,0 +1,8 @@
+namespace Client.MainMenu.UI
+{
+    public enum BackType
+    {
+        Character,
+        NoCharacter,
+    }
+}

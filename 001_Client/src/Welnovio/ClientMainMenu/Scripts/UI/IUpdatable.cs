@@ -1,0 +1,8 @@
+namespace Client.UI
+{
+    interface IUpdatable
+    {
+        void Update();
+        void SetUpdater(IObservable<IUpdatable> updater);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Client.MainMenu.UI
+{
+    interface ILeaderboardSelectView
+    {
+        void Select(int index);
+    }
+}

@@ -1,0 +1,4 @@
+namespace Client.MainMenu.UI.SkillsWindow
+{
+    public delegate void OpenCharacterAction(float cost);
+}
