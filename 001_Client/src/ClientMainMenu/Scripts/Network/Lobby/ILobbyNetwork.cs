@@ -179,7 +179,7 @@ namespace Client.Network.Lobby
         /// <param name="skill">Название скила.</param>
         /// <param name="slotIndex">Слот под назначение.</param>
         /// <param name="callback">Callback.</param>
-        void SetSkillSlot(string skill, int slotIndex, Action<SkillResponse> callback);
+        void SetSkillSlot(string skill, int slotIndex, Action<SkillResponse> callback = null);
 
         /// <summary>
         /// Запрос на получение товаров магазина по категории.

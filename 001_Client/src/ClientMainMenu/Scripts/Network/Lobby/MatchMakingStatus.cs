@@ -24,6 +24,10 @@ namespace Client.Network.Lobby
         /// <summary>
         /// Поиск матча не удался.
         /// </summary>
-        Failed
+        Failed,
+        Idle = Inactive,
+        MatchCanceled = Inactive,
+        MatchingError = Failed,
+        MatchTimedOut = MatchNotFound,
     }
 }

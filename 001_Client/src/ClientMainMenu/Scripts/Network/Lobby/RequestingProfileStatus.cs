@@ -21,5 +21,8 @@ namespace Client.Network.Lobby
         /// авторизация успешно выполнена.
         /// </summary>
         Success,
+        Idle = Inactive,
+        Error = Failed,
+        Updated = Success,
     }
 }

@@ -4,5 +4,7 @@ namespace Client.MainMenu.UI
     {
         Character,
         NoCharacter,
+        CurCharacter = Character,
+        New = NoCharacter,
     }
 }

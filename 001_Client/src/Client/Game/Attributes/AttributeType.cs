@@ -1,0 +1,38 @@
+namespace Client.Game.Attributes
+{
+    public enum AttributeType
+    {
+        NONE,
+        MaxHealth,
+        MaxArmor,
+        Regeneration,
+        Protection,
+        Strength,
+        Weight,
+        PlayerVelocity,
+        CameraHeightOffset,
+        ArmorPiercing,
+        CriticalDamageChance,
+        CriticalDamageModifier,
+        RelativeTakenHealBonus,
+        RelativeTakenExplosiveDamageBonus,
+        RelativeStealthDamageBonus,
+        SoftLockDuration,
+        DecelerationInReadiness,
+        WeaponBulletDamage,
+        WeaponBulletsCountPerShot,
+        WeaponFireRate,
+        WeaponBurstFireRate,
+        WeaponBurstLength,
+        WeaponAmmoInClip,
+        WeaponReloadDuration,
+        WeaponRange,
+        WeaponSpread,
+        WeaponRecoil,
+        WeaponRecoilMaxError,
+        WeaponRecoilReturn,
+        WeaponPreparationTime,
+        WeaponReadinessDelay,
+        WeaponDisarmamentTime,
+    }
+}

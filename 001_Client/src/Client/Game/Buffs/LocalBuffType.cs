@@ -1,0 +1,11 @@
+namespace Client.Game.Buffs
+{
+    public enum LocalBuffType
+    {
+        None,
+        Withdraw,
+        Coward,
+        Ambush,
+        Evolve,
+    }
+}

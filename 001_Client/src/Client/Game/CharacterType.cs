@@ -1,0 +1,10 @@
+namespace Client.Game
+{
+    public enum CharacterType
+    {
+        Bandit,
+        BigGuy,
+        Scout,
+        SpecialForce,
+    }
+}

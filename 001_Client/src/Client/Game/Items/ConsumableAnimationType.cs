@@ -1,0 +1,9 @@
+namespace Client.Game.Items
+{
+    public enum ConsumableAnimationType
+    {
+        None,
+        Dash,
+        Roll,
+    }
+}

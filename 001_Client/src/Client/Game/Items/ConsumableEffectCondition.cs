@@ -1,0 +1,7 @@
+namespace Client.Game.Items
+{
+    public enum ConsumableEffectCondition
+    {
+        None,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Client.Game.Items
+{
+    public enum FireMode
+    {
+        Auto,
+        Semi,
+    }
+}

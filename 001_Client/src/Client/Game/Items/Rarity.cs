@@ -1,0 +1,12 @@
+namespace Client.Game.Items
+{
+    public enum Rarity
+    {
+        Common,
+        Uncommon,
+        Rare,
+        Epic,
+        Legendary,
+        Player,
+    }
+}

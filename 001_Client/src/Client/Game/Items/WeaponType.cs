@@ -1,0 +1,10 @@
+namespace Client.Game.Items
+{
+    public enum WeaponType
+    {
+        Machete,
+        Shoot,
+        AssaultRifle,
+        Consumable,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Client.Lobby
+{
+    public enum Rank
+    {
+        Bronze,
+        Silver,
+        Gold,
+    }
+}

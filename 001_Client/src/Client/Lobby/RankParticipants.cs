@@ -1,0 +1,10 @@
+using System;
+
+namespace Client.Lobby
+{
+    [Serializable]
+    public struct RankParticipants
+    {
+        public LeaderboardParticipant[] participants;
+    }
+}

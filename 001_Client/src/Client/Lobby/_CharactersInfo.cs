@@ -1,0 +1,10 @@
+using System;
+
+namespace Client.Lobby
+{
+    [Serializable]
+    public class _CharactersInfo
+    {
+        public CharacterInfo[] data;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Client.UI
+{
+    /// <summary>
+    /// Иконка скила.
+    /// </summary>
+    public class SkillImage : MonoBehaviour
+    {
+    }
+}
