@@ -37,3 +37,12 @@ namespace UnityEngine
         Right,
     }
 }
+
+namespace UnityEngine
+{
+    public static class SystemInfo
+    {
+        /// <summary>This device's id (a setting: the host and the tests may set it).</summary>
+        public static string deviceUniqueIdentifier { get; set; } = System.Environment.MachineName + "-device";
+    }
+}
