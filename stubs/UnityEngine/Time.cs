@@ -82,6 +82,13 @@ namespace UnityEngine
         }
     }
 
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork,
+    }
+
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -92,6 +99,9 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.program.client";
         public static bool isPlaying => true;
         public static bool isEditor { get; set; }
+
+        /// <summary>Whether the device has a network (a setting).</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>The URLs the game asked the system to open.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace Client
+{
+    public static class Utility
+    {
+        /// <summary>
+        /// Путь объекта в иерархии от корня (или от root, не включая его), без skip верхних уровней.
+        /// </summary>
+        public static string GetFullPathFromTransform(Transform transform, bool includeSelf, int skip, Transform root)
+        {
+            var path = includeSelf ? transform.name : "";
+            var parents = 0;
+            for (var t = transform.parent; t != null && t != root; t = t.parent)
+            {
+                path = t.name + (path.Length > 0 ? "/" + path : "");
+                parents++;
+            }
+            for (int i = 0; i < skip && path.Contains("/"); i++)
+                path = path.Substring(path.IndexOf('/') + 1);
+            return path;
+        }
+    }
+}
