@@ -1,0 +1,53 @@
+// Stand-in for the game's state server and proxy-list service (plain HTTP on this machine): not the real servers.
+// GET /{stack}/state/ answers {"version": Version, "status": Status}; GET /proxies/ answers the proxy list.
+using System;
+using System.Net;
+using System.Text;
+using System.Threading;
+
+public static class StateServer
+{
+    static HttpListener listener;
+
+    /// <summary>The game version the server requires (a setting).</summary>
+    public static string Version { get; set; } = "1.0";
+
+    /// <summary>0 normal, 1 planned work, 2 crash (a setting).</summary>
+    public static int Status { get; set; }
+
+    public static int Port { get; private set; }
+
+    /// <summary>Starts listening on 127.0.0.1 at the port; does nothing if it already listens.</summary>
+    public static void Start(int port)
+    {
+        if (listener != null) return;
+        Port = port;
+        listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        new Thread(Serve) { IsBackground = true }.Start();
+    }
+
+    static void Serve()
+    {
+        while (listener != null && listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = listener.GetContext();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+            var path = context.Request.Url.AbsolutePath;
+            string body = path.EndsWith("/state/") ? $"{{\"version\":\"{Version}\",\"status\":{Status}}}"
+                : path.StartsWith("/proxies/") ? "127.0.0.1\n127.0.0.1" : null;
+            context.Response.StatusCode = body == null ? 404 : 200;
+            var bytes = Encoding.UTF8.GetBytes(body ?? "");
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+    }
+}
