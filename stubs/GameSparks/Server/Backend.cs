@@ -71,12 +71,6 @@ namespace GameSparks.Server
             TimeShift = TimeSpan.Zero;
         }
 
-        /// <summary>Billing stand-in: the next Google Play purchase with this signed data is accepted (its productId names a good).</summary>
-        public static void AcceptGooglePurchase(string signedData)
-        {
-            googlePurchases.Add(signedData);
-        }
-
         static JsonNode Data
         {
             get { return data ?? (data = JsonNode.Parse(File.ReadAllText(DataFile), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })); }
@@ -613,7 +607,7 @@ namespace GameSparks.Server
         static JsonObject GooglePurchase(Account a, JsonNode q, JsonObject reply)
         {
             string signedData = (string)q["signedData"];
-            if (signedData == null || !googlePurchases.Remove(signedData)) return Error("verificationError", "1");
+            if (!GooglePlay.Billing.Verify((string)q["signature"], signedData) || !googlePurchases.Add(signedData)) return Error("verificationError", "1");
             var good = Good((string)JsonNode.Parse(signedData)["productId"]);
             if (good == null) return Error("error", "UnknownProduct");
             var added = new JsonObject();
