@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine (Resources, ScriptableObject): JSON assets from the Resources folder next to the
-// build, and blank placeholders for the prefabs and art that are not here.
+// build, and blank placeholders for the prefabs and art that are not here. A prefab's JSON asset, if any, lists
+// the children its placeholder starts with ({"children": ["Path/To/Child", ...]}), for code that counts them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,12 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        [Serializable]
+        class PrefabChildren
+        {
+            public string[] children;
+        }
 
         /// <summary>Where the JSON assets are: the Resources folder next to the build.</summary>
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -24,8 +31,14 @@ namespace UnityEngine
             if (!loaded.TryGetValue(path, out var asset) || !asset)
             {
                 var file = Path.Combine(Root, path + ".json");
-                if (prefab)
-                    asset = new GameObject(Path.GetFileName(path), true, false) { placeholder = true };
+                if (prefab) // a RectTransform, which serves UI prefabs and 3D ones alike
+                {
+                    var placeholder = new GameObject(Path.GetFileName(path), true, true) { placeholder = true };
+                    if (File.Exists(file))
+                        foreach (var child in JsonUtility.FromJson<PrefabChildren>(File.ReadAllText(file)).children)
+                            placeholder.transform.Find(child);
+                    asset = placeholder;
+                }
                 else if (File.Exists(file))
                     asset = type == typeof(TextAsset) ? new TextAsset(File.ReadAllText(file)) : (Object)JsonUtility.FromJson(File.ReadAllText(file), type);
                 else

@@ -7,8 +7,8 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
-        Transform parentTransform;
-        readonly List<Transform> children = new List<Transform>();
+        [System.NonSerialized] Transform parentTransform; // the hierarchy is not copied as a field by Instantiate
+        [System.NonSerialized] readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
@@ -46,8 +46,11 @@ namespace UnityEngine
             get { return children.Count; }
         }
 
+        /// <summary>Under a placeholder, missing children up to the index are made (named by their index).</summary>
         public Transform GetChild(int index)
         {
+            while (gameObject.placeholder && index >= children.Count && index >= 0)
+                Placeholders.Child(this, children.Count.ToString());
             return children[index];
         }
 
@@ -114,7 +117,7 @@ namespace UnityEngine
         public Transform Find(string path)
         {
             var current = this;
-            foreach (var part in path.Split('/'))
+            foreach (var part in path.Split('/', System.StringSplitOptions.RemoveEmptyEntries))
             {
                 var next = current.children.FirstOrDefault(c => c.name == part);
                 if (next == null)
@@ -139,6 +142,12 @@ namespace UnityEngine
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
+        /// <summary>Turns the transform by the angle (degrees) about the axis, in its own space.</summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+        }
+
         public Vector3 lossyScale
         {
             get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
@@ -161,5 +170,14 @@ namespace UnityEngine
     {
         public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        /// <summary>The rectangle in local space; its size is sizeDelta (the anchors are not stretched here).</summary>
+        public Rect rect
+        {
+            get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
+        }
     }
 }

@@ -1,0 +1,45 @@
+// Stand-in for Unity's UI package (Selectable, Slider, Scrollbar, ScrollRect): controls hold their values only.
+namespace UnityEngine.UI
+{
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable { get; set; } = true;
+    }
+
+    public class Slider : Selectable
+    {
+        float current;
+
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+
+        public float value
+        {
+            get { return current; }
+            set { current = Mathf.Clamp(value, minValue, maxValue); }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        float current, handleSize = 0.2f;
+
+        public float value
+        {
+            get { return current; }
+            set { current = Mathf.Clamp01(value); }
+        }
+
+        public float size
+        {
+            get { return handleSize; }
+            set { handleSize = Mathf.Clamp01(value); }
+        }
+    }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public float horizontalNormalizedPosition { get; set; }
+        public float verticalNormalizedPosition { get; set; }
+    }
+}

@@ -1,0 +1,83 @@
+// Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
+// A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
+// components ({"path", "type", "property", "value"}). Playing sets those values at once; a clip with no data
+// finishes at once.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum QueueMode
+    {
+        CompleteOthers,
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        [Serializable]
+        public class Curve
+        {
+            public string path;
+            public string type;
+            public string property;
+            public float value;
+        }
+
+        public float length;
+        public Curve[] curves = new Curve[0];
+    }
+
+    public sealed class AnimationState
+    {
+        public float normalizedTime { get; set; }
+    }
+
+    public class Animation : Behaviour
+    {
+        readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        float endTime;
+
+        public bool isPlaying
+        {
+            get { return Time.time < endTime; }
+        }
+
+        public AnimationState this[string name]
+        {
+            get
+            {
+                if (!states.TryGetValue(name, out var state))
+                    states[name] = state = new AnimationState();
+                return state;
+            }
+        }
+
+        public bool Play(string name)
+        {
+            endTime = Time.time;
+            PlayQueued(name);
+            return true;
+        }
+
+        public AnimationState PlayQueued(string name, QueueMode queue = QueueMode.CompleteOthers)
+        {
+            var clip = Resources.Load<AnimationClip>("Animations/" + name);
+            endTime = Mathf.Max(endTime, Time.time) + clip.length;
+            foreach (var curve in clip.curves) Apply(curve);
+            this[name].normalizedTime = 1;
+            return this[name];
+        }
+
+        void Apply(AnimationClip.Curve curve)
+        {
+            var target = string.IsNullOrEmpty(curve.path) ? transform : transform.Find(curve.path);
+            var type = target == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(curve.type) ?? a.GetType("UnityEngine." + curve.type)).FirstOrDefault(t => t != null);
+            var component = type == null ? null : target.GetComponent(type);
+            if (component == null) return;
+            var property = type.GetProperty(curve.property);
+            if (property != null) property.SetValue(component, curve.value);
+            else type.GetField(curve.property)?.SetValue(component, curve.value);
+        }
+    }
+}
