@@ -13,6 +13,11 @@ namespace Client
             return child == null ? default(T) : child.GetComponent<T>();
         }
 
+        public static T FindChildComponent<T>(this GameObject gameObject, string path)
+        {
+            return FindChildComponent<T>(gameObject.transform, path);
+        }
+
         public static T Find<T>(this Transform transform, string path)
         {
             return FindChildComponent<T>(transform, path);

@@ -2,9 +2,9 @@ namespace Client.Game
 {
     public enum CharacterType
     {
-        Bandit,
+        SpecialForce,
         BigGuy,
         Scout,
-        SpecialForce,
+        Bandit,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Client.Game;
 using Client.Game.Items;
 using UnityEngine;
 
@@ -21,6 +22,13 @@ namespace Client.MonoBehaviours
             public SpawnChanceSettings[] Items;
         }
 
+        [Serializable]
+        public class CharacterSettings
+        {
+            public bool comingSoon;
+            public ItemData passiveAbilities;
+        }
+
         static Settings instance;
 
         public static Settings Instance
@@ -29,5 +37,16 @@ namespace Client.MonoBehaviours
         }
 
         public ItemSettings itemSettings;
+        /// <summary>
+        /// Indexed by CharacterType.
+        /// </summary>
+        public CharacterSettings[] characterSettings;
+        public float matchMakingTime;
+        public int totalPlayerCount;
+
+        public CharacterSettings GetCharacterSettings(CharacterType type)
+        {
+            return characterSettings[(int)type];
+        }
     }
 }

@@ -1,3 +1,5 @@
+using Client.Game.Attributes;
+using Client.Game.Buffs;
 using UnityEngine;
 
 namespace Client.Game.Items
@@ -7,5 +9,17 @@ namespace Client.Game.Items
     /// </summary>
     public class ItemData : ScriptableObject
     {
+        public SlotType slot;
+        public BuffType buff;
+        public float buffAmount;
+        public float buffPeriod;
+        public int buffTicks;
+        public float buffMaxAmount;
+        public AttributeValue[] baseAttributeValues;
+        public AttributeValue[] absoluteModifiers;
+        /// <summary>
+        /// In percent.
+        /// </summary>
+        public AttributeValue[] relativeModifiers;
     }
 }

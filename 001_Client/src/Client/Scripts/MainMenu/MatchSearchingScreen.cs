@@ -95,7 +95,7 @@ namespace Client.MainMenu.UI
 
 		public void SetSuccessState()
 		{
-			int playerCnt = Settings.Instance.totalPlayerCount;
+			int playerCnt = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
 			playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", playerCnt, playerCnt);
 		}
 
@@ -143,7 +143,7 @@ namespace Client.MainMenu.UI
 
 			cancelButtonObject.SetActive(true);
 
-			int newLabelValue = (int)Settings.Instance.matchMakingTime - (int)searchTime;
+			int newLabelValue = (int)Client.MonoBehaviours.Settings.Instance.matchMakingTime - (int)searchTime;
 			if (labelTime != newLabelValue)
 			{
 				labelTime = newLabelValue;
@@ -179,9 +179,9 @@ namespace Client.MainMenu.UI
 			if (!finishState && nextFakeStepTimer < 0)
 			{
 				int realPlayersCount = 0;
-				int totalPlayerCount = Settings.Instance.totalPlayerCount;
+				int totalPlayerCount = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
 
-				float t = Mathf.Clamp01(searchTime / (float)Settings.Instance.matchMakingTime);
+				float t = Mathf.Clamp01(searchTime / (float)Client.MonoBehaviours.Settings.Instance.matchMakingTime);
 				t = (-(1f-t)*(1f-t))+1f;
 
 				realPlayersCount = (int)(t * totalPlayerCount);
@@ -232,7 +232,7 @@ namespace Client.MainMenu.UI
 			skillBgAnim = matchSearchingScreen.FindChildComponent<Animation>("SkillBg");
 
 			playersFoundSlider = matchSearchingScreen.FindChildComponent<Slider>("Slider");
-			playersFoundSlider.maxValue = Settings.Instance.totalPlayerCount;
+			playersFoundSlider.maxValue = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
 			playersFoundSlider.value = 0;
 
 			matchSearchingScreen.FindChildComponent<ITextMeshProUGUIAdapter>("Slider/PlayersFoundText");

@@ -19,7 +19,7 @@ namespace Client.MainMenu.UI.NewsWindow
             this.theme = theme;
             scrollRect = transform.FindChildComponent<ScrollRect>("ViewPort");
             var button = transform.Find("ViewPort/Content/Button");
-            playerPrefsKey = $"{playerPrefsKeyPrefix}{transform.FindChildComponent<ITextMeshProUGUIAdapter>("ViewPort/Content/Text").Text.GetHashCode()}";
+            playerPrefsKey = $"{playerPrefsKeyPrefix}{Animator.StringToHash(transform.FindChildComponent<ITextMeshProUGUIAdapter>("ViewPort/Content/Text").Text)}";
             if (button)
             {
                 button.GetComponent<Button>().onClick.AddListener(() => {

@@ -90,7 +90,7 @@ namespace Client.MainMenu.UI.Rating
                 }
 
                 progressLabel.Text = ((int)info.score).ToString();
-                curProgressbar.size = leagueInfo.minPoints == 0 ? 1 : (float)(info.score - prevMinPoints) / leagueInfo.minPoints;
+                curProgressbar.size = leagueInfo.minPoints == prevMinPoints ? 1 : (float)(info.score - prevMinPoints) / (leagueInfo.minPoints - prevMinPoints);
             }
 
             chestObject.SetActive(false);

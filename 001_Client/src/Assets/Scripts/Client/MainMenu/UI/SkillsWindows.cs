@@ -157,7 +157,7 @@ namespace Client.MainMenu.UI
 				}
 			}
 
-			Settings settings = Settings.Instance;
+			Client.MonoBehaviours.Settings settings = Client.MonoBehaviours.Settings.Instance;
 			ItemData currentLevel = settings.itemSettings.Items[skill.itemId].data;
 			ItemData nextLevel = skill.nextLevelItemId >= 0 ? settings.itemSettings.Items[skill.nextLevelItemId].data : null;
 			var currStr = new StringBuilder();
@@ -277,42 +277,42 @@ namespace Client.MainMenu.UI
 				switch (currentLevel.absoluteModifiers[i].attributeType)
 				{
 					case AttributeType.CameraHeightOffset:
-						currStr.AppendFormat("{0}: +{1}", LocalizationManager.GetLocalizedValue("visionRange"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}\n", LocalizationManager.GetLocalizedValue("visionRange"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.MaxHealth:
-						currStr.AppendFormat("{0}: +{1}", LocalizationManager.GetLocalizedValue("maxHealth"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}\n", LocalizationManager.GetLocalizedValue("maxHealth"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.PlayerVelocity:
-						currStr.AppendFormat("{0}: +{1}", LocalizationManager.GetLocalizedValue("movementSpeed"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}\n", LocalizationManager.GetLocalizedValue("movementSpeed"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.Regeneration:
-						currStr.AppendFormat("{0}: {1}", LocalizationManager.GetLocalizedValue("regeneration"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: {1}\n", LocalizationManager.GetLocalizedValue("regeneration"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.ArmorPiercing:
-						currStr.AppendFormat("{0}: +{1}%", LocalizationManager.GetLocalizedValue("armorPiercing"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}%\n", LocalizationManager.GetLocalizedValue("armorPiercing"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.WeaponBulletDamage:
-						currStr.AppendFormat("{0}: +{1}", LocalizationManager.GetLocalizedValue("damage"), currentLevel.absoluteModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}\n", LocalizationManager.GetLocalizedValue("damage"), currentLevel.absoluteModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.absoluteModifiers[i].value - currentLevel.absoluteModifiers[i].value).ToString(pattern));
@@ -325,35 +325,35 @@ namespace Client.MainMenu.UI
 				switch (currentLevel.relativeModifiers[i].attributeType)
 				{
 					case AttributeType.WeaponReloadDuration:
-						currStr.AppendFormat("{0}: {1}%", LocalizationManager.GetLocalizedValue("reloadDuration"), currentLevel.relativeModifiers[i].value);
+						currStr.AppendFormat("{0}: {1}%\n", LocalizationManager.GetLocalizedValue("reloadDuration"), currentLevel.relativeModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.relativeModifiers[i].value - currentLevel.relativeModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.MaxHealth:
-						currStr.AppendFormat("{0}: +{1}%", LocalizationManager.GetLocalizedValue("maxHealth"), currentLevel.relativeModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}%\n", LocalizationManager.GetLocalizedValue("maxHealth"), currentLevel.relativeModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.relativeModifiers[i].value - currentLevel.relativeModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.PlayerVelocity:
-						currStr.AppendFormat("{0}: +{1}%", LocalizationManager.GetLocalizedValue("movementSpeed"), currentLevel.relativeModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}%\n", LocalizationManager.GetLocalizedValue("movementSpeed"), currentLevel.relativeModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.relativeModifiers[i].value - currentLevel.relativeModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.Regeneration:
-						currStr.AppendFormat("{0}: +{1}%", LocalizationManager.GetLocalizedValue("regeneration"), currentLevel.relativeModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}%\n", LocalizationManager.GetLocalizedValue("regeneration"), currentLevel.relativeModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.relativeModifiers[i].value - currentLevel.relativeModifiers[i].value).ToString(pattern));
 						}
 						break;
 					case AttributeType.WeaponBulletDamage:
-						currStr.AppendFormat("{0}: +{1}%", LocalizationManager.GetLocalizedValue("damage"), currentLevel.relativeModifiers[i].value);
+						currStr.AppendFormat("{0}: +{1}%\n", LocalizationManager.GetLocalizedValue("damage"), currentLevel.relativeModifiers[i].value);
 						if (nextLevel != null)
 						{
 							nextStr.AppendFormat("{0}\n", (nextLevel.relativeModifiers[i].value - currentLevel.relativeModifiers[i].value).ToString(pattern));

@@ -274,7 +274,7 @@ namespace Client.MainMenu.UI.SkillsWindow
                 var cardsCountInServer = skillsInventory.GetCardsCount(skill);
                 int cardBuyCost;
                 var canUpgrade = skillsInventory.GetCanUpgrade(skill, (int)localProfile.silver, out cardBuyCost, out needCardsForUpgrade);
-                var nowCanUpgrade = cardsCountInServer >= needCardsForUpgrade;
+                var nowCanUpgrade = needCardsForUpgrade > 0 && cardsCountInServer >= needCardsForUpgrade;
                 var shouldAnimate = false;
                 if(wasSkill && showUpgradeButton && skillLevel != skill.level)
                 {

@@ -1,0 +1,10 @@
+namespace Client.Game.Items
+{
+    public enum SlotType
+    {
+        PrimaryWeapon,
+        Consumables,
+        PassiveConsumables,
+        Drone,
+    }
+}
