@@ -1,19 +1,6 @@
-// Stand-in for Unity's engine (Animator hashes, Gizmos, AudioClip): not the engine, only the members the game calls.
+// Stand-in for Unity's engine (Gizmos, TextAlignment, SystemInfo): not the engine, only the members the game calls.
 namespace UnityEngine
 {
-    public class Animator : Behaviour
-    {
-        public static int StringToHash(string name)
-        {
-            unchecked
-            {
-                int hash = (int)2166136261;
-                foreach (char c in name) hash = (hash ^ c) * 16777619;
-                return hash;
-            }
-        }
-    }
-
     public static class Gizmos
     {
         public static Color color { get; set; }
@@ -21,10 +8,6 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius)
         {
         }
-    }
-
-    public sealed class AudioClip : Object
-    {
     }
 }
 

@@ -13,6 +13,8 @@ namespace UnityEngine
         public const float Step = 0.02f;
 
         public static float time { get; private set; }
+        static float levelLoadTime;
+        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
@@ -28,9 +30,15 @@ namespace UnityEngine
             unscaledTime += Step;
         }
 
+        /// <summary>Called when a scene has been loaded: timeSinceLevelLoad counts from here.</summary>
+        internal static void LevelLoaded()
+        {
+            levelLoadTime = time;
+        }
+
         internal static void Reset()
         {
-            time = unscaledTime = 0;
+            time = unscaledTime = levelLoadTime = 0;
             frameCount = 0;
             timeScale = 1f;
         }
@@ -193,6 +201,26 @@ namespace UnityEngine
         }
 
         public static float value => (float)random.NextDouble();
+
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                Vector3 v;
+                do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1);
+                return v;
+            }
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                Vector2 v;
+                do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1);
+                return v;
+            }
+        }
 
         public static float Range(float min, float max)
         {

@@ -139,9 +139,36 @@ namespace UnityEngine
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
+        /// <summary>Turns the transform by the angle (degrees) about the axis, in its own space.</summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+        }
+
         public Vector3 lossyScale
         {
             get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return rotation.eulerAngles; }
+        }
+
+        public Vector3 forward
+        {
+            get { return rotation * Vector3.forward; }
+        }
+
+        public Vector3 right
+        {
+            get { return rotation * Vector3.right; }
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
         }
 
         public Vector3 TransformPoint(Vector3 point)

@@ -130,6 +130,11 @@ namespace UnityEngine
             this.w = w;
         }
 
+        public Vector4(float x, float y) : this(x, y, 0, 0)
+        {
+        }
+
+        public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0, 0);
         public static bool operator ==(Vector4 a, Vector4 b) => a.Equals(b);
         public static bool operator !=(Vector4 a, Vector4 b) => !a.Equals(b);
         public bool Equals(Vector4 other) => x == other.x && y == other.y && z == other.z && w == other.w;

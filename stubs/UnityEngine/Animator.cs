@@ -1,0 +1,72 @@
+// Stand-in for Unity's engine (Animator): holds the parameters set on it and how long its state has played; nothing is animated.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Unity's Animator is a Behaviour; the stand-in is a MonoBehaviour so that the frame loop advances it.</summary>
+    public class Animator : MonoBehaviour
+    {
+        [NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        float stateTime;
+
+        public float speed { get; set; } = 1f;
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int hash = (int)2166136261;
+                foreach (char c in name) hash = (hash ^ c) * 16777619;
+                return hash;
+            }
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            parameters[name] = value;
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            parameters[name] = value;
+        }
+
+        public void SetTrigger(string name)
+        {
+            parameters[name] = true;
+        }
+
+        public float GetFloat(string name)
+        {
+            return Material.Get<float>(parameters, name);
+        }
+
+        public bool GetBool(string name)
+        {
+            return Material.Get<bool>(parameters, name);
+        }
+
+        /// <summary>The controller's states are not here: the state reported is one without motion, which Unity
+        /// gives a length of one second, playing (at the Animator's speed) since the Animator was enabled.</summary>
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { normalizedTime = stateTime };
+        }
+
+        void OnEnable()
+        {
+            stateTime = 0;
+        }
+
+        void Update()
+        {
+            stateTime += Time.deltaTime * speed;
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public float normalizedTime { get; internal set; }
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for Unity's engine (AudioSource, AudioClip): a source holds what it was told to play; nothing is heard.
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool isPlaying { get; private set; }
+
+        /// <summary>Plays until stopped; as in Unity, a disabled source does not play.</summary>
+        public void Play()
+        {
+            isPlaying = isActiveAndEnabled;
+        }
+
+        public void Stop()
+        {
+            isPlaying = false;
+        }
+    }
+}
