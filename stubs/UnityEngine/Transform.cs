@@ -153,6 +153,27 @@ namespace UnityEngine
             get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
         }
 
+        public Vector3 eulerAngles
+        {
+            get { return rotation.eulerAngles; }
+        }
+
+        public Vector3 forward
+        {
+            get { return rotation * Vector3.forward; }
+        }
+
+        public Vector3 right
+        {
+            get { return rotation * Vector3.right; }
+        }
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
         public Vector3 TransformPoint(Vector3 point)
         {
             return position + rotation * Vector3.Scale(lossyScale, point);
