@@ -1,13 +1,22 @@
 using System.Net;
+using Client.Analytics;
+using Client.MainMenu;
 using Client.Network.Game;
 using Client.Network.Lobby;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Корень программы: получает сетевые интерфейсы и держит настройки адресов.
+/// Корень программы: получает сетевые интерфейсы, запускает меню или игру и переключает их.
 /// </summary>
 public class Main : MonoBehaviour
 {
+    public enum GameType
+    {
+        Multiplayer,
+        BalanceTest,
+    }
+
     /// <summary>
     /// Адрес списка прокси (настройка: эта машина).
     /// </summary>
@@ -23,8 +32,18 @@ public class Main : MonoBehaviour
     /// </summary>
     public static string StateServerStack { get; private set; }
 
+    /// <summary>
+    /// Результат проверки последнего матча.
+    /// </summary>
+    public static Client.BalanceServices.MatchValidationStatus MatchValidationStatus { get; private set; }
+
+    public const string MainMenuScene = "MainMenu";
+    public const string GameScene = "Game";
+
     static ILobbyNetwork lobbyNetwork;
     static IGameNetwork gameNetwork;
+    static MainMenuManager mainMenuManager;
+    static string loadingScene;
 
     public static void InitNetworkInterfaces(ILobbyNetwork lobby, IGameNetwork game, string stateServerStack)
     {
@@ -36,5 +55,61 @@ public class Main : MonoBehaviour
     public static void HandleLog(string condition, string stackTrace, LogType type)
     {
         Debug.Log(type + ": " + condition + "\n" + stackTrace);
+    }
+
+    public static void LoadMainMenu()
+    {
+        LoadScene(MainMenuScene);
+    }
+
+    public static void LoadGame(GameType gameType)
+    {
+        LoadScene(GameScene);
+    }
+
+    public static void ConnectToGamesparksRT()
+    {
+        if (gameNetwork.GameNetworkStatus == GameNetworkStatus.Disconnected)
+            gameNetwork.Connect(lobbyNetwork.MatchInfo);
+    }
+
+    public static void SendAnalyticsEventGlobal(AnalyticsData data)
+    {
+        lobbyNetwork.SendAnalyticsEvent(data);
+    }
+
+    static void LoadScene(string scene)
+    {
+        if (loadingScene != null)
+            return;
+        loadingScene = scene;
+        mainMenuManager?.Stop();
+        mainMenuManager = null;
+        SceneManager.LoadScene(scene);
+    }
+
+    void Awake()
+    {
+        loadingScene = null;
+        mainMenuManager = null;
+        DontDestroyOnLoad(gameObject);
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        loadingScene = null;
+    }
+
+    void Update()
+    {
+        if (mainMenuManager == null && lobbyNetwork != null && loadingScene == null && SceneManager.GetActiveScene().name == MainMenuScene)
+            mainMenuManager = new MainMenuManager(lobbyNetwork);
+        mainMenuManager?.Update();
     }
 }
