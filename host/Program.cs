@@ -1,6 +1,9 @@
-// The example that does the engine's part: steps the frame loop and reads commands from standard input.
+// The example that does the engine's part: boots the first scene, steps frames, turns typed commands into
+// touches and keys, and prints what the screen shows. No game logic.
 using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -9,16 +12,32 @@ namespace Host
     {
         public static void Main(string[] args)
         {
+            Debug.Output = TextWriter.Null;
+            PlayerPrefs.FilePath = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.json");
+            StateServer.Start(10000);
+            Scenes.Boot();
+            EngineLoop.Run(0.5f);
+            Console.WriteLine("Commands: wait SECONDS | click PATH | key NAME | screen | log | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
                 var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length == 0) continue;
+                var argument = parts.Length > 1 ? parts[1] : "";
                 switch (parts[0])
                 {
                     case "wait":
-                        EngineLoop.Run(float.Parse(parts[1], CultureInfo.InvariantCulture));
-                        Console.WriteLine($"time {Time.time:F2}");
+                        EngineLoop.Run(float.Parse(argument, CultureInfo.InvariantCulture));
+                        break;
+                    case "click":
+                        Console.WriteLine(Player.Click(argument) ? "clicked " + argument : "nothing to click at " + argument);
+                        EngineLoop.Step();
+                        break;
+                    case "key":
+                        Player.Key(argument);
+                        break;
+                    case "screen":
+                        foreach (var shown in ScreenText.Lines()) Console.WriteLine(shown);
                         break;
                     case "quit":
                         return;

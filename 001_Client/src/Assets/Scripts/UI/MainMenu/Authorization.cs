@@ -27,6 +27,8 @@ namespace Client.MainMenu.UI
         internal Authorization(MainMenuManager mainMenuManager)
         {
             this.mainMenuManager = mainMenuManager;
+            if (!mainMenuManager.lobbyNetwork.IsAuthorized)
+                CreateAuthorizationWindow();
         }
 
         private void CreateAuthorizationWindow()

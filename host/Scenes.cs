@@ -1,0 +1,69 @@
+// The host's scenes: the objects that the game's code finds by name or type (scene files are not written).
+using Client.Game;
+using Client.MainMenu;
+using GameSparks.RT;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        /// <summary>Registers the scenes and makes the boot scene: the network object with Main; the menu loads next.</summary>
+        public static GameObject Boot()
+        {
+            SceneManager.RegisterScene(Main.MainMenuScene, MainMenu);
+            SceneManager.RegisterScene(Main.GameScene, Game);
+            var root = new GameObject("GameSparks");
+            root.AddComponent<GameSparksRTUnity>();
+            root.AddComponent<GameSparksInitializer>();
+            root.AddComponent<Main>();
+            SceneManager.LoadScene(Main.MainMenuScene);
+            return root;
+        }
+
+        static void MainMenu()
+        {
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas));
+
+            var back = new GameObject("BackCanvas", typeof(RectTransform));
+            var background = back.AddComponent<Client.MainMenu.UI.Background>();
+            background.characterBackground = Child(back, "CharacterBackground");
+            background.noCharacterBackground = Child(back, "NoCharacterBackground");
+
+            var chest = new GameObject("Reward_box");
+            chest.AddComponent<ChestAnimController>().chestAnimation = Child(chest, "Model").AddComponent<Animation>();
+            chest.SetActive(false);
+
+            var character = new GameObject("Character3d");
+            foreach (CharacterType type in System.Enum.GetValues(typeof(CharacterType)))
+                Child(character, type.ToString()).AddComponent<Animator>();
+            Child(character, "Locked");
+
+            var points = new GameObject("MenuCameraPoints");
+            var camera = new GameObject("MenuCamera").AddComponent<MenuCamera>();
+            camera.characterPoint = Point(points, "CharacterPoint", new Vector3(0, 1.5f, -4));
+            camera.searchingPoint = Point(points, "SearchingPoint", new Vector3(0, 1.5f, -6));
+            camera.chestPoint = Point(points, "ChestPoint", new Vector3(3, 1, -3));
+        }
+
+        static void Game()
+        {
+        }
+
+        static Transform Point(GameObject parent, string name, Vector3 position)
+        {
+            var point = Child(parent, name).transform;
+            point.position = position;
+            return point;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
