@@ -12,7 +12,7 @@ namespace Host
     {
         public static void Main(string[] args)
         {
-            Debug.Output = TextWriter.Null;
+            Debug.Output = Environment.GetEnvironmentVariable("HOST_LOG") == null ? TextWriter.Null : new StreamWriter(Environment.GetEnvironmentVariable("HOST_LOG")) { AutoFlush = true };
             PlayerPrefs.FilePath = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.json");
             StateServer.Start(10000);
             Scenes.Boot();
@@ -34,10 +34,11 @@ namespace Host
                         EngineLoop.Step();
                         break;
                     case "key":
-                        Player.Key(argument);
+                        if (!Player.Key(argument)) Console.WriteLine("no such key: " + argument);
+                        EngineLoop.Step();
                         break;
                     case "screen":
-                        foreach (var shown in ScreenText.Lines()) Console.WriteLine(shown);
+                        foreach (var shown in Player.Screen()) Console.WriteLine(shown);
                         break;
                     case "quit":
                         return;

@@ -34,7 +34,6 @@ namespace Host
 
             var chest = new GameObject("Reward_box");
             chest.AddComponent<ChestAnimController>().chestAnimation = Child(chest, "Model").AddComponent<Animation>();
-            chest.SetActive(false);
 
             var character = new GameObject("Character3d");
             foreach (CharacterType type in System.Enum.GetValues(typeof(CharacterType)))

@@ -64,14 +64,14 @@ namespace UnityEngine
         {
             var clip = Resources.Load<AnimationClip>("Animations/" + name);
             endTime = Mathf.Max(endTime, Time.time) + clip.length;
-            foreach (var curve in clip.curves) Apply(curve);
+            foreach (var curve in clip.curves) Apply(transform, curve);
             this[name].normalizedTime = 1;
             return this[name];
         }
 
-        void Apply(AnimationClip.Curve curve)
+        internal static void Apply(Transform root, AnimationClip.Curve curve)
         {
-            var target = string.IsNullOrEmpty(curve.path) ? transform : transform.Find(curve.path);
+            var target = string.IsNullOrEmpty(curve.path) ? root : root.Find(curve.path);
             var type = target == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(curve.type) ?? a.GetType("UnityEngine." + curve.type)).FirstOrDefault(t => t != null);
             var component = type == null ? null : target.GetComponent(type);
             if (component == null) return;

@@ -7,7 +7,7 @@ namespace UnityEngine
     /// <summary>Unity's Animator is a Behaviour; the stand-in is a MonoBehaviour so that the frame loop advances it.</summary>
     public class Animator : MonoBehaviour
     {
-        [NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        [NonSerialized] readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         float stateTime;
 
         public float speed { get; set; } = 1f;
@@ -24,27 +24,32 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value)
         {
-            parameters[name] = value;
+            SetFloat(StringToHash(name), value);
+        }
+
+        public void SetFloat(int id, float value)
+        {
+            parameters[id] = value;
         }
 
         public void SetBool(string name, bool value)
         {
-            parameters[name] = value;
+            SetBool(StringToHash(name), value);
+        }
+
+        public void SetBool(int id, bool value)
+        {
+            parameters[id] = value;
         }
 
         public void SetTrigger(string name)
         {
-            parameters[name] = true;
+            SetTrigger(StringToHash(name));
         }
 
-        public float GetFloat(string name)
+        public void SetTrigger(int id)
         {
-            return Material.Get<float>(parameters, name);
-        }
-
-        public bool GetBool(string name)
-        {
-            return Material.Get<bool>(parameters, name);
+            parameters[id] = true;
         }
 
         /// <summary>The controller's states are not here: the state reported is one without motion, which Unity

@@ -6,6 +6,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         Escape = 27,
+        B = 98,
         L = 108,
         S = 115,
     }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine (Resources, ScriptableObject): JSON assets from the Resources folder next to the
 // build, and blank placeholders for the prefabs and art that are not here. A prefab's JSON asset, if any, lists
-// the children its placeholder starts with ({"children": ["Path/To/Child", ...]}), for code that counts them.
+// the children its placeholder starts with ({"children": ["Path/To/Child", ...]}), for code that counts them, and
+// the values its components start with ({"values": [{"path", "type", "property", "value"}]}, as animation clips hold).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,7 @@ namespace UnityEngine
         class PrefabChildren
         {
             public string[] children;
+            public AnimationClip.Curve[] values;
         }
 
         /// <summary>Where the JSON assets are: the Resources folder next to the build.</summary>
@@ -35,8 +37,13 @@ namespace UnityEngine
                 {
                     var placeholder = new GameObject(Path.GetFileName(path), true, true) { placeholder = true };
                     if (File.Exists(file))
-                        foreach (var child in JsonUtility.FromJson<PrefabChildren>(File.ReadAllText(file)).children)
+                    {
+                        var data = JsonUtility.FromJson<PrefabChildren>(File.ReadAllText(file));
+                        foreach (var child in data.children)
                             placeholder.transform.Find(child);
+                        foreach (var value in data.values)
+                            Animation.Apply(placeholder.transform, value);
+                    }
                     asset = placeholder;
                 }
                 else if (File.Exists(file))

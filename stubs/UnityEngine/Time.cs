@@ -60,7 +60,7 @@ namespace UnityEngine
 
         static void Write(LogType type, string message, string stackTrace)
         {
-            Output?.WriteLine(type == LogType.Log ? message : type + ": " + message);
+            Output?.WriteLine(type == LogType.Log ? message : type + ": " + message + (type == LogType.Exception ? "\n" + stackTrace : ""));
             Application.RaiseLog(message, stackTrace, type);
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Client.Lobby;
 using Client.MainMenu.UI.Leaderboard;
+using Client.MainMenu.UI.Rating;
 using Client.Network.Lobby;
 using Client.UI;
 using UnityEngine;

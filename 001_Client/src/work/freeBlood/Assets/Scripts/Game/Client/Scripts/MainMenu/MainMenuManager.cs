@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Client.MonoBehaviours;
 using Client.Analytics;
-using Client.Audio;
 using Client.Game;
 using Client.Lobby;
 using Client.MainMenu.UI.NewsWindow;

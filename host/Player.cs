@@ -1,0 +1,86 @@
+// The host's player: turns typed commands into touches and keys, and reads what the screen shows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Player
+    {
+        /// <summary>The shown object at a path of names from a scene root, or null; nothing is made on the way.</summary>
+        public static GameObject Find(string path)
+        {
+            var names = path.Trim('/').Split('/');
+            foreach (var root in Roots().Where(r => r.name == names[0]))
+            {
+                var t = root.transform;
+                for (int i = 1; i < names.Length && t != null; i++)
+                    t = Children(t).FirstOrDefault(c => c.name == names[i] && Shown(c));
+                if (t != null && Shown(t)) return t.gameObject;
+            }
+            return null;
+        }
+
+        /// <summary>A tap on the object at the path: pointer down, then click.</summary>
+        public static bool Click(string path)
+        {
+            var target = Find(path);
+            if (target == null) return false;
+            var data = new PointerEventData { position = target.transform.position };
+            foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
+            foreach (var handler in target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            return true;
+        }
+
+        public static bool Key(string name)
+        {
+            if (!Enum.TryParse(name, out KeyCode key)) return false;
+            Input.PressKey(key);
+            return true;
+        }
+
+        /// <summary>The texts and buttons shown, with their paths.</summary>
+        public static IEnumerable<string> Screen()
+        {
+            foreach (var root in Roots())
+                foreach (var line in Lines(root.transform, root.name))
+                    yield return line;
+        }
+
+        static IEnumerable<string> Lines(Transform t, string path)
+        {
+            if (!Shown(t)) yield break;
+            var text = t.GetComponents<TMP_Text>().Select(l => l.enabled ? l.text : null)
+                .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
+            var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
+            if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
+            if (text != null) yield return path + ": " + text.Replace("\n", " | ");
+            foreach (var child in Children(t))
+                foreach (var line in Lines(child, path + "/" + child.name))
+                    yield return line;
+        }
+
+        static IEnumerable<GameObject> Roots()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject);
+        }
+
+        static IEnumerable<Transform> Children(Transform t)
+        {
+            for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
+        }
+
+        /// <summary>Active, and not under a fully transparent canvas group.</summary>
+        static bool Shown(Transform t)
+        {
+            if (!t.gameObject.activeInHierarchy) return false;
+            for (var p = t; p != null; p = p.parent)
+                if (p.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0)) return false;
+            return true;
+        }
+    }
+}
