@@ -19,7 +19,7 @@ namespace Host
             {
                 var t = root.transform;
                 for (int i = 1; i < names.Length && t != null; i++)
-                    t = Children(t).FirstOrDefault(c => c.name == names[i] && Shown(c));
+                    t = Children(t).Where(Shown).Select((c, n) => (c, Name(t, c))).FirstOrDefault(p => p.Item2 == names[i]).c;
                 if (t != null && Shown(t)) return t.gameObject;
             }
             return null;
@@ -31,8 +31,15 @@ namespace Host
             var target = Find(path);
             if (target == null) return false;
             var data = new PointerEventData { position = target.transform.position };
-            foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
-            foreach (var handler in target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            try
+            {
+                foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
+                foreach (var handler in target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(data);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
             return true;
         }
 
@@ -60,8 +67,15 @@ namespace Host
             if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
             if (text != null) yield return path + ": " + text.Replace("\n", " | ");
             foreach (var child in Children(t))
-                foreach (var line in Lines(child, path + "/" + child.name))
+                foreach (var line in Lines(child, path + "/" + Name(t, child)))
                     yield return line;
+        }
+
+        /// <summary>A child's name in a path; shown children of the same name get "#2", "#3"... after the first.</summary>
+        static string Name(Transform parent, Transform child)
+        {
+            int index = Children(parent).Where(c => c.name == child.name && Shown(c)).ToList().IndexOf(child);
+            return index > 0 ? child.name + "#" + (index + 1) : child.name;
         }
 
         static IEnumerable<GameObject> Roots()
@@ -74,12 +88,13 @@ namespace Host
             for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
         }
 
-        /// <summary>Active, and not under a fully transparent canvas group.</summary>
+        /// <summary>Active, not under a fully transparent canvas group, and not moved off the screen.</summary>
         static bool Shown(Transform t)
         {
             if (!t.gameObject.activeInHierarchy) return false;
             for (var p = t; p != null; p = p.parent)
-                if (p.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0)) return false;
+                if (p.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0) || p is RectTransform r && (Mathf.Abs(r.anchoredPosition.x) >= 5000 || Mathf.Abs(r.anchoredPosition.y) >= 5000))
+                    return false;
             return true;
         }
     }

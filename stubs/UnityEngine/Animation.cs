@@ -1,6 +1,7 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
 // A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
-// components ({"path", "type", "property", "value"}). Playing sets those values at once; a clip with no data
+// components ({"path", "type", "property", "value"}; type "GameObject", property "active" sets an object active or
+// not). Playing sets those values at once; a clip with no data
 // finishes at once.
 using System;
 using System.Collections.Generic;
@@ -72,6 +73,11 @@ namespace UnityEngine
         internal static void Apply(Transform root, AnimationClip.Curve curve)
         {
             var target = string.IsNullOrEmpty(curve.path) ? root : root.Find(curve.path);
+            if (target != null && curve.type == "GameObject" && curve.property == "active")
+            {
+                target.gameObject.SetActive(curve.value != 0);
+                return;
+            }
             var type = target == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(curve.type) ?? a.GetType("UnityEngine." + curve.type)).FirstOrDefault(t => t != null);
             var component = type == null ? null : target.GetComponent(type);
             if (component == null) return;

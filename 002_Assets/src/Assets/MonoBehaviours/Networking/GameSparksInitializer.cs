@@ -805,6 +805,7 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
         GS.GSPlatform.UserId = string.Empty;
         localProfile = new Profile();
         ProfileReceived = false;
+        requestingProfileStatus = RequestingProfileStatus.Idle;
         generalNewsfeed = null;
     }
 
