@@ -65,7 +65,7 @@ namespace Host
                 .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
             var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
             if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
-            if (text != null) yield return path + ": " + text.Replace("\n", " | ");
+            if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
             foreach (var child in Children(t))
                 foreach (var line in Lines(child, path + "/" + Name(t, child)))
                     yield return line;

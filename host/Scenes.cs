@@ -18,7 +18,7 @@ namespace Host
             root.AddComponent<GameSparksRTUnity>();
             root.AddComponent<GameSparksInitializer>();
             root.AddComponent<Main>();
-            SceneManager.LoadScene(Main.MainMenuScene);
+            Main.LoadMainMenu();
             return root;
         }
 

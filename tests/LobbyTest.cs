@@ -30,6 +30,11 @@ namespace Tests
 
         protected static void Until(Func<bool> condition, float seconds = 10f)
         {
+            Wait(condition, seconds);
+        }
+
+        internal static void Wait(Func<bool> condition, float seconds)
+        {
             for (float end = Time.time + seconds; !condition(); EngineLoop.Step())
                 Assert.True(Time.time < end, "timed out");
         }

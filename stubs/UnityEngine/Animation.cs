@@ -1,8 +1,7 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
 // A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
-// components ({"path", "type", "property", "value"}; type "GameObject", property "active" sets an object active or
-// not). Playing sets those values at once; a clip with no data
-// finishes at once.
+// components ({"path", "type", "property", "value"} or "text" for a string; type "GameObject", property "active"
+// sets an object active or not). Playing sets those values at once; a clip with no data finishes at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +22,7 @@ namespace UnityEngine
             public string type;
             public string property;
             public float value;
+            public string text;
         }
 
         public float length;
@@ -82,8 +82,11 @@ namespace UnityEngine
             var component = type == null ? null : target.GetComponent(type);
             if (component == null) return;
             var property = type.GetProperty(curve.property);
-            if (property != null) property.SetValue(component, curve.value);
-            else type.GetField(curve.property)?.SetValue(component, curve.value);
+            var field = type.GetField(curve.property);
+            var valueType = property?.PropertyType ?? field?.FieldType;
+            object value = curve.text ?? Convert.ChangeType(curve.value, valueType ?? typeof(float));
+            if (property != null) property.SetValue(component, value);
+            else field?.SetValue(component, value);
         }
     }
 }

@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using GameSparks.Server;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program as the host boots it (Main builds MainMenuManager), played through clicks, keys and the screen.
+    /// </summary>
+    public abstract class MenuTest : EngineTest
+    {
+        protected const string Guest = "MainCanvas/AuthorizationWindow(Clone)/GuestButton";
+        protected GameSparksInitializer lobby;
+
+        protected MenuTest()
+        {
+            Backend.Reset();
+            VkApi.Logout();
+            GameSparksSettings.ConnectToStateServer = false;
+            SystemInfo.deviceUniqueIdentifier = "device-" + Guid.NewGuid().ToString("N");
+            Boot();
+        }
+
+        protected void Boot()
+        {
+            EngineLoop.Reset();
+            lobby = Scenes.Boot().GetComponent<GameSparksInitializer>();
+            Until(() => Player.Find(Guest) != null);
+        }
+
+        protected Account SignIn()
+        {
+            Until(() => Shows("[button] " + Guest));
+            Click(Guest);
+            Until(() => lobby.ProfileReceived && Shows("MainCanvas/Head/Content/PlayerName: Guest"));
+            EngineLoop.Step();
+            return Backend.Accounts.Single(a => a.id == lobby.LocalProfile.id);
+        }
+
+        protected static void Until(Func<bool> condition, float seconds = 15f)
+        {
+            LobbyTest.Wait(condition, seconds);
+        }
+
+        protected static void Click(string path)
+        {
+            Assert.True(Player.Click(path), "nothing to click at " + path);
+            EngineLoop.Step();
+        }
+
+        protected static void Key(string key)
+        {
+            Player.Key(key);
+            EngineLoop.Step();
+        }
+
+        /// <summary>Asserts that the screen shows a line starting with the text; the screen is the message when not.</summary>
+        protected static void See(string line)
+        {
+            Assert.True(Shows(line), line + " is not on the screen:\n" + string.Join("\n", Player.Screen()));
+        }
+
+        /// <summary>Whether a screen line starts with the text ("path: text" or "[button] path").</summary>
+        protected static bool Shows(string line)
+        {
+            return Player.Screen().Any(l => l.StartsWith(line));
+        }
+    }
+}
