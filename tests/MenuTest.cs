@@ -40,6 +40,14 @@ namespace Tests
             return Backend.Accounts.Single(a => a.id == lobby.LocalProfile.id);
         }
 
+        protected void RefreshProfile()
+        {
+            Until(() => lobby.RequestingProfileStatus != Client.Network.Lobby.RequestingProfileStatus.InProgress);
+            lobby.UpdateProfile();
+            Until(() => lobby.RequestingProfileStatus == Client.Network.Lobby.RequestingProfileStatus.Updated);
+            EngineLoop.Step();
+        }
+
         protected static void Until(Func<bool> condition, float seconds = 15f)
         {
             LobbyTest.Wait(condition, seconds);
