@@ -23,6 +23,11 @@ namespace UnityEngine
             pressedFrames[key] = Time.frameCount + 1;
         }
 
+        internal static void Reset()
+        {
+            pressedFrames.Clear();
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
             return pressedFrames.TryGetValue(key, out var frame) && frame == Time.frameCount;
