@@ -231,6 +231,10 @@ namespace Tests
             Click("MainCanvas/NewsWindow/Buttons/0");
             Click("MainCanvas/NewsWindow/Screens/0/ViewPort/Content/Button");
             See("MainCanvas/RatingWindow/RatingMap/LeagueCard1/NameText: Bronze 1");
+
+            Boot();
+            SignIn();
+            Assert.Null(Player.Find("MainCanvas/ButtonsGroup/Messages/Marker"));
         }
 
         [Fact]
