@@ -43,6 +43,21 @@ namespace Host
             return true;
         }
 
+        /// <summary>A finger pressed on one object, moved to another and lifted there (screen points are world points).</summary>
+        public static bool Drag(string from, string to)
+        {
+            var source = Find(from);
+            var target = Find(to);
+            if (source == null || target == null) return false;
+            var data = new PointerEventData { position = source.transform.position };
+            Input.mousePosition = source.transform.position;
+            foreach (var handler in source.GetComponents<IBeginDragHandler>()) handler.OnBeginDrag(data);
+            data.position = Input.mousePosition = target.transform.position;
+            foreach (var handler in source.GetComponents<IDragHandler>()) handler.OnDrag(data);
+            foreach (var handler in source.GetComponents<IEndDragHandler>()) handler.OnEndDrag(data);
+            return true;
+        }
+
         public static bool Key(string name)
         {
             if (!Enum.TryParse(name, out KeyCode key)) return false;

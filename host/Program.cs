@@ -17,7 +17,7 @@ namespace Host
             StateServer.Start(10000);
             Scenes.Boot();
             EngineLoop.Run(0.5f);
-            Console.WriteLine("Commands: wait SECONDS | click PATH | key NAME | screen | log | quit");
+            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | key NAME | screen | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -31,6 +31,11 @@ namespace Host
                         break;
                     case "click":
                         Console.WriteLine(Player.Click(argument) ? "clicked " + argument : "nothing to click at " + argument);
+                        EngineLoop.Step();
+                        break;
+                    case "drag":
+                        var ends = argument.Split(' ');
+                        Console.WriteLine(ends.Length == 2 && Player.Drag(ends[0], ends[1]) ? "dragged " + argument : "nothing to drag at " + argument);
                         EngineLoop.Step();
                         break;
                     case "key":

@@ -24,8 +24,9 @@ namespace Host
 
         static void MainMenu()
         {
-            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-            new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas));
+            var camera = new GameObject("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
+            new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<Canvas>().worldCamera = camera.GetComponent<Camera>();
 
             var back = new GameObject("BackCanvas", typeof(RectTransform));
             var background = back.AddComponent<Client.MainMenu.UI.Background>();
@@ -41,10 +42,10 @@ namespace Host
             Child(character, "Locked");
 
             var points = new GameObject("MenuCameraPoints");
-            var camera = new GameObject("MenuCamera").AddComponent<MenuCamera>();
-            camera.characterPoint = Point(points, "CharacterPoint", new Vector3(0, 1.5f, -4));
-            camera.searchingPoint = Point(points, "SearchingPoint", new Vector3(0, 1.5f, -6));
-            camera.chestPoint = Point(points, "ChestPoint", new Vector3(3, 1, -3));
+            var menuCamera = new GameObject("MenuCamera").AddComponent<MenuCamera>();
+            menuCamera.characterPoint = Point(points, "CharacterPoint", new Vector3(0, 1.5f, -4));
+            menuCamera.searchingPoint = Point(points, "SearchingPoint", new Vector3(0, 1.5f, -6));
+            menuCamera.chestPoint = Point(points, "ChestPoint", new Vector3(3, 1, -3));
         }
 
         static void Game()

@@ -117,6 +117,12 @@ namespace Tests
             Click(Cards + "0(Clone)#3/AbilityImage");
             Click(Skills + "ActiveSkills/Slot2");
             Until(() => lobby.LocalProfile.skillSet.skills[2]?.Code == "skill_turret");
+            Assert.True(Player.Drag(Cards + "0(Clone)/AbilityImage", Skills + "ActiveSkills/Slot2"));
+            Until(() => lobby.LocalProfile.skillSet.skills[2]?.Code == "skill_defencemode");
+            Click(Skills + "ActiveSkills/Slot2");
+            See("MainCanvas/SkillDescriptionWindow/Window/AbilityName: Defence mode");
+            Click("MainCanvas/SkillDescriptionWindow/Window/Equip");
+            Until(() => lobby.LocalProfile.skillSet.skills.All(s => s?.Code != "skill_defencemode"));
 
             Click(Cards + "0(Clone)#2/BottomImage/UpgradeButton");
             Until(() => Shows("MainCanvas/Head/Content/SilverText: 190"));
@@ -266,6 +272,11 @@ namespace Tests
             Key("Escape");
             Assert.False(Shows("MainCanvas/Shop/Content"));
             Click("MainCanvas/Characters/Head/CustomizeButton");
+            Click(Skills + "ActiveSkills/Slot0");
+            See("MainCanvas/SkillDescriptionWindow/Window/AbilityName: Shot");
+            Key("Escape");
+            Assert.False(Shows("MainCanvas/SkillDescriptionWindow/Window"));
+            See(Cards + "0(Clone)#2/Name: Shot");
             Key("Escape");
             Assert.False(Shows(Skills));
             Click("MainCanvas/ChestSlots/Slot0");

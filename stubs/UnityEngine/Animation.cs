@@ -1,6 +1,6 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
 // A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
-// components ({"path", "type", "property", "value"} or "text" for a string; type "GameObject", property "active"
+// components ({"path", "type", "property", "value"}, or "text" for a string, "vector" for a Vector2/3; type "GameObject", property "active"
 // sets an object active or not). Playing sets those values at once; a clip with no data finishes at once.
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,7 @@ namespace UnityEngine
             public string property;
             public float value;
             public string text;
+            public float[] vector;
         }
 
         public float length;
@@ -84,7 +85,9 @@ namespace UnityEngine
             var property = type.GetProperty(curve.property);
             var field = type.GetField(curve.property);
             var valueType = property?.PropertyType ?? field?.FieldType;
-            object value = curve.text ?? Convert.ChangeType(curve.value, valueType ?? typeof(float));
+            object value = curve.text ?? (curve.vector.Length == 2 ? new Vector2(curve.vector[0], curve.vector[1])
+                : curve.vector.Length == 3 ? (object)new Vector3(curve.vector[0], curve.vector[1], curve.vector[2])
+                : Convert.ChangeType(curve.value, valueType ?? typeof(float)));
             if (property != null) property.SetValue(component, value);
             else field?.SetValue(component, value);
         }
