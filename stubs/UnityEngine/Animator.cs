@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>Unity's Animator is a Behaviour; the stand-in is a MonoBehaviour so that the frame loop advances it.</summary>
-    public class Animator : MonoBehaviour
+    public partial class Animator : MonoBehaviour
     {
         [NonSerialized] readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         float stateTime;

@@ -14,7 +14,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public class Material : Object
+    public partial class Material : Object
     {
         [NonSerialized] readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 

@@ -28,7 +28,9 @@ namespace Client.Game
 			Roll,
 			Parachute,
 			Knee,
-			Finishing
+			Finishing,
+			None = Dead,
+			Respawning = Dead
 		}
 
 		internal enum WeaponState : byte
@@ -46,6 +48,11 @@ namespace Client.Game
 		{
 			Shoot,
 			Consumable
+		}
+
+		internal enum BuffIndex
+		{
+			Invisibility = (int)BuffType.Invisibility
 		}
 
 		[Flags]
@@ -840,7 +847,7 @@ namespace Client.Game
 			Modifiers.Clear();
 			for (int i = 0; i < 4; i++)
 			{
-				int num = (passiveHash >> i * 8 & 0xFF) - 1;
+				int num = (passiveHash >> i * 10 & 0x3FF) - 1;
 				if (num >= 0)
 				{
 					passiveSkills.Add(num);
@@ -2280,7 +2287,7 @@ namespace Client.Game
 				{
 					primaryWeapon.shotLoopAudioSource.Play();
 				}
-				else
+				else if (!flag)
 				{
 					primaryWeapon.shotLoopAudioSource.Stop();
 				}

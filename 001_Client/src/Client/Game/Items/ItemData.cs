@@ -10,6 +10,7 @@ namespace Client.Game.Items
     public class ItemData : ScriptableObject
     {
         public SlotType slot;
+        public Rarity rarity;
         public BuffType buff;
         public float buffAmount;
         public float buffPeriod;

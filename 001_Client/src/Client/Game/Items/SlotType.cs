@@ -6,5 +6,7 @@ namespace Client.Game.Items
         Consumables,
         PassiveConsumables,
         Drone,
+        MeleeWeapon,
+        Armor,
     }
 }

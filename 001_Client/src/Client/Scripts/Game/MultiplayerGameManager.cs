@@ -859,7 +859,7 @@
                                               this.AvatarManager.LocalAvatar.passiveSkills[m]]
                                           .data as PassiveSkill;
   
-                                  if (passiveSkill != null && passiveSkill.condition == PassiveSkill.Condition.Kill && passiveSkill.localBuffType != BuffType.None)
+                                  if (passiveSkill != null && passiveSkill.condition == PassiveSkill.Condition.Kill && passiveSkill.localBuffType != LocalBuffType.None)
                                   {
                                       this.AvatarManager.LocalAvatar.AddLocalBuff(passiveSkill.localBuffType);
                                   }

@@ -283,7 +283,7 @@ namespace Client.Game
 						victimPeer = avatar.id,
 						weaponId = mine.item,
 						damage = (int)damage,
-						buffApplied = consumable.buff != AttributeType.NONE
+						buffApplied = consumable.buff != Buffs.BuffType.None
 					});
 				}
 			}

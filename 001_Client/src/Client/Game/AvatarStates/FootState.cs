@@ -1,0 +1,8 @@
+namespace Client.Game.AvatarStates
+{
+    public enum FootState
+    {
+        Normal,
+        Crouch,
+    }
+}
