@@ -16,6 +16,21 @@ namespace UnityEngine.EventSystems
         void OnPointerDown(PointerEventData eventData);
     }
 
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IPointerEnterHandler : IEventSystemHandler
+    {
+        void OnPointerEnter(PointerEventData eventData);
+    }
+
+    public interface IPointerExitHandler : IEventSystemHandler
+    {
+        void OnPointerExit(PointerEventData eventData);
+    }
+
     public interface IBeginDragHandler : IEventSystemHandler
     {
         void OnBeginDrag(PointerEventData eventData);
@@ -31,8 +46,27 @@ namespace UnityEngine.EventSystems
         void OnEndDrag(PointerEventData eventData);
     }
 
+    /// <summary>The scene's event system; current is the last one enabled.</summary>
+    public class EventSystem : MonoBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        void OnEnable()
+        {
+            current = this;
+        }
+    }
+
     public class PointerEventData
     {
+        public PointerEventData()
+        {
+        }
+
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+
         public Vector2 position { get; set; }
     }
 }

@@ -16,6 +16,12 @@ namespace UnityEngine.UI
         float fill = 1f;
 
         public Sprite sprite { get; set; }
+        public bool preserveAspect { get; set; }
+
+        public RectTransform rectTransform
+        {
+            get { return (RectTransform)transform; }
+        }
 
         public float fillAmount
         {

@@ -23,6 +23,14 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable
     {
         float current, handleSize = 0.2f;
+        RectTransform handle;
+
+        /// <summary>The handle; under a placeholder, its child "Handle".</summary>
+        public RectTransform handleRect
+        {
+            get { return handle ?? (gameObject.placeholder ? (RectTransform)transform.Find("Handle") : null); }
+            set { handle = value; }
+        }
 
         public float value
         {

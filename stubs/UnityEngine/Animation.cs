@@ -31,6 +31,7 @@ namespace UnityEngine
     public sealed class AnimationState
     {
         public float normalizedTime { get; set; }
+        public float speed { get; set; } = 1f;
     }
 
     public class Animation : Behaviour
@@ -51,6 +52,12 @@ namespace UnityEngine
                     states[name] = state = new AnimationState();
                 return state;
             }
+        }
+
+        /// <summary>Plays the default clip: here, the first one named so far.</summary>
+        public bool Play()
+        {
+            return states.Count > 0 && Play(states.Keys.First());
         }
 
         public bool Play(string name)

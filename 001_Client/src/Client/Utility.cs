@@ -20,5 +20,19 @@ namespace Client
                 path = path.Substring(path.IndexOf('/') + 1);
             return path;
         }
+
+        public static float SqrDistance(this Vector3 a, Vector3 b)
+        {
+            return (a - b).sqrMagnitude;
+        }
+
+        /// <summary>
+        /// The object a collider belongs to: that of its rigidbody, or its own.
+        /// </summary>
+        public static GameObject GetColliderParent(this Collider collider)
+        {
+            var body = collider.GetComponentInParent<Rigidbody>();
+            return body != null ? body.gameObject : collider.gameObject;
+        }
     }
 }

@@ -12,5 +12,6 @@ namespace Client.Network
         public string name;
         public CharacterType characterType;
         public SkillSet skillSet;
+        public int kills;
     }
 }

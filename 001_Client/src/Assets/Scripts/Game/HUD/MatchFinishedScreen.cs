@@ -1,5 +1,3 @@
-using Client.Game.ClientInfo;
-using Client.Global;
 using Client.MonoBehaviours;
 using Client.Network.Game;
 using Client.UI;

@@ -1,7 +1,6 @@
 using Client.UI;
 using Client.UI.Concealers;
 using Client.UI.Concealers.Builders;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 

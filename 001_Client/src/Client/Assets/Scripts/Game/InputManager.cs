@@ -360,7 +360,7 @@ namespace Client
 						if (gameManager.AvatarManager.LocalAvatar.GetItemModifier(gameManager.ItemManager.RollItemId, out modifier))
 							range = consumableData.ReachDistance + modifier.range;
 
-						if (Physics.SphereCast(senderPosition + new Vector3(0, 0.7f, 0), 0.3f, localTargetDirection, out RaycastHit hit, consumableData.ReachDistance, 1 << 0))
+						if (Physics.SphereCast(senderPosition + new Vector3(0, 0.7f, 0), 0.3f, localTargetDirection, out RaycastHit hit, range, 1 << 0))
 						{
 							range = hit.distance;
 						}
@@ -1000,7 +1000,7 @@ namespace Client
 
 				if (itemData.Dash || itemData.Roll)
 				{
-					if (Physics.SphereCast(startPoint, 0.5f, consumableTrajectory.direction, out RaycastHit sphereHit, itemData.ReachDistance, trajectoryLayerMask))
+					if (Physics.SphereCast(startPoint, 0.5f, consumableTrajectory.direction, out RaycastHit sphereHit, range, trajectoryLayerMask))
 					{
 						endPoint = sphereHit.point;
 						range = sphereHit.distance;

@@ -1,21 +1,13 @@
 using Client.Game.Buffs;
 using Client.Game.Helpers;
 using Client.Game.Items;
-using Client.Game.Loot;
 using Client.MonoBehaviours;
 using Client.UI;
-using Client.UI.Builders;
 using Client.UI.Concealers.Builders;
-using Client.UI.Concealers.Implementations.Animators;
-using Client.UI.Concealers.Implementations.AutoResetTimers;
-using Client.UI.LabelAnimations;
-using Client.UI.LabelFlyerAnimations;
-using Client.UI.Tutorials;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;
 using Client.UI.Concealers;
-using Client.Game.Helpers.SlicedFilledImageExtension;
 
 namespace Client.Game.HUD
 {

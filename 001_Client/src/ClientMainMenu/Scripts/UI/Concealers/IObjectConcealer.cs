@@ -2,7 +2,7 @@ using UnityEngine.UI;
 
 namespace Client.UI.Concealers
 {
-    interface IObjectConcealer
+    interface IObjectConcealer : IUpdatable
     {
         bool IsVisible { get; }
         void Show();

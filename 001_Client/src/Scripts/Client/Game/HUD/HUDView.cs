@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Client.Cache.Map;
 using Client.Game.Map;
 using Client.Game.Vehicle;
 using Client.Game.Zone;
@@ -8,11 +7,7 @@ using Client.MonoBehaviours.ProgressBar;
 using Client.UI;
 using Client.UI.Concealers;
 using Client.UI.Concealers.Builders;
-using Client.UI.Concealers.ScaleConcealers;
-using Client.UI.Stateful;
 using Client.Game.HUD.WeaponSlots;
-using Client.Service.Chat;
-using Client.Service.UserInfo;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -637,7 +632,7 @@ namespace Client.Game.HUD
             aimPosition = aimPos;
         }
 
-        private void UpdateLocalPlayerInfo(PlayerInfo playerInfo)
+        private void UpdateLocalPlayerInfo(Network.PlayerInfo playerInfo)
         {
             int kills = 0;
             if (playerInfo != null)
@@ -908,7 +903,7 @@ namespace Client.Game.HUD
                 }
                 aimImage2.rectTransform.sizeDelta = new Vector2(size, aimImageDefaultWidth * 1.3f);
                 if (localAvatar.CurrentState != AvatarController.State.Foot ||
-                    localAvatar.CurWeaponType != WeaponManager.WeaponType.AssaultRifle)
+                    localAvatar.CurWeaponType != AvatarController.WeaponType.Shoot)
                 {
                     aimEnabled = false;
                 }

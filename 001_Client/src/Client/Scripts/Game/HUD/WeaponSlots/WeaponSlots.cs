@@ -1,11 +1,8 @@
 using System;
-using Client.Game.Helpers.SlicedFilledImageExtension;
 using Client.Game.Items;
 using Client.MonoBehaviours;
 using Client.UI;
 using Client.UI.Concealers;
-using Client.UI.Concealers.Implementations.Animators;
-using Client.UI.Concealers.Implementations.SpriteToggles;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using Client.MonoBehaviours;
+using Client.UI;
+using Client.UI.Concealers.Builders;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Tests
+{
+    public class HudControlsTests : EngineTest
+    {
+        class Updater : IObservable<IUpdatable>
+        {
+            internal readonly List<IUpdatable> observers = new List<IUpdatable>();
+
+            public void AddObserver(IUpdatable observer) => observers.Add(observer);
+
+            public void RemoveObserver(IUpdatable observer) => observers.Remove(observer);
+
+            internal void Run(int frames)
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    EngineLoop.Step();
+                    observers.ForEach(o => o.Update());
+                }
+            }
+        }
+
+        static PointerEventData At(float x, float y) => new PointerEventData { position = new Vector2(x, y) };
+
+        [Fact]
+        public void JoystickGivesTheDirectionWithinItsReachAndRecentersUnlessToggled()
+        {
+            var stick = new GameObject("Move").AddComponent<Joystick>();
+            stick.maxDistance = 100;
+            stick.deadZone = 10;
+            stick.OnPointerDown(At(500, 500));
+            stick.OnDrag(At(505, 500));
+            Assert.Equal(0, stick.Magnitude);
+            stick.OnDrag(At(550, 500));
+            Assert.Equal((0.5f, 0f), (stick.Horizontal, stick.Vertical));
+            stick.OnDrag(At(500, 800));
+            Assert.Equal((0f, 1f), (stick.Horizontal, stick.Vertical));
+            Assert.Equal(new Vector2(0, 300), stick.DirectionDelta);
+            EngineLoop.Step();
+            Assert.Equal(Vector2.zero, stick.DirectionDelta);
+
+            stick.isToggled = true;
+            stick.OnPointerUp(At(500, 800));
+            Assert.False(stick.Pressed);
+            Assert.Equal(1, stick.Magnitude);
+            stick.Reset(true);
+            Assert.Equal(0, stick.Magnitude);
+        }
+
+        [Fact]
+        public void HandlerMayRefuseAPressAndCallsBackOnDragHoldAndRelease()
+        {
+            var handler = new GameObject("Slot").AddComponent<Handler>();
+            var allow = false;
+            var calls = new List<string>();
+            handler.SetPressCallback(() => allow);
+            handler.SetDragCallback(p => calls.Add("drag " + p.x));
+            handler.SetHoldCallback(() => calls.Add("hold"));
+            handler.SetReleaseCallback(() => calls.Add("release"));
+
+            handler.OnPointerDown(At(0, 0));
+            Assert.False(handler.Pressed);
+            allow = true;
+            handler.OnPointerDown(At(0, 0));
+            EngineLoop.Run(0.6f);
+            handler.OnDrag(At(30, 0));
+            handler.OnPointerUp(At(30, 0));
+            Assert.Equal(new[] { "hold", "drag 30", "release" }, calls);
+        }
+
+        [Fact]
+        public void ExtendedButtonIsHeldWhileTouchedOrSlidOnto()
+        {
+            var button = new GameObject("Throttle").AddComponent<ExtendedButton>();
+            button.OnPointerEnter(At(0, 0));
+            Assert.False(button.IsPressed);
+            button.pressOnPointerEnter = true;
+            button.OnPointerEnter(At(0, 0));
+            Assert.True(button.IsPressed);
+            button.OnPointerExit(At(0, 0));
+            Assert.False(button.IsPressed);
+            button.OnPointerDown(At(0, 0));
+            Assert.True(button.IsPressed);
+            button.OnPointerUp(At(0, 0));
+            Assert.False(button.IsPressed);
+        }
+
+        [Fact]
+        public void ConcealerFadesItsTargetInAndOutAndTimerFiresOnce()
+        {
+            var updater = new Updater();
+            var target = new GameObject("Panel");
+            var builder = new AlphaScaleConcealerBuilder(updater) { TargetObject = target, IsVisibleAtStart = false };
+            var concealer = builder.BuildConcealer();
+            var shownUp = 0;
+            concealer.OnShownUp.AddListener(() => shownUp++);
+            var group = target.GetComponent<CanvasGroup>();
+            Assert.Equal(0, group.alpha);
+
+            concealer.Show();
+            Assert.True(concealer.IsVisible);
+            updater.Run(5);
+            Assert.InRange(group.alpha, 0.1f, 0.9f);
+            updater.Run(20);
+            Assert.Equal((1f, 1, Vector3.one), (group.alpha, shownUp, target.transform.localScale));
+
+            var timer = new UITimer(updater);
+            var elapsed = 0;
+            timer.OnTimeElapsed.AddListener(() => elapsed++);
+            timer.SetInterval(0.1f);
+            timer.Start();
+            updater.Run(10);
+            Assert.Equal(1, elapsed);
+        }
+    }
+}
