@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
-// A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
-// components ({"path", "type", "property", "value"}). Playing sets those values at once; a clip with no data
-// finishes at once.
+// A clip is the JSON asset Resources/Animations/<name>: its length and the values it leaves on the animated
+// components ({"path", "type", "property", "value"}, a number; 1 or 0 for a flag). Playing sets those values at once;
+// a clip with no data finishes at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,8 +83,9 @@ namespace UnityEngine
             var component = type == null ? null : target.GetComponent(type);
             if (component == null) return;
             var property = type.GetProperty(curve.property);
-            if (property != null) property.SetValue(component, curve.value);
-            else type.GetField(curve.property)?.SetValue(component, curve.value);
+            var field = type.GetField(curve.property);
+            if (property != null) property.SetValue(component, Convert.ChangeType(curve.value, property.PropertyType));
+            else field?.SetValue(component, Convert.ChangeType(curve.value, field.FieldType));
         }
     }
 }

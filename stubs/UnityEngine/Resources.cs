@@ -1,7 +1,8 @@
 // Stand-in for Unity's engine (Resources, ScriptableObject): JSON assets from the Resources folder next to the
 // build, and blank placeholders for the prefabs and art that are not here. A prefab's JSON asset, if any, lists
-// the children its placeholder starts with ({"children": ["Path/To/Child", ...]}), for code that counts them, and
-// the values its components start with ({"values": [{"path", "type", "property", "value"}]}, as animation clips hold).
+// the children its placeholder starts with ({"children": ["Path/To/Child", ...]}), for code that counts them, those
+// that start inactive ({"inactive": [...]}) and the values its components start with ({"values": [{"path", "type",
+// "property", "value"}]}, as animation clips hold).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +17,7 @@ namespace UnityEngine
         class PrefabChildren
         {
             public string[] children;
+            public string[] inactive;
             public AnimationClip.Curve[] values;
         }
 
@@ -41,6 +43,8 @@ namespace UnityEngine
                         var data = JsonUtility.FromJson<PrefabChildren>(File.ReadAllText(file));
                         foreach (var child in data.children)
                             placeholder.transform.Find(child);
+                        foreach (var child in data.inactive)
+                            placeholder.transform.Find(child).gameObject.SetActive(false);
                         foreach (var value in data.values)
                             Animation.Apply(placeholder.transform, value);
                     }
