@@ -49,6 +49,19 @@ namespace Host
 
         static void Game()
         {
+            new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+            new GameObject("World", typeof(Client.MonoBehaviours.World));
+            var ground = new GameObject("Ground").AddComponent<BoxCollider>();
+            ground.size = new Vector3(1000, 1, 1000);
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            var players = new GameObject("PlayerSpawnPoints");
+            for (int i = 0; i < 4; i++)
+                Point(players, "Point" + i, new Vector3(i * 15, 1.5f, 0));
+            var vehicles = new GameObject("VehicleSpawnPoints");
+            Point(vehicles, "Point0", new Vector3(0, 0, 10));
+            var loot = new GameObject("LootSpawnPoints");
+            for (int i = 0; i < 8; i++)
+                Point(loot, "Point" + i, new Vector3(i * 5, 0, -5));
         }
 
         static Transform Point(GameObject parent, string name, Vector3 position)

@@ -9,6 +9,7 @@ namespace UnityEngine
         B = 98,
         L = 108,
         S = 115,
+        Keypad5 = 261,
     }
 
     public static class Input

@@ -20,5 +20,20 @@ namespace Client
                 path = path.Substring(path.IndexOf('/') + 1);
             return path;
         }
+
+        /// <summary>
+        /// Distance along the ground.
+        /// </summary>
+        public static float DistanceXZ(Vector3 a, Vector3 b)
+        {
+            return Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+        }
+
+        public static void SetLayerRecursively(GameObject gameObject, int layer)
+        {
+            gameObject.layer = layer;
+            foreach (Transform child in gameObject.transform)
+                SetLayerRecursively(child.gameObject, layer);
+        }
     }
 }

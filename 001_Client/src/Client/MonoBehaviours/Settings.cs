@@ -14,12 +14,21 @@ namespace Client.MonoBehaviours
         public class SpawnChanceSettings
         {
             public ItemData data;
+            /// <summary>
+            /// The item this one is a variant of (a weapon's lowest rarity, a skill's first level); its own index if none.
+            /// </summary>
+            public int baseItem;
         }
 
         [Serializable]
         public class ItemSettings
         {
             public SpawnChanceSettings[] Items;
+
+            public ItemData GetItem(int id)
+            {
+                return id >= 0 && id < Items.Length ? Items[id].data : null;
+            }
         }
 
         [Serializable]
@@ -27,6 +36,22 @@ namespace Client.MonoBehaviours
         {
             public bool comingSoon;
             public ItemData passiveAbilities;
+        }
+
+        [Serializable]
+        public class KneeStateSettings
+        {
+            /// <summary>
+            /// Negative: the health below 0 at which a kneeling avatar dies.
+            /// </summary>
+            public int deathHealth;
+            public int kneeStateMaxHealth;
+        }
+
+        [Serializable]
+        public class VehicleSettings
+        {
+            public int maxHealth;
         }
 
         static Settings instance;
@@ -41,6 +66,8 @@ namespace Client.MonoBehaviours
         /// Indexed by CharacterType.
         /// </summary>
         public CharacterSettings[] characterSettings;
+        public KneeStateSettings kneeStateSettings;
+        public VehicleSettings vehicleSettings;
         public float matchMakingTime;
         public int totalPlayerCount;
 

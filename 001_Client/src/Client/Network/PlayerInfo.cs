@@ -12,5 +12,8 @@ namespace Client.Network
         public string name;
         public CharacterType characterType;
         public SkillSet skillSet;
+        public int kills;
+        public int deaths;
+        public int lives;
     }
 }

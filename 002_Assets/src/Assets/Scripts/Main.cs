@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Корень программы: получает сетевые интерфейсы, запускает меню или игру и переключает их.
 /// </summary>
-public class Main : MonoBehaviour
+public partial class Main : MonoBehaviour
 {
     public enum GameType
     {
@@ -43,6 +43,7 @@ public class Main : MonoBehaviour
     static ILobbyNetwork lobbyNetwork;
     static IGameNetwork gameNetwork;
     static MainMenuManager mainMenuManager;
+    static GameType gameType;
     static string loadingScene;
 
     public static void InitNetworkInterfaces(ILobbyNetwork lobby, IGameNetwork game, string stateServerStack)
@@ -64,6 +65,7 @@ public class Main : MonoBehaviour
 
     public static void LoadGame(GameType gameType)
     {
+        Main.gameType = gameType;
         LoadScene(GameScene);
     }
 
@@ -85,8 +87,16 @@ public class Main : MonoBehaviour
         loadingScene = scene;
         mainMenuManager?.Stop();
         mainMenuManager = null;
+        StopGame();
         SceneManager.LoadScene(scene);
     }
+
+    /// <summary>
+    /// The match's part (MainGame.cs).
+    /// </summary>
+    static partial void StopGame();
+
+    partial void UpdateGame();
 
     void Awake()
     {
@@ -111,5 +121,6 @@ public class Main : MonoBehaviour
         if (mainMenuManager == null && lobbyNetwork != null && loadingScene == null && SceneManager.GetActiveScene().name == MainMenuScene)
             mainMenuManager = new MainMenuManager(lobbyNetwork);
         mainMenuManager?.Update();
+        UpdateGame();
     }
 }

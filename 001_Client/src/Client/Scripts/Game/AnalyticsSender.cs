@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Client.Analytics;
 using Client.Game.Items;
 using Client.MonoBehaviours;
+using Client.Network;
 using Client.Network.Game;
 
 namespace Client.Game

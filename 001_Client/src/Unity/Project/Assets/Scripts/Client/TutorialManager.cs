@@ -6,7 +6,6 @@ using Client.Game.HUD;
 using Client.Game.Items;
 using Client.MonoBehaviours;
 using Client.MonoBehaviours.Tutorial;
-using Shared;
 using UnityEngine;
 using UnityEngine.UI;
 
