@@ -13,5 +13,7 @@ namespace Client.Network
         public CharacterType characterType;
         public SkillSet skillSet;
         public int kills;
+        public int deaths;
+        public int lives;
     }
 }
