@@ -14,6 +14,7 @@ namespace Host
         {
             Debug.Output = Environment.GetEnvironmentVariable("HOST_LOG") == null ? TextWriter.Null : new StreamWriter(Environment.GetEnvironmentVariable("HOST_LOG")) { AutoFlush = true };
             PlayerPrefs.FilePath = args.Length > 0 ? args[0] : Path.Combine(Environment.CurrentDirectory, "PlayerPrefs.json");
+            Application.isEditor = true;
             StateServer.Start(10000);
             Scenes.Boot();
             EngineLoop.Run(0.5f);
