@@ -72,21 +72,6 @@ namespace UnityEngine
         {
             globals[name] = value;
         }
-
-        public static float GetGlobalFloat(string name)
-        {
-            return Material.Get<float>(globals, name);
-        }
-
-        public static Vector4 GetGlobalVector(string name)
-        {
-            return Material.Get<Vector4>(globals, name);
-        }
-
-        public static Color GetGlobalColor(string name)
-        {
-            return Material.Get<Color>(globals, name);
-        }
     }
 
     public class Renderer : Component
