@@ -17,14 +17,22 @@ public static class StateServer
 
     public static int Port { get; private set; }
 
-    /// <summary>Starts listening on 127.0.0.1 at the port; does nothing if it already listens.</summary>
+    /// <summary>Starts listening on 127.0.0.1 at the port; does nothing if it already listens or the port is taken.</summary>
     public static void Start(int port)
     {
         if (listener != null) return;
         Port = port;
         listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        try
+        {
+            listener.Start();
+        }
+        catch (HttpListenerException)
+        {
+            listener = null; // the port is taken (another run serves it): requests go there
+            return;
+        }
         new Thread(Serve) { IsBackground = true }.Start();
     }
 
