@@ -55,14 +55,17 @@ namespace Host
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
             ground.size = new Vector3(1000, 1, 1000);
             ground.transform.position = new Vector3(0, -0.5f, 0);
+            // The player's point at the middle; the bots' out of its weapons' reach.
             var players = new GameObject("PlayerSpawnPoints");
-            for (int i = 0; i < 4; i++)
-                Point(players, "Point" + i, new Vector3(i * 15, 1.5f, 0));
+            Point(players, "Point0", new Vector3(0, 1.5f, 0));
+            Point(players, "Point1", new Vector3(60, 1.5f, 60));
+            Point(players, "Point2", new Vector3(-60, 1.5f, 60));
+            Point(players, "Point3", new Vector3(0, 1.5f, -80));
             var vehicles = new GameObject("VehicleSpawnPoints");
             Point(vehicles, "Point0", new Vector3(0, 0, 10));
             var loot = new GameObject("LootSpawnPoints");
-            for (int i = 0; i < 8; i++)
-                Point(loot, "Point" + i, new Vector3(i * 5, 0, -5));
+            for (int i = 0; i < 16; i++)
+                Point(loot, "Point" + i, new Vector3(i % 4 * 5 - 7.5f, 0, i / 4 * 5 - 20));
         }
 
         static Transform Point(GameObject parent, string name, Vector3 position)

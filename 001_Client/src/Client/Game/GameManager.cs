@@ -8,6 +8,7 @@ using Client.Game.Vehicle;
 using Client.MonoBehaviours;
 using Client.Network;
 using Client.Network.Game;
+using Client.Network.Lobby.Skills;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -69,8 +70,11 @@ namespace Client.Game
         Laser laser;
         TutorialManager tutorialManager;
         readonly PlayerInfo[] clients = { new PlayerInfo { peerId = 1, name = "Player" } };
+        const int ZoneDamage = 5;
+
         int consumeIndex;
         int chestCount;
+        float zoneDamageTime;
         bool gameOver;
 
         internal GameManager(GameMode gameMode)
@@ -146,14 +150,17 @@ namespace Client.Game
         void SpawnOffline()
         {
             var points = GameObject.Find("PlayerSpawnPoints").transform;
+            if (LocalClient.skillSet == null)
+                LocalClient.skillSet = FirstSkills(LocalClient.characterType);
             var avatar = AvatarManager.AddAvatar(LocalClientId, LocalClientId, LocalClient.characterType, LocalClient.skillSet, 0);
             avatar.Equipment.EquipItem(ItemManager.knifeItemId, EquipmentSlotType.None);
             avatar.OnSpawn();
             avatar.CalculateAttributes();
             avatar.ResetWeapon(false);
             avatar.Health = avatar.MaxHealth;
-            avatar.character.transform.position = points.GetChild(0).position;
+            avatar.character.transform.position = points.GetChild(0).position + Vector3.up * 8;
             AvatarManager.SetLocalAvatar(avatar);
+            avatar.Parachute();
             // The other spawn points get bots.
             BotManager.BotCount = points.childCount - 1;
 
@@ -163,6 +170,34 @@ namespace Client.Game
 
             if (gameMode == GameMode.Tutorial)
                 tutorialManager = new TutorialManager(this);
+            else
+            {
+                // The zone closes on the first centre, then on a point off it: the server's choice when there is one.
+                var center = new Vector2(avatar.character.transform.position.x, avatar.character.transform.position.z) - new Vector2(MapOffset.x, MapOffset.z);
+                ZoneInfoProcessor.SetupZone(new List<Vector2> { center, center + new Vector2(250f, 0f) });
+            }
+        }
+
+        // Offline the player plays the character's first skills, at their first level.
+        static SkillSet FirstSkills(CharacterType characterType)
+        {
+            var skillSet = new SkillSet();
+            int slot = 0;
+            foreach (var skill in SkillSystem.skills.Values)
+            {
+                if (skill.characterType != characterType || slot == skillSet.skills.Length)
+                    continue;
+                skillSet.skills[slot++] = new Skill
+                {
+                    Name = skill.Name,
+                    Code = skill.Code,
+                    type = skill.type,
+                    characterType = characterType,
+                    level = 1,
+                    itemId = Array.FindIndex(Settings.Instance.itemSettings.Items, item => item.data.name == skill.Name),
+                };
+            }
+            return skillSet;
         }
 
         internal virtual void Update()
@@ -183,6 +218,7 @@ namespace Client.Game
             ChestManager.Update();
             laser.Update();
             EffectManager.Update();
+            UpdateConsumables();
             HUD.Update();
             if (AvatarManager.LocalAvatar != null)
                 TimeSinceLocalAvatarSpawn += Time.deltaTime;
@@ -199,6 +235,24 @@ namespace Client.Game
         {
             AvatarManager.Clear();
             LootManager.Cleanup();
+        }
+
+        // The belt shows the local avatar's consumables and skills: the slots not set this frame are cleared.
+        void UpdateConsumables()
+        {
+            var avatar = AvatarManager.LocalAvatar;
+            if (avatar == null)
+                return;
+            HUD.consumables.UpdateVersion();
+            foreach (var pair in avatar.Inventory)
+            {
+                var data = Settings.Instance.itemSettings.Items[pair.Key].data;
+                if (data is PassiveSkill)
+                    HUD.consumables.SetPassiveConsumable(pair.Key);
+                else if (data is ConsumableItemData && pair.Key != ItemManager.RollItemId)
+                    HUD.consumables.SetConsumableAmount(pair.Key, pair.Value);
+            }
+            HUD.consumables.Clear();
         }
 
         // The server's part of a match, done here when there is no server.
@@ -226,6 +280,17 @@ namespace Client.Game
                     float heal = consumable.EffectHealth * (1f + avatar.attributes.GetCalculatedValue(AttributeType.RelativeTakenHealBonus) * 0.01f);
                     avatar.Health = Mathf.Min(avatar.MaxHealth, avatar.Health + Mathf.Max(0, (int)heal));
                 }
+            }
+
+            // Outside the safe zone the avatar is hurt each second.
+            zoneDamageTime += Time.deltaTime;
+            if (zoneDamageTime >= 1f)
+            {
+                zoneDamageTime -= 1f;
+                var zone = ZoneInfoProcessor.GetZoneInfo().curZone;
+                var center = new Vector3(zone.center.x, 0f, zone.center.y) + MapOffset;
+                if (avatar != null && zone.radius > 0f && Utility.DistanceXZ(avatar.character.transform.position, center) > zone.radius)
+                    ApplyHit(avatar, (int)DamageSource.Zone, (int)DamageSource.Zone, ZoneDamage, false);
             }
 
             alivePlayersCount = 0;
