@@ -60,14 +60,15 @@ namespace Host
             return true;
         }
 
-        /// <summary>A finger pressed on the object and moved by the offset; it stays down until lifted.</summary>
-        public static bool Touch(string path, Vector2 offset)
+        /// <summary>A finger pressed on the object and moved by the offset, if any; it stays down until lifted.</summary>
+        public static bool Touch(string path, Vector2? offset)
         {
             var target = Find(path);
             if (target == null) return false;
             var data = new PointerEventData { position = target.transform.position };
             foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
-            data.position += offset;
+            if (offset == null) return true;
+            data.position += offset.Value;
             foreach (var handler in target.GetComponents<IDragHandler>()) handler.OnDrag(data);
             return true;
         }

@@ -45,7 +45,7 @@ namespace Host
                         break;
                     case "touch":
                         var touch = argument.Split(' ');
-                        var offset = touch.Length == 3 ? new Vector2(float.Parse(touch[1], CultureInfo.InvariantCulture), float.Parse(touch[2], CultureInfo.InvariantCulture)) : Vector2.zero;
+                        var offset = touch.Length == 3 ? new Vector2(float.Parse(touch[1], CultureInfo.InvariantCulture), float.Parse(touch[2], CultureInfo.InvariantCulture)) : (Vector2?)null;
                         Console.WriteLine(Player.Touch(touch[0], offset) ? "touched " + argument : "nothing to touch at " + touch[0]);
                         EngineLoop.Step();
                         break;

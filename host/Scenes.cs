@@ -55,12 +55,10 @@ namespace Host
             var ground = new GameObject("Ground").AddComponent<BoxCollider>();
             ground.size = new Vector3(1000, 1, 1000);
             ground.transform.position = new Vector3(0, -0.5f, 0);
-            // The player's point at the middle; the bots' out of its weapons' reach.
+            // The player's point at the middle; a bot's out of its weapons' reach.
             var players = new GameObject("PlayerSpawnPoints");
             Point(players, "Point0", new Vector3(0, 1.5f, 0));
             Point(players, "Point1", new Vector3(60, 1.5f, 60));
-            Point(players, "Point2", new Vector3(-60, 1.5f, 60));
-            Point(players, "Point3", new Vector3(0, 1.5f, -80));
             var vehicles = new GameObject("VehicleSpawnPoints");
             Point(vehicles, "Point0", new Vector3(0, 0, 10));
             var loot = new GameObject("LootSpawnPoints");

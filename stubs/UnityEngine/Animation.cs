@@ -1,7 +1,7 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
 // A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
 // components ({"path", "type", "property", "value"}, or "text" for a string, "vector" for a Vector2/3; type "GameObject", property "active"
-// sets an object active or not). Playing sets those values at once; a clip with no data finishes at once.
+// sets an object active or not, property "layer" its layer). Playing sets those values at once; a clip with no data finishes at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +84,11 @@ namespace UnityEngine
             if (target != null && curve.type == "GameObject" && curve.property == "active")
             {
                 target.gameObject.SetActive(curve.value != 0);
+                return;
+            }
+            if (target != null && curve.type == "GameObject" && curve.property == "layer")
+            {
+                target.gameObject.layer = (int)curve.value;
                 return;
             }
             var type = target == null ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(curve.type) ?? a.GetType("UnityEngine." + curve.type)).FirstOrDefault(t => t != null);

@@ -21,6 +21,11 @@ namespace Client.Game
             /// </summary>
             internal readonly List<int> nearAvatars = new List<int>();
             internal Vector3 destination;
+            /// <summary>
+            /// Whom the bot has in sight, since when.
+            /// </summary>
+            internal AvatarController target;
+            internal float targetTime;
         }
 
         internal struct BotDeathLogEntry
@@ -36,6 +41,10 @@ namespace Client.Game
         const int FirstBotId = 200;
         const int BotsPerPeer = 20;
         const float NearDistance = 100f;
+        /// <summary>
+        /// A bot opens fire on whom it has had in sight this long.
+        /// </summary>
+        const float ReactionTime = 1.5f;
 
         static readonly string[] names = { "Viper", "Ghost", "Hunter", "Raven", "Blaze", "Shadow", "Falcon", "Wolf", "Cobra", "Storm" };
 
@@ -144,12 +153,17 @@ namespace Client.Game
                 }
             }
 
+            if (target != bot.target)
+            {
+                bot.target = target;
+                bot.targetTime = Time.time;
+            }
             if (target != null)
             {
                 avatar.TargetPosition = target.character.center.position;
                 avatar.TargetLocked = true;
                 avatar.WishDirection = avatar.TargetPosition - position;
-                avatar.Buttons = Buttons.Fire;
+                avatar.Buttons = Time.time - bot.targetTime < ReactionTime ? Buttons.None : Buttons.Fire;
                 avatar.CalculateVelocityByInput(Vector3.zero);
                 return;
             }

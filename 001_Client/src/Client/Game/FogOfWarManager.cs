@@ -50,6 +50,7 @@ namespace Client.Game
                 if (PointIsVisible(avatar.character.center.position))
                     avatar.LastVisibleTime = Time.time;
                 avatar.SetInvisibleFlag(AvatarController.InvisibleFlags.FogOfWar, Time.time - avatar.LastVisibleTime > avatar.calculatedInvisibleDelayTime);
+                avatar.VisibleOnMap = avatar.Visible;
             }
             foreach (var mine in gameManager.mineManager.mines)
                 mine.visibleInFog = PointIsVisible(mine.transform.position + Vector3.up * 0.5f);

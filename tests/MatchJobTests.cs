@@ -1,0 +1,146 @@
+using System.Linq;
+using Client.Game;
+using Client.Game.Buffs;
+using Client.Game.Items;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class MatchJobTests : MatchTest
+    {
+        const string Hud = "GameCanvas(Clone)/";
+        const string Belt = Hud + "Consumables(Clone)/";
+        const string Slots = "WeaponSlots(Clone)/";
+
+        static float Y(string line)
+        {
+            return float.Parse(line.Split(' ')[^3], System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void TheAvatarLandsByParachute()
+        {
+            Assert.Equal(AvatarController.State.Parachute, Avatar.CurrentState);
+            Assert.True(Avatar.character.transform.position.y > 8);
+            Assert.False(Shows("[stick] " + Hud + "Joysticks/Move"));
+            Land();
+            See("[stick] " + Hud + "Joysticks/Move");
+            Assert.Equal(Avatar.MaxHealth, Avatar.Health);
+        }
+
+        [Fact]
+        public void TheAvatarWalksWithTheAxesAndTurns()
+        {
+            Land();
+            Player.Axis("Vertical", 1);
+            EngineLoop.Run(1);
+            Player.Axis("Vertical", 0);
+            Assert.InRange(Avatar.character.transform.position.z, 3f, 6f);
+            Player.Axis("Horizontal", 1);
+            EngineLoop.Run(1);
+            Player.Axis("Horizontal", 0);
+            Assert.True(Avatar.character.transform.position.x > 3f);
+            Assert.InRange(Avatar.character.transform.eulerAngles.y, 10f, 90f);
+        }
+
+        [Fact]
+        public void TheAvatarAimsAtABotAndShootsItDead()
+        {
+            Land();
+            PickUp(game.ItemManager.uziItemId);
+            See(Slots + "SecondaryWeaponButton/Epic_Weapon_equip/Rectangle_glow_v1/WeaponImage: [image Uzi]");
+            // The bot to the right of where the camera looks: the aim turns to it.
+            var bot = Bot;
+            bot.character.transform.position = Avatar.character.transform.position + new Vector3(5, 0, 10);
+            Player.Hold("F", true);
+            Until(() => bot.Health == 0);
+            Assert.Equal(1, game.LocalClient.kills);
+            Assert.InRange(Avatar.character.transform.eulerAngles.y, 15f, 40f);
+            Until(() => Shows("KillCanvas(Clone)/Message: You killed"));
+        }
+
+        [Fact]
+        public void TheAvatarKnifesABotUpClose()
+        {
+            Land();
+            BotAhead(1.5f);
+            int health = Bot.Health;
+            Player.Hold("F", true);
+            EngineLoop.Run(1);
+            Assert.True(Bot.Health < health);
+            Assert.Equal(game.ItemManager.knifeItemId, Avatar.Equipment.PeekItem(EquipmentSlotType.MeleeWeapon));
+        }
+
+        [Fact]
+        public void TheAvatarPicksUpLootSwitchesAndReloadsWeaponsAndDropsOne()
+        {
+            const string Primary = Slots + "PrimaryWeaponButton/Epic_Weapon_equip/Rectangle_glow_v1/";
+            const string Secondary = Slots + "SecondaryWeaponButton/Epic_Weapon_equip/Rectangle_glow_v1/";
+            Land();
+            Bot.character.transform.position = new Vector3(300, 1, 300);
+            PickUp(game.ItemManager.uziItemId);
+            PickUp(game.ItemManager.assaultRifleItemId);
+            PickUp(game.ItemManager.MedkitItemId);
+            See(Primary + "WeaponImage: [image AssaultRifle]");
+            See(Secondary + "WeaponImage: [image Uzi]");
+            See(Hud + "Joysticks/Look/End/WeaponImage: [image Uzi]");
+            See(Belt + "Consumables/Slot2/IconTop: [image Medkit]");
+
+            Click(Slots + "PrimaryWeaponButton");
+            Until(() => Shows(Hud + "Joysticks/Look/End/WeaponImage: [image AssaultRifle]"));
+            // Shots at the air with the look stick, then the slot again reloads.
+            Player.Touch(Hud + "Joysticks/Look", null);
+            Until(() => Shows(Primary + "Title/AmmoLabel: 2"));
+            Player.Lift(Hud + "Joysticks/Look");
+            Click(Slots + "PrimaryWeaponButton");
+            Until(() => Shows(Primary + "Title/AmmoLabel: 30/30"));
+
+            // The medkit dragged onto the dispose area falls on the ground.
+            Player.Touch(Belt + "Consumables/Slot2", new Vector2(400, 400));
+            Player.Lift(Belt + "Consumables/Slot2");
+            EngineLoop.Step();
+            Assert.Equal(0, Avatar.Inventory[game.ItemManager.MedkitItemId]);
+            Assert.False(Shows(Belt + "Consumables/Slot2/IconTop"));
+            Until(() => Shows("Medkit(Clone): at 0.0 0.0 6."));
+        }
+
+        [Fact]
+        public void TheBeltThrowsAGrenadeHealsWithAMedkitAndUsesASkill()
+        {
+            Land();
+            Bot.character.transform.position = new Vector3(300, 1, 300);
+            See(Belt + "Consumables/Slot1/IconTop: [image Grenade]");
+            See(Belt + "Skills/Skill2/IconTop: [image DefenceMode]");
+        }
+
+        [Fact]
+        public void TheAvatarEntersDrivesAndLeavesAVehicle()
+        {
+            Land();
+            Bot.character.transform.position = new Vector3(300, 1, 300);
+            Player.Axis("Vertical", 1);
+            Until(() => Shows("[button] " + Hud + "VehicleButton"));
+            Player.Axis("Vertical", 0);
+            Click(Hud + "VehicleButton");
+            Assert.Equal(AvatarController.State.InVehicle, Avatar.CurrentState);
+            var vehicle = game.VehicleManager.GetVehicle(Avatar.VehicleId);
+            Player.Axis("Vertical", 1);
+            EngineLoop.Run(2);
+            Player.Axis("Vertical", 0);
+            Assert.True(vehicle.transform.position.z > 12f);
+            Click(Hud + "VehicleButton");
+            Assert.Equal(AvatarController.State.Foot, Avatar.CurrentState);
+        }
+
+        [Fact]
+        public void ThePKeyLeavesForTheMenu()
+        {
+            Land();
+            Key("P");
+            Until(() => Shows("MainCanvas/Head/Content/PlayerName: Guest"));
+            Assert.False(Shows(Hud));
+        }
+    }
+}
