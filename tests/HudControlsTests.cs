@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Client.MonoBehaviours;
 using Client.UI;
-using Client.UI.Concealers.Builders;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -10,24 +9,6 @@ namespace Tests
 {
     public class HudControlsTests : EngineTest
     {
-        class Updater : IObservable<IUpdatable>
-        {
-            internal readonly List<IUpdatable> observers = new List<IUpdatable>();
-
-            public void AddObserver(IUpdatable observer) => observers.Add(observer);
-
-            public void RemoveObserver(IUpdatable observer) => observers.Remove(observer);
-
-            internal void Run(int frames)
-            {
-                for (int i = 0; i < frames; i++)
-                {
-                    EngineLoop.Step();
-                    observers.ForEach(o => o.Update());
-                }
-            }
-        }
-
         static PointerEventData At(float x, float y) => new PointerEventData { position = new Vector2(x, y) };
 
         [Fact]
@@ -91,34 +72,6 @@ namespace Tests
             Assert.True(button.IsPressed);
             button.OnPointerUp(At(0, 0));
             Assert.False(button.IsPressed);
-        }
-
-        [Fact]
-        public void ConcealerFadesItsTargetInAndOutAndTimerFiresOnce()
-        {
-            var updater = new Updater();
-            var target = new GameObject("Panel");
-            var builder = new AlphaScaleConcealerBuilder(updater) { TargetObject = target, IsVisibleAtStart = false };
-            var concealer = builder.BuildConcealer();
-            var shownUp = 0;
-            concealer.OnShownUp.AddListener(() => shownUp++);
-            var group = target.GetComponent<CanvasGroup>();
-            Assert.Equal(0, group.alpha);
-
-            concealer.Show();
-            Assert.True(concealer.IsVisible);
-            updater.Run(5);
-            Assert.InRange(group.alpha, 0.1f, 0.9f);
-            updater.Run(20);
-            Assert.Equal((1f, 1, Vector3.one), (group.alpha, shownUp, target.transform.localScale));
-
-            var timer = new UITimer(updater);
-            var elapsed = 0;
-            timer.OnTimeElapsed.AddListener(() => elapsed++);
-            timer.SetInterval(0.1f);
-            timer.Start();
-            updater.Run(10);
-            Assert.Equal(1, elapsed);
         }
     }
 }

@@ -113,6 +113,29 @@ namespace Tests
             Bot.character.transform.position = new Vector3(300, 1, 300);
             See(Belt + "Consumables/Slot1/IconTop: [image Grenade]");
             See(Belt + "Skills/Skill2/IconTop: [image DefenceMode]");
+
+            // The grenade is thrown and bursts (the aim's reach is not set: it falls at the avatar's feet).
+            Player.Touch(Belt + "Consumables/Slot1", new Vector2(0, 150));
+            EngineLoop.Run(0.2f);
+            Player.Lift(Belt + "Consumables/Slot1");
+            Until(() => Avatar.Health < Avatar.MaxHealth);
+            Assert.Equal(0, Avatar.Inventory[game.ItemManager.GrenadeItemId]);
+
+            // Hurt, the avatar heals with a medkit: its health bar shows while it is used.
+            PickUp(game.ItemManager.MedkitItemId);
+            Avatar.Health = 50;
+            Player.Touch(Belt + "Consumables/Slot1", null);
+            Player.Lift(Belt + "Consumables/Slot1");
+            Until(() => Avatar.CurrentState == AvatarController.State.UsingConsumable);
+            Until(() => Shows(Hud + "HPProgressbar: [bar 0.45]"));
+            Until(() => Avatar.Health == 90);
+            Until(() => !Shows(Hud + "HPProgressbar"));
+
+            // The skill puts up a shield.
+            Player.Touch(Belt + "Skills/Skill2", null);
+            Player.Lift(Belt + "Skills/Skill2");
+            Until(() => Avatar.buffs[(int)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[Avatar.chosenConsumable].data.buff].isActive);
+            Until(() => Shows(Belt + "Skills/Skill2/Cooldown/Text: "));
         }
 
         [Fact]
@@ -135,12 +158,55 @@ namespace Tests
         }
 
         [Fact]
+        public void TheZoneShrinksAndHurtsOutsideIt()
+        {
+            Land();
+            Bot.character.transform.position = new Vector3(0, 1, 300);
+            See(Hud + "PlayerZoneScheme(Clone)/Time: 00:5");
+            // At the first zone's edge, away from where the next one lies.
+            Avatar.character.transform.position = new Vector3(-395, 1, 0);
+            EngineLoop.Run(2);
+            Assert.Equal(Avatar.MaxHealth, Avatar.Health);
+            Until(() => game.ZoneInfoProcessor.GetZoneInfo().state == Client.Game.Zone.ZoneState.BlueRedDynamic, 70);
+            EngineLoop.Run(3);
+            Assert.True(game.ZoneInfoProcessor.GetZoneInfo().curZone.radius < 400);
+            Assert.True(Avatar.Health < Avatar.MaxHealth);
+        }
+
+        [Fact]
         public void ThePKeyLeavesForTheMenu()
         {
             Land();
             Key("P");
             Until(() => Shows("MainCanvas/Head/Content/PlayerName: Guest"));
             Assert.False(Shows(Hud));
+        }
+    
+        [Fact]
+        public void ArmorTakesAHitFirstAndBotsHitHalf()
+        {
+            Land();
+            Avatar.Armor = 20;
+            game.RequestHitPlayer((int)Client.Network.Game.DamageSource.Zone, Avatar.id, -1, 30, false);
+            Assert.Equal((0, Avatar.MaxHealth - 10), (Avatar.Armor, Avatar.Health));
+            Avatar.Armor = 20;
+            game.RequestHitPlayer(Bot.id, Avatar.id, game.ItemManager.assaultRifleItemId, 30, false);
+            Assert.Equal((5, Avatar.MaxHealth - 10), (Avatar.Armor, Avatar.Health));
+        }
+
+        [Fact]
+        public void AThirdWeaponTakesThePrimarysPlaceAndDropsIt()
+        {
+            Land();
+            PickUp(game.ItemManager.uziItemId);
+            PickUp(game.ItemManager.assaultRifleItemId);
+            int primary = Avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            int instance = game.LocalClientId * 500 + game.LootManager.instanceOffset;
+            game.RequestItemDrop(game.ItemManager.BarrageFireItemId, Avatar.character.transform.position);
+            Assert.Equal(game.ItemManager.BarrageFireItemId, game.RequestItemPickup(instance));
+            Assert.Contains(game.ItemManager.BarrageFireItemId, new[] { Avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon), Avatar.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) });
+            Assert.DoesNotContain(primary, new[] { Avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon), Avatar.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) });
+            Assert.Equal(primary, game.LootManager.items.Values.Single(i => i.instanceId == instance + 1).itemId);
         }
     }
 }
