@@ -11,6 +11,8 @@ namespace Host
 {
     public static class Player
     {
+        static readonly System.Globalization.CultureInfo Culture = System.Globalization.CultureInfo.InvariantCulture;
+
         /// <summary>The shown object at a path of names from a scene root, or null; nothing is made on the way.</summary>
         public static GameObject Find(string path)
         {
@@ -58,6 +60,38 @@ namespace Host
             return true;
         }
 
+        /// <summary>A finger pressed on the object and moved by the offset (a finger that does not move drags
+        /// nothing); it stays down until lifted.</summary>
+        public static bool Touch(string path, Vector2 offset)
+        {
+            var target = Find(path);
+            if (target == null) return false;
+            var data = new PointerEventData { position = target.transform.position };
+            foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(data);
+            data.position += offset;
+            if (offset != Vector2.zero)
+                foreach (var handler in target.GetComponents<IDragHandler>()) handler.OnDrag(data);
+            return true;
+        }
+
+        /// <summary>The finger on the object lifted where it is.</summary>
+        public static bool Lift(string path)
+        {
+            var target = Find(path);
+            if (target == null) return false;
+            var data = new PointerEventData { position = target.transform.position };
+            foreach (var handler in target.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(data);
+            return true;
+        }
+
+        /// <summary>A key held down or let go.</summary>
+        public static bool Hold(string name, bool down)
+        {
+            if (!Enum.TryParse(name, out KeyCode key)) return false;
+            Input.SetKey(key, down);
+            return true;
+        }
+
         public static bool Key(string name)
         {
             if (!Enum.TryParse(name, out KeyCode key)) return false;
@@ -80,6 +114,13 @@ namespace Host
                 .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
             var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
             if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
+            if (button == null && t.GetComponents<IPointerDownHandler>().Any(h => h is IDragHandler)) yield return "[stick] " + path;
+            // What moves in the world (characters, vehicles): where it is and where it faces.
+            if (t.parent == null && (t.GetComponents<CharacterController>().Any(c => c.enabled) || t.GetComponents<Rigidbody>().Any() || t.GetComponents<Collider>().Any() || t.GetComponents<Client.MonoBehaviours.Item>().Any()))
+            {
+                var at = t.position;
+                yield return path + ": at " + at.x.ToString("0.0", Culture) + " " + at.y.ToString("0.0", Culture) + " " + at.z.ToString("0.0", Culture) + " facing " + t.eulerAngles.y.ToString("0", Culture);
+            }
             if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
             foreach (var child in Children(t))
                 foreach (var line in Lines(child, path + "/" + Name(t, child)))

@@ -18,7 +18,7 @@ namespace Host
             StateServer.Start(10000);
             Scenes.Boot();
             EngineLoop.Run(0.5f);
-            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | key NAME | screen | quit");
+            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | touch PATH [DX DY] | lift PATH | key NAME | hold KEY | release KEY | screen | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -41,6 +41,21 @@ namespace Host
                         break;
                     case "key":
                         if (!Player.Key(argument)) Console.WriteLine("no such key: " + argument);
+                        EngineLoop.Step();
+                        break;
+                    case "touch":
+                        var touch = argument.Split(' ');
+                        var offset = touch.Length == 3 ? new Vector2(float.Parse(touch[1], CultureInfo.InvariantCulture), float.Parse(touch[2], CultureInfo.InvariantCulture)) : Vector2.zero;
+                        Console.WriteLine(Player.Touch(touch[0], offset) ? "touched " + argument : "nothing to touch at " + touch[0]);
+                        EngineLoop.Step();
+                        break;
+                    case "lift":
+                        Console.WriteLine(Player.Lift(argument) ? "lifted " + argument : "nothing to lift at " + argument);
+                        EngineLoop.Step();
+                        break;
+                    case "hold":
+                    case "release":
+                        if (!Player.Hold(argument, parts[0] == "hold")) Console.WriteLine("no such key: " + argument);
                         EngineLoop.Step();
                         break;
                     case "screen":

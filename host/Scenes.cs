@@ -14,6 +14,7 @@ namespace Host
         {
             SceneManager.RegisterScene(Main.MainMenuScene, MainMenu);
             SceneManager.RegisterScene(Main.GameScene, Game);
+            SceneManager.RegisterScene(Main.TutorialScene, TutorialScene.Build);
             var root = new GameObject("GameSparks");
             root.AddComponent<GameSparksRTUnity>();
             root.AddComponent<GameSparksInitializer>();

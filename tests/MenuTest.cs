@@ -21,6 +21,8 @@ namespace Tests
             VkApi.Logout();
             GameSparksSettings.ConnectToStateServer = false;
             SystemInfo.deviceUniqueIdentifier = "device-" + Guid.NewGuid().ToString("N");
+            // The first game (the tutorial) has been played here: the program starts with the menu.
+            PlayerPrefs.SetInt("tutorial_state", 1);
             Boot();
         }
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity's engine (Animation, AnimationState, AnimationClip): clips hold state only, nothing is drawn.
 // A clip is the JSON asset Resources/Animations/<name>: its length and the float values it leaves on the animated
 // components ({"path", "type", "property", "value"}, or "text" for a string, "vector" for a Vector2/3; type "GameObject", property "active"
-// sets an object active or not). Playing sets those values at once; a clip with no data finishes at once.
+// sets an object active or not). Playing sets those values at once; a clip with no data finishes at once. A prefab's
+// values name its default clip ({"type": "Animation", "property": "clip", "text": NAME}).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,9 +57,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Plays the default clip: here, the first one named so far.</summary>
+        /// <summary>The default clip.</summary>
+        public AnimationClip clip { get; set; }
+
+        /// <summary>Plays the default clip: here, when there is none, the first one named so far.</summary>
         public bool Play()
         {
+            if (clip != null)
+                return Play(clip.name);
             return states.Count > 0 && Play(states.Keys.First());
         }
 
@@ -92,7 +98,7 @@ namespace UnityEngine
             var property = type.GetProperty(curve.property);
             var field = type.GetField(curve.property);
             var valueType = property?.PropertyType ?? field?.FieldType;
-            object value = curve.text ?? (curve.vector.Length == 2 ? new Vector2(curve.vector[0], curve.vector[1])
+            object value = valueType == typeof(AnimationClip) ? Resources.Load<AnimationClip>("Animations/" + curve.text) : curve.text ?? (curve.vector.Length == 2 ? new Vector2(curve.vector[0], curve.vector[1])
                 : curve.vector.Length == 3 ? (object)new Vector3(curve.vector[0], curve.vector[1], curve.vector[2])
                 : Convert.ChangeType(curve.value, valueType ?? typeof(float)));
             if (property != null) property.SetValue(component, value);

@@ -107,8 +107,8 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            return EngineLoop.SceneObjects().SelectMany(g => g.activeInHierarchy ? g.components.OfType<T>() : Enumerable.Empty<T>())
-                .Concat(EngineLoop.SceneObjects().Where(g => g.activeInHierarchy).OfType<T>()).ToArray();
+            var active = EngineLoop.SceneObjects().Where(g => g.activeInHierarchy).ToList();
+            return active.SelectMany(g => g.components.OfType<T>()).Concat(active.OfType<T>()).ToArray();
         }
     }
 }

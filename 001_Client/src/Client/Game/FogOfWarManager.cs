@@ -47,7 +47,9 @@ namespace Client.Game
             {
                 if (avatar.isLocalAvatar || avatar.CurrentState == AvatarController.State.Dead)
                     continue;
-                if (PointIsVisible(avatar.character.center.position))
+                // In sight, the avatar is on the local player's map.
+                avatar.VisibleOnMap = PointIsVisible(avatar.character.center.position);
+                if (avatar.VisibleOnMap)
                     avatar.LastVisibleTime = Time.time;
                 avatar.SetInvisibleFlag(AvatarController.InvisibleFlags.FogOfWar, Time.time - avatar.LastVisibleTime > avatar.calculatedInvisibleDelayTime);
             }

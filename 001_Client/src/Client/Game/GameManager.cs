@@ -183,6 +183,7 @@ namespace Client.Game
             ChestManager.Update();
             laser.Update();
             EffectManager.Update();
+            UpdateConsumables();
             HUD.Update();
             if (AvatarManager.LocalAvatar != null)
                 TimeSinceLocalAvatarSpawn += Time.deltaTime;
@@ -199,6 +200,24 @@ namespace Client.Game
         {
             AvatarManager.Clear();
             LootManager.Cleanup();
+        }
+
+        // The belt shows the local avatar's consumables and skills: the slots not set this frame are cleared.
+        void UpdateConsumables()
+        {
+            var avatar = AvatarManager.LocalAvatar;
+            if (avatar == null)
+                return;
+            HUD.consumables.UpdateVersion();
+            foreach (var pair in avatar.Inventory)
+            {
+                var data = Settings.Instance.itemSettings.Items[pair.Key].data;
+                if (data is PassiveSkill)
+                    HUD.consumables.SetPassiveConsumable(pair.Key);
+                else if (data is ConsumableItemData && pair.Key != ItemManager.RollItemId)
+                    HUD.consumables.SetConsumableAmount(pair.Key, pair.Value);
+            }
+            HUD.consumables.Clear();
         }
 
         // The server's part of a match, done here when there is no server.
@@ -243,6 +262,9 @@ namespace Client.Game
         void ApplyHit(AvatarController victim, int shooterId, int weaponId, int damage, bool buffApplied)
         {
             if (victim == null || victim.Health <= 0)
+                return;
+            // The tutorial's player is not hurt: its health is not shown, and the tutorial plays on to its end.
+            if (gameMode == GameMode.Tutorial && victim == AvatarManager.LocalAvatar)
                 return;
             var shooter = AvatarManager.GetAvatar(shooterId);
             if (shooter != null && shooter.IsBot)

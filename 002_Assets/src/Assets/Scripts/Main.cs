@@ -15,6 +15,7 @@ public partial class Main : MonoBehaviour
     {
         Multiplayer,
         BalanceTest,
+        Tutorial,
     }
 
     /// <summary>
@@ -39,6 +40,7 @@ public partial class Main : MonoBehaviour
 
     public const string MainMenuScene = "MainMenu";
     public const string GameScene = "Game";
+    public const string TutorialScene = "Tutorial";
 
     static ILobbyNetwork lobbyNetwork;
     static IGameNetwork gameNetwork;
@@ -58,15 +60,21 @@ public partial class Main : MonoBehaviour
         Debug.Log(type + ": " + condition + "\n" + stackTrace);
     }
 
+    /// <summary>
+    /// The menu; the first game (the tutorial) until it is finished.
+    /// </summary>
     public static void LoadMainMenu()
     {
-        LoadScene(MainMenuScene);
+        if (PlayerPrefs.GetInt("tutorial_state") == 0)
+            LoadGame(GameType.Tutorial);
+        else
+            LoadScene(MainMenuScene);
     }
 
     public static void LoadGame(GameType gameType)
     {
         Main.gameType = gameType;
-        LoadScene(GameScene);
+        LoadScene(gameType == GameType.Tutorial ? TutorialScene : GameScene);
     }
 
     public static void ConnectToGamesparksRT()

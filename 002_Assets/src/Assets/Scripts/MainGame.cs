@@ -2,7 +2,8 @@ using Client.Game;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The match's part of the program's root: the game scene runs a GameManager (a balance test so far).
+/// The match's part of the program's root: the game scene runs a GameManager (a balance test so far); the tutorial
+/// scene runs the tutorial's.
 /// </summary>
 public partial class Main
 {
@@ -19,6 +20,8 @@ public partial class Main
     {
         if (gameManager == null && gameType == GameType.BalanceTest && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
             gameManager = new GameManager(GameManager.GameMode.BalanceTest);
+        if (gameManager == null && gameType == GameType.Tutorial && loadingScene == null && SceneManager.GetActiveScene().name == TutorialScene)
+            gameManager = new GameManager(GameManager.GameMode.Tutorial);
         if (gameManager == null)
             return;
         if (gameManager.LoadingSteps.Count > 0)
