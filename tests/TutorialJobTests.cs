@@ -19,6 +19,7 @@ namespace Tests
             Assert.Null(Player.Find(Guest));
             Assert.Equal(new[] { "TutorialStart" }, Events.Where(e => e.StartsWith("Tutorial")));
 
+            // A later start, once the tutorial is won: its state is in the file.
             PlayerPrefs.SetInt("tutorial_state", 1);
             EngineLoop.Reset();
             PlayerPrefs.FilePath = PlayerPrefs.FilePath;
@@ -33,6 +34,7 @@ namespace Tests
             // The dialogs wait for their button; the bot comes meanwhile.
             Until(() => Shows(Dialog + "Message: Someone is coming!"));
             EngineLoop.Run(2f);
+            See(Dialog + "Message: Someone is coming!");
             HideInTheBush();
             Assert.Contains("TutorialMovedToBush", Events);
 
