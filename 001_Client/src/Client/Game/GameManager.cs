@@ -159,9 +159,11 @@ namespace Client.Game
             avatar.CalculateAttributes();
             avatar.ResetWeapon(false);
             avatar.Health = avatar.MaxHealth;
-            avatar.character.transform.position = points.GetChild(0).position + Vector3.up * 8;
+            var tutorial = gameMode == GameMode.Tutorial;
+            avatar.character.transform.position = points.GetChild(0).position + (tutorial ? Vector3.zero : Vector3.up * 8);
             AvatarManager.SetLocalAvatar(avatar);
-            avatar.Parachute();
+            if (!tutorial)
+                avatar.Parachute();
             // The other spawn points get bots.
             BotManager.BotCount = points.childCount - 1;
 
@@ -319,6 +321,9 @@ namespace Client.Game
         void ApplyHit(AvatarController victim, int shooterId, int weaponId, int damage, bool buffApplied)
         {
             if (victim == null || victim.Health <= 0)
+                return;
+            // The tutorial's player is not hurt: its health is not shown, and the tutorial plays on to its end.
+            if (gameMode == GameMode.Tutorial && victim == AvatarManager.LocalAvatar)
                 return;
             var shooter = AvatarManager.GetAvatar(shooterId);
             if (shooter != null && shooter.IsBot)
