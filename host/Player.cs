@@ -103,13 +103,18 @@ namespace Host
             for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
         }
 
-        /// <summary>Active, not under a fully transparent canvas group, and not moved off the screen.</summary>
+        /// <summary>Active, not under a fully transparent canvas group (up to one that ignores the groups above), and not moved off the screen.</summary>
         static bool Shown(Transform t)
         {
             if (!t.gameObject.activeInHierarchy) return false;
+            bool faded = true;
             for (var p = t; p != null; p = p.parent)
-                if (p.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0) || p is RectTransform r && (Mathf.Abs(r.anchoredPosition.x) >= 5000 || Mathf.Abs(r.anchoredPosition.y) >= 5000))
+            {
+                var groups = p.GetComponents<CanvasGroup>();
+                if (faded && groups.Any(g => g.alpha <= 0) || p is RectTransform r && (Mathf.Abs(r.anchoredPosition.x) >= 5000 || Mathf.Abs(r.anchoredPosition.y) >= 5000))
                     return false;
+                faded &= !groups.Any(g => g.ignoreParentGroups);
+            }
             return true;
         }
     }

@@ -57,7 +57,7 @@ namespace Host
             ground.transform.position = new Vector3(0, -0.5f, 0);
             var players = new GameObject("PlayerSpawnPoints");
             for (int i = 0; i < 4; i++)
-                Point(players, "Point" + i, new Vector3(i * 15, 1.5f, 0));
+                Point(players, "Point" + i, new Vector3(i * 15, 1.5f, 0)).gameObject.AddComponent<Client.MonoBehaviours.SpawnPoint>().zoneId = i / 2 + 1;
             var vehicles = new GameObject("VehicleSpawnPoints");
             Point(vehicles, "Point0", new Vector3(0, 0, 10));
             var loot = new GameObject("LootSpawnPoints");

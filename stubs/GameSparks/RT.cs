@@ -58,11 +58,11 @@ namespace GameSparks.RT
             inbox.Clear();
         }
 
-        /// <summary>No targets: every peer; 0: the server only. Returns the bytes sent (0 when not connected).</summary>
+        /// <summary>No targets: every peer; 0: the server only. Returns the bytes sent (0 when not connected); lost while the server is not reachable.</summary>
         public int SendData(int opCode, GameSparksRT.DeliveryIntent intent, RTData data, params int[] targetPlayers)
         {
             if (match == null || PeerId == null) return 0;
-            match.Receive(PeerId.Value, opCode, data, targetPlayers);
+            if (MatchServer.Reachable) match.Receive(PeerId.Value, opCode, data, targetPlayers);
             return data.Size;
         }
 
@@ -90,9 +90,11 @@ namespace GameSparks.RT
             inbox.Add(() => onPacket?.Invoke(packet));
         }
 
+        /// <summary>Delivers what came, and lets the match server play its frame.</summary>
         void Update()
         {
             inbox.Run(Debug.LogException);
+            if (match != null) match.Tick();
         }
 
         void OnDestroy()
@@ -113,6 +115,14 @@ namespace GameSparks.RT
             var data = pool.Count > 0 ? pool.Pop() : new RTData();
             data.pooled = false;
             return data;
+        }
+
+        /// <summary>A copy with the same fields, for another receiver.</summary>
+        internal RTData Copy()
+        {
+            var copy = Get();
+            foreach (var pair in values) copy.values[pair.Key] = pair.Value;
+            return copy;
         }
 
         public void Dispose()

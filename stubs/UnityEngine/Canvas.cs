@@ -12,6 +12,8 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
+        /// <summary>The groups above do not fade this one.</summary>
+        public bool ignoreParentGroups { get; set; }
     }
 
     public struct Rect

@@ -13,7 +13,7 @@ namespace GameSparks.Server
     public class Account
     {
         public string id, userName, password, displayName, deviceId, vkId;
-        public int gold, silver, character, sessionNum, matches, weeklyScore;
+        public int gold, silver, character, sessionNum, matches, weeklyScore, maxLeague;
         public float rating;
         public long weeklyId;
         public bool weeklyClaimed;
@@ -62,7 +62,7 @@ namespace GameSparks.Server
             Accounts.Clear();
             sessions.Clear();
             googlePurchases.Clear();
-            MatchServer.Matches.Clear();
+            MatchServer.Reset();
             data = null;
             random = new Random(1);
             Reachable = FindsMatches = true;
@@ -340,7 +340,7 @@ namespace GameSparks.Server
             }.ToJsonString();
         }
 
-        static void RatingBlock(Account a, JsonObject sd)
+        static void RatingBlock(Account a, JsonObject sd, float scoreDelta = 0, JsonNode reward = null)
         {
             var ranks = Data["rating"]["ranksInfo"].AsArray();
             var rankParticipants = new JsonArray();
@@ -372,7 +372,8 @@ namespace GameSparks.Server
                 ["ranksInfo"] = ranks.DeepClone(),
                 ["score"] = a.rating,
                 ["rankParticipants"] = rankParticipants,
-                ["scoreDelta"] = 0,
+                ["scoreDelta"] = scoreDelta,
+                ["reward"] = reward?.DeepClone(),
                 ["playersMaxRankNum"] = rank,
                 ["playersMaxLeagueNum"] = league,
             }.ToJsonString();
@@ -659,6 +660,104 @@ namespace GameSparks.Server
             }
             sd["totalMatchesCount"] = a.matches;
             return null;
+        }
+
+        /// <summary>A character's passive ability from the character table: 0 max health, 1 max armor, 2 starting armor.</summary>
+        internal static int CharacterValue(int type, int ability)
+        {
+            var abilities = Data["characters"].AsArray().First(c => (int)c["type"] == type)["typeInfo"]["passiveAbilities"].AsArray();
+            return (int?)abilities.FirstOrDefault(x => (int)x["type"] == ability)?["quantityAbsolute"] ?? 0;
+        }
+
+        /// <summary>
+        /// The match server's word that the match ended for a player (death or win): silver for the place, kills, time
+        /// and damage, the rating change the league gives for the place, a chest for a high place if a slot is free,
+        /// the tournament's stats. The player hears of the rating, currencies and chest slots, then of the result.
+        /// </summary>
+        internal static void MatchEnded(Participant player, int place, int kills, float lifeTime, int damage)
+        {
+            var a = Accounts.Find(x => x.id == player.Id);
+            if (a == null) return;
+            var m = Data["match"];
+            var reward = Reward("match");
+            var silver = reward["currencies"].AsArray();
+            var placeSilver = m["places"].AsArray().FirstOrDefault(p => (int)p["place"] >= place);
+            var parts = new[]
+            {
+                (placeSilver == null ? 0 : (int)placeSilver["silver"], (string)placeSilver?["comment"]),
+                (kills * (int)m["silverPerKill"], "kills"),
+                ((int)(lifeTime / 60) * (int)m["silverPerMinute"], "lifeTime"),
+                (damage / 100 * (int)m["silverPer100Damage"], "damage"),
+            };
+            foreach (var (quantity, comment) in parts.Where(p => p.Item1 > 0))
+            {
+                silver.Add(new JsonObject { ["name"] = "Silver", ["quantity"] = quantity, ["comment"] = comment });
+                a.silver += quantity;
+            }
+
+            var leagues = Leagues();
+            var league = leagues[LeagueOf(a.rating)];
+            var points = league["matchRewards"].AsArray().OrderBy(r => (int)r["place"]).FirstOrDefault(r => (int)r["place"] >= place);
+            float rating = a.rating + (points == null ? 0 : (int)points["points"]);
+            if (!(bool)league["canLose"]) rating = Math.Max(rating, (int)league["minPoints"]);
+            rating = Math.Max(0, rating);
+            float delta = rating - a.rating;
+            a.rating = rating;
+            // A league reached for the first time gives its chest, opened at once.
+            JsonObject leagueReward = null;
+            if (LeagueOf(rating) > a.maxLeague)
+            {
+                a.maxLeague = LeagueOf(rating);
+                leagueReward = ChestReward(ChestKind((string)leagues[a.maxLeague]["rewardName"]));
+                leagueReward["reason"] = "league";
+                Grant(a, leagueReward);
+            }
+
+            string chestName = (string)m["chests"].AsArray().FirstOrDefault(c => (int)c["place"] >= place)?["name"];
+            int slot = Array.IndexOf(a.chests, null);
+            bool added = chestName != null && AddChest(a, chestName);
+            var chest = added ? a.chests[slot] : new JsonObject();
+
+            a.stats["total_kills_leaderboard"] = a.stats.GetValueOrDefault("total_kills_leaderboard") + kills;
+            if (place == 1) a.stats["total_wins_leaderboard"] = a.stats.GetValueOrDefault("total_wins_leaderboard") + 1;
+            if (a.weeklyId == Week) a.weeklyScore += kills * (int)Data["weeklyEvent"]["leaderboardWeights"][0] + (place == 1 ? (int)Data["weeklyEvent"]["leaderboardWeights"][1] : 0);
+
+            var rank = new JsonObject();
+            RatingBlock(a, rank, delta, leagueReward);
+            var currencies = new JsonObject();
+            CurrencyBlock(a, currencies);
+            var slots = new JsonObject();
+            ChestBlock(a, slots);
+            Script("RatingSystemInfo", rank);
+            Script("currenciesInfo", currencies);
+            Script("chestSlots", slots);
+            Script("MatchResultMessage", new JsonObject
+            {
+                ["rewardInfoJSON"] = reward.ToJsonString(),
+                ["place"] = place,
+                ["killsCount"] = kills,
+                ["lifeTime"] = lifeTime,
+                ["damage"] = damage,
+                ["chestInfoJSON"] = chest.ToJsonString(),
+                ["allSlotsBusy"] = chestName != null && !added,
+            });
+        }
+
+        /// <summary>Every rank's leagues, in order.</summary>
+        static List<JsonNode> Leagues()
+        {
+            return Data["rating"]["ranksInfo"].AsArray().SelectMany(r => r["leagues"].AsArray()).ToList();
+        }
+
+        static int LeagueOf(float rating)
+        {
+            return Leagues().FindLastIndex(l => rating >= (int)l["minPoints"]);
+        }
+
+        static void Script(string code, JsonObject data)
+        {
+            string json = new JsonObject { ["@class"] = ".ScriptMessage", ["extCode"] = code, ["data"] = data }.ToJsonString();
+            GS.Push(() => json, 0);
         }
 
         static string MatchFound(Account a)

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameSparks.RT;
+using UnityEngine;
 
 namespace GameSparks.Server
 {
@@ -15,83 +16,61 @@ namespace GameSparks.Server
 
         public static readonly List<Match> Matches = new List<Match>();
 
+        /// <summary>Off: the connection is down; packets to and from the server are lost.</summary>
+        public static bool Reachable = true;
+
+        /// <summary>Bots each peer of a match simulates.</summary>
+        public static int BotsPerPeer = 3;
+
+        /// <summary>The safe zone's centre at each stage, in the server's coordinates (x and z from the map's corner).</summary>
+        public static Vector2[] ZoneCenters = DefaultZoneCenters;
+
+        static Vector2[] DefaultZoneCenters
+        {
+            get { return new[] { new Vector2(0, 0), new Vector2(100, 0), new Vector2(200, 100), new Vector2(300, 300) }; }
+        }
+
+        internal static void Reset()
+        {
+            Matches.Clear();
+            Reachable = true;
+            BotsPerPeer = 3;
+            ZoneCenters = DefaultZoneCenters;
+        }
+
         internal static Match Connect(GameSparksRTUnity peer, string host, int port, string accessToken)
         {
-            if (host != Host || port != Port) return null;
+            if (host != Host || port != Port || !Reachable) return null;
             var match = Matches.LastOrDefault(m => m.Participants.Any(p => p.AccessToken == accessToken));
             if (match != null) match.Join(peer, match.Participants.First(p => p.AccessToken == accessToken));
             return match;
         }
     }
 
+    /// <summary>A player placed in a match, and how they fare in it.</summary>
     public class Participant
     {
         public string Id, DisplayName, AccessToken;
         public int PeerId, CharacterType;
+
+        internal bool joined, ended;
+        internal int health, maxHealth, armor, kills, damage, botLives, botDeaths, vehicleId, killerWeapon;
+        internal float spawnTime = -1;
+        internal Vector3? position;
+        internal Vector3 impulse;
+        internal readonly Dictionary<int, Buff> buffs = new Dictionary<int, Buff>();
+        /// <summary>The serverPacketNumbers of the secure packets taken (each comes three times).</summary>
+        internal readonly HashSet<int> numbers = new HashSet<int>();
+
+        internal bool Alive
+        {
+            get { return joined && health > 0; }
+        }
     }
 
-    public class Match
+    internal class Buff
     {
-        public readonly string Id;
-        public readonly List<Participant> Participants = new List<Participant>();
-        readonly Dictionary<int, GameSparksRTUnity> peers = new Dictionary<int, GameSparksRTUnity>();
-
-        internal Match(string id)
-        {
-            Id = id;
-        }
-
-        internal Participant Add(string id, string displayName, int characterType)
-        {
-            var participant = new Participant
-            {
-                Id = id,
-                DisplayName = displayName,
-                CharacterType = characterType,
-                PeerId = Participants.Count + 1,
-                AccessToken = Guid.NewGuid().ToString("N"),
-            };
-            Participants.Add(participant);
-            return participant;
-        }
-
-        /// <summary>The peer is ready; it hears of the other connected peers, and they hear of it.</summary>
-        internal void Join(GameSparksRTUnity peer, Participant participant)
-        {
-            peers[participant.PeerId] = peer;
-            peer.Ready(participant.PeerId);
-            foreach (var pair in peers.Where(p => p.Key != participant.PeerId))
-            {
-                peer.PlayerConnected(pair.Key);
-                pair.Value.PlayerConnected(participant.PeerId);
-            }
-        }
-
-        internal void Leave(GameSparksRTUnity peer)
-        {
-            foreach (var id in peers.Where(p => p.Value == peer).Select(p => p.Key).ToList())
-            {
-                peers.Remove(id);
-                foreach (var other in peers.Values) other.PlayerDisconnected(id);
-            }
-        }
-
-        /// <summary>Every packet a peer sends comes here, dispatched by opcode. Targets: none = every peer, 0 = the server.</summary>
-        internal void Receive(int sender, int opCode, RTData data, int[] targets)
-        {
-            switch (opCode)
-            {
-                case 100: // Ping -> Pong, same number
-                    Send(sender, 101, 0, RTData.Get().SetInt(1, data.GetInt(1) ?? 0));
-                    break;
-            }
-        }
-
-        /// <summary>Delivers a packet to a connected peer on a later frame; the data becomes the receiver's.</summary>
-        void Send(int peerId, int opCode, int sender, RTData data)
-        {
-            if (!peers.TryGetValue(peerId, out var peer)) return;
-            peer.Deliver(new RTPacket { OpCode = opCode, Sender = sender, Data = data, PacketSize = data.Size });
-        }
+        public int ticks, caster, weapon;
+        public float period, amount, nextTick;
     }
 }

@@ -2,7 +2,8 @@ using Client.Game;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The match's part of the program's root: the game scene runs a GameManager (a balance test so far).
+/// The match's part of the program's root: the game scene runs a GameManager (a multiplayer match over the game
+/// network, or a balance test).
 /// </summary>
 public partial class Main
 {
@@ -17,8 +18,8 @@ public partial class Main
     // The match: its loading steps one a frame, then its frames.
     partial void UpdateGame()
     {
-        if (gameManager == null && gameType == GameType.BalanceTest && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
-            gameManager = new GameManager(GameManager.GameMode.BalanceTest);
+        if (gameManager == null && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
+            gameManager = gameType == GameType.Multiplayer ? new MultiplayerGameManager(gameNetwork, lobbyNetwork.MatchInfo) : new GameManager(GameManager.GameMode.BalanceTest);
         if (gameManager == null)
             return;
         if (gameManager.LoadingSteps.Count > 0)

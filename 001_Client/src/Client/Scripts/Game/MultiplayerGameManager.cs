@@ -27,7 +27,7 @@
   
       private int serverPacketNumber = 1;
       private int lastReceivedPacketClient = -1;
-      private int lastReceivedPacketDeathLog = -1;
+      private int lastReceivedPacketDeathLog = 0;
       private int lastAcknowledgedBotDeathLog = -1;
       private bool localGameOver;
       private int consumeIndex;
