@@ -73,14 +73,18 @@ namespace Host
                     yield return line;
         }
 
+        /// <summary>A faded object's children may still be shown (a canvas group that ignores the groups above).</summary>
         static IEnumerable<string> Lines(Transform t, string path)
         {
-            if (!Shown(t)) yield break;
-            var text = t.GetComponents<TMP_Text>().Select(l => l.enabled ? l.text : null)
-                .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
-            var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
-            if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
-            if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
+            if (!t.gameObject.activeInHierarchy) yield break;
+            if (Shown(t))
+            {
+                var text = t.GetComponents<TMP_Text>().Select(l => l.enabled ? l.text : null)
+                    .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
+                var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
+                if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
+                if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
+            }
             foreach (var child in Children(t))
                 foreach (var line in Lines(child, path + "/" + Name(t, child)))
                     yield return line;

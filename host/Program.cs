@@ -18,7 +18,7 @@ namespace Host
             StateServer.Start(10000);
             Scenes.Boot();
             EngineLoop.Run(0.5f);
-            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | key NAME | screen | quit");
+            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | key NAME | network on|off | screen | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -42,6 +42,10 @@ namespace Host
                     case "key":
                         if (!Player.Key(argument)) Console.WriteLine("no such key: " + argument);
                         EngineLoop.Step();
+                        break;
+                    case "network":
+                        // The machine's network: off, neither the backend nor the match server answers.
+                        GameSparks.Server.Backend.Reachable = GameSparks.Server.MatchServer.Reachable = argument != "off";
                         break;
                     case "screen":
                         foreach (var shown in Player.Screen()) Console.WriteLine(shown);

@@ -35,7 +35,7 @@ namespace Tests
             // The player's shot, as the avatar's hit requests it.
             Game.RequestHitBot(nearest.id, Local.id, Game.ItemManager.knifeItemId, 1000, 0, false);
 
-            Until(() => Shows("KillCanvas(Clone)/Message: You killed " + bots.GetBotName(nearest.id)));
+            UntilSee("KillCanvas(Clone)/Message: You killed " + bots.GetBotName(nearest.id));
             Assert.Equal(1, Game.LocalClient.kills);
             Assert.Contains(bots.botDeathLog, d => d.killerId >= 200 && d.victimId != nearest.id);
             See(Hud + "StatsBg(Clone)/PlayersLeft(Clone): " + (4 - bots.botDeathLog.Count));
@@ -58,7 +58,7 @@ namespace Tests
             // An arrow makes the player bleed, a tick a second.
             int bow = Array.FindIndex(Settings.Instance.itemSettings.Items, i => i.data.name == "Bow");
             second.game.RequestHitPlayer(2, 1, bow, 0, true);
-            Until(() => Shows(Hud + "BuffView/BuffIcon(Clone)/Time: 3"));
+            UntilSee(Hud + "BuffView/BuffIcon(Clone)/Time: 3");
             Until(() => !Local.GetBuffInfo(BuffType.Bleed).isActive);
             Assert.Equal(75, Local.Health);
 
@@ -165,28 +165,28 @@ namespace Tests
             Play(zone: 1);
             account.rating = 90;
             Game.RequestHitPlayer(Local.id, 2, Game.ItemManager.uziItemId, 1000, false);
-            Until(() => Shows(Finished + "Label1: Winner!"));
+            UntilSee(Finished + "Label1: Winner!");
             See(Finished + "Place: 1");
             See(Finished + "Kills: Kills: 1");
 
             Until(() => !Game.HUD.matchFinishedScreen.anim.isPlaying);
             Click(Finished + "Button");
             const string result = "MainCanvas/MatchRewardView/WindowBg/";
-            Until(() => Shows(result + "PlaceCard/Mask/ValueLabel: 1"));
+            UntilSee(result + "PlaceCard/Mask/ValueLabel: 1");
             See(result + "KillsCard/Mask/ValueLabel: 1");
             See(result + "DamageCard/Mask/ValueLabel: 100");
             See(result + "PlaceCard/Mask/SilverAmountLabel: 50");
             See(result + "KillsCard/Mask/SilverAmountLabel: 5");
             See(result + "LeaguesBar/Scrollbar/Handle/DifScoreLabel: +30");
-            Until(() => Shows("[button] MainCanvas/NewLeagueWindow/WindowBg/Button"));
+            UntilSee("[button] MainCanvas/NewLeagueWindow/WindowBg/Button");
             Assert.Equal(120, account.rating);
             Click("MainCanvas/NewLeagueWindow/WindowBg/Button");
-            Until(() => Shows("[button] MainCanvas/RewardView/ContinueButton"));
+            UntilSee("[button] MainCanvas/RewardView/ContinueButton");
             See("MainCanvas/RewardView/HeaderText: League reward");
             Click("MainCanvas/RewardView/ContinueButton");
-            Until(() => Shows(result + "Button/TotalSilverLabel: 56"));
+            UntilSee(result + "Button/TotalSilverLabel: 56");
             Click(result + "Button");
-            Until(() => Shows("MainCanvas/ChestView/NameText: Silver chest"));
+            UntilSee("MainCanvas/ChestView/NameText: Silver chest");
         }
 
         [Fact]
@@ -194,13 +194,13 @@ namespace Tests
         {
             Play();
             MatchServer.Reachable = false;
-            Until(() => Shows("[button] " + Hud + "ConnectionWindow/Window/ExitButton"));
+            UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
             MatchServer.Reachable = true;
             Until(() => !Shows(Hud + "ConnectionWindow/Window"));
             MatchServer.Reachable = false;
-            Until(() => Shows("[button] " + Hud + "ConnectionWindow/Window/ExitButton"));
+            UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
             Click(Hud + "ConnectionWindow/Window/ExitButton");
-            Until(() => Shows("[button] MainCanvas/PlayButton"));
+            UntilSee("[button] MainCanvas/PlayButton");
         }
     }
 }

@@ -66,6 +66,14 @@ namespace Tests
             Until(() => Landed(Game) && (second == null || Landed(second.game)), 40);
         }
 
+        /// <summary>Steps until the screen shows a line starting with the text; the screen is the message when not.</summary>
+        protected static void UntilSee(string line, float seconds = 15f)
+        {
+            for (float end = Time.time + seconds; !Shows(line); EngineLoop.Step())
+                if (Time.time >= end)
+                    See(line);
+        }
+
         /// <summary>Ready, and its avatar down on its feet.</summary>
         static bool Landed(GameManager game)
         {

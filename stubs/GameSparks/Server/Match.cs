@@ -99,7 +99,7 @@ namespace GameSparks.Server
                 peers.Remove(id);
                 foreach (var other in peers.Values) other.PlayerDisconnected(id);
                 var participant = Player(id);
-                if (participant.Alive)
+                if (participant.Alive && !participant.ended)
                 {
                     participant.botLives = 0;
                     Death(participant, id, 0);
@@ -262,6 +262,7 @@ namespace GameSparks.Server
 
         void Wound(Participant player, int damage, int culpritId, int weaponId)
         {
+            if (!player.Alive) return;
             player.health = Math.Max(0, player.health - damage);
             if (player.health == 0) Death(player, culpritId, weaponId);
         }
