@@ -119,25 +119,29 @@ namespace Host
                     yield return line;
         }
 
+        /// <summary>A faded object's children may still be shown (a canvas group that ignores the groups above).</summary>
         static IEnumerable<string> Lines(Transform t, string path)
         {
-            if (!Shown(t)) yield break;
-            var text = t.GetComponents<TMP_Text>().Select(l => l.enabled ? l.text : null)
-                .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
-            var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
-            if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
-            if (button == null && t.GetComponents<IPointerDownHandler>().Any(h => h is IDragHandler)) yield return "[stick] " + path;
-            var image = t.GetComponents<Image>().FirstOrDefault(i => i.enabled && i.sprite != null);
-            if (image != null) yield return path + ": [image " + image.sprite.name + "]";
-            // What moves in the world (characters, vehicles): where it is and where it faces.
-            if (t.parent == null && (t.GetComponents<CharacterController>().Any(c => c.enabled) || t.GetComponents<Rigidbody>().Any() || t.GetComponents<Collider>().Any() || t.GetComponents<Client.MonoBehaviours.Item>().Any()))
+            if (!t.gameObject.activeInHierarchy) yield break;
+            if (Shown(t))
             {
-                var at = t.position;
-                yield return path + ": at " + at.x.ToString("0.0", Culture) + " " + at.y.ToString("0.0", Culture) + " " + at.z.ToString("0.0", Culture) + " facing " + t.eulerAngles.y.ToString("0", Culture);
+                var text = t.GetComponents<TMP_Text>().Select(l => l.enabled ? l.text : null)
+                    .Concat(t.GetComponents<Text>().Select(l => l.enabled ? l.text : null)).FirstOrDefault(s => !string.IsNullOrEmpty(s));
+                var button = t.GetComponents<Selectable>().FirstOrDefault(s => s is IPointerClickHandler);
+                if (button != null) yield return (button.interactable ? "[button] " : "[button, off] ") + path;
+                if (button == null && t.GetComponents<IPointerDownHandler>().Any(h => h is IDragHandler)) yield return "[stick] " + path;
+                var image = t.GetComponents<Image>().FirstOrDefault(i => i.enabled && i.sprite != null);
+                if (image != null) yield return path + ": [image " + image.sprite.name + "]";
+                // What moves in the world (characters, vehicles): where it is and where it faces.
+                if (t.parent == null && (t.GetComponents<CharacterController>().Any(c => c.enabled) || t.GetComponents<Rigidbody>().Any() || t.GetComponents<Collider>().Any() || t.GetComponents<Client.MonoBehaviours.Item>().Any()))
+                {
+                    var at = t.position;
+                    yield return path + ": at " + at.x.ToString("0.0", Culture) + " " + at.y.ToString("0.0", Culture) + " " + at.z.ToString("0.0", Culture) + " facing " + t.eulerAngles.y.ToString("0", Culture);
+                }
+                var bar = t.GetComponents<Scrollbar>().FirstOrDefault();
+                if (bar != null) yield return path + ": [bar " + bar.size.ToString("0.00", Culture) + "]";
+                if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
             }
-            var bar = t.GetComponents<Scrollbar>().FirstOrDefault();
-            if (bar != null) yield return path + ": [bar " + bar.size.ToString("0.00", Culture) + "]";
-            if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
             foreach (var child in Children(t))
                 foreach (var line in Lines(child, path + "/" + Name(t, child)))
                     yield return line;
@@ -160,13 +164,18 @@ namespace Host
             for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
         }
 
-        /// <summary>Active, not under a fully transparent canvas group, and not moved off the screen.</summary>
+        /// <summary>Active, not under a fully transparent canvas group (up to one that ignores the groups above), and not moved off the screen.</summary>
         static bool Shown(Transform t)
         {
             if (!t.gameObject.activeInHierarchy) return false;
+            bool faded = true;
             for (var p = t; p != null; p = p.parent)
-                if (p.GetComponents<CanvasGroup>().Any(g => g.alpha <= 0) || p is RectTransform r && (Mathf.Abs(r.anchoredPosition.x) >= 5000 || Mathf.Abs(r.anchoredPosition.y) >= 5000))
+            {
+                var groups = p.GetComponents<CanvasGroup>();
+                if (faded && groups.Any(g => g.alpha <= 0) || p is RectTransform r && (Mathf.Abs(r.anchoredPosition.x) >= 5000 || Mathf.Abs(r.anchoredPosition.y) >= 5000))
                     return false;
+                faded &= !groups.Any(g => g.ignoreParentGroups);
+            }
             return true;
         }
     }

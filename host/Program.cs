@@ -18,7 +18,7 @@ namespace Host
             StateServer.Start(10000);
             Scenes.Boot();
             EngineLoop.Run(0.5f);
-            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | touch PATH [DX DY] | lift PATH | key NAME | hold KEY | release KEY | axis NAME VALUE | screen | quit");
+            Console.WriteLine("Commands: wait SECONDS | click PATH | drag PATH TO_PATH | touch PATH [DX DY] | lift PATH | key NAME | hold KEY | release KEY | axis NAME VALUE | network on|off | screen | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -62,6 +62,10 @@ namespace Host
                         var axis = argument.Split(' ');
                         if (axis.Length != 2 || !Player.Axis(axis[0], float.Parse(axis[1], CultureInfo.InvariantCulture))) Console.WriteLine("no such axis: " + argument);
                         EngineLoop.Step();
+                        break;
+                    case "network":
+                        // The machine's network: off, neither the backend nor the match server answers.
+                        GameSparks.Server.Backend.Reachable = GameSparks.Server.MatchServer.Reachable = argument != "off";
                         break;
                     case "screen":
                         foreach (var shown in Player.Screen()) Console.WriteLine(shown);

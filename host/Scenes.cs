@@ -58,8 +58,8 @@ namespace Host
             ground.transform.position = new Vector3(0, -0.5f, 0);
             // The player's point at the middle; a bot's out of its weapons' reach.
             var players = new GameObject("PlayerSpawnPoints");
-            Point(players, "Point0", new Vector3(0, 1.5f, 0));
-            Point(players, "Point1", new Vector3(60, 1.5f, 60));
+            Point(players, "Point0", new Vector3(0, 1.5f, 0)).gameObject.AddComponent<Client.MonoBehaviours.SpawnPoint>().zoneId = 1;
+            Point(players, "Point1", new Vector3(60, 1.5f, 60)).gameObject.AddComponent<Client.MonoBehaviours.SpawnPoint>().zoneId = 2;
             var vehicles = new GameObject("VehicleSpawnPoints");
             Point(vehicles, "Point0", new Vector3(0, 0, 10));
             var loot = new GameObject("LootSpawnPoints");

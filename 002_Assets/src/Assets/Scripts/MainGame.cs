@@ -2,8 +2,8 @@ using Client.Game;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The match's part of the program's root: the game scene runs a GameManager (a balance test so far); the tutorial
-/// scene runs the tutorial's.
+/// The match's part of the program's root: the game scene runs a GameManager (a multiplayer match over the game
+/// network, or a balance test); the tutorial scene runs the tutorial's.
 /// </summary>
 public partial class Main
 {
@@ -18,8 +18,8 @@ public partial class Main
     // The match: its loading steps one a frame, then its frames.
     partial void UpdateGame()
     {
-        if (gameManager == null && gameType == GameType.BalanceTest && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
-            gameManager = new GameManager(GameManager.GameMode.BalanceTest);
+        if (gameManager == null && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
+            gameManager = gameType == GameType.Multiplayer ? new MultiplayerGameManager(gameNetwork, lobbyNetwork.MatchInfo) : new GameManager(GameManager.GameMode.BalanceTest);
         if (gameManager == null && gameType == GameType.Tutorial && loadingScene == null && SceneManager.GetActiveScene().name == TutorialScene)
             gameManager = new GameManager(GameManager.GameMode.Tutorial);
         if (gameManager == null)
