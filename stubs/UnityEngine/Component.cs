@@ -111,16 +111,6 @@ namespace UnityEngine
             return EngineLoop.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            EngineLoop.StopCoroutines(this, routine);
-        }
-
         public void StopAllCoroutines()
         {
             EngineLoop.StopCoroutines(this, null);

@@ -23,11 +23,6 @@ namespace UnityEngine.Events
             listeners.Remove(call);
         }
 
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke()
         {
             foreach (var listener in listeners.ToArray()) listener();

@@ -35,12 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public static void FromJsonOverwrite(string json, object target)
-        {
-            using (var doc = JsonDocument.Parse(json))
-                Fill(ref target, doc.RootElement);
-        }
-
         public static string ToJson(object obj, bool prettyPrint = false)
         {
             if (obj == null) return "";

@@ -64,11 +64,6 @@ namespace UnityEngine
             if (obj) EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj) EngineLoop.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;

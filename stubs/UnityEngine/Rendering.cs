@@ -43,11 +43,6 @@ namespace UnityEngine
             properties[name] = value;
         }
 
-        public Vector4 GetVector(string name)
-        {
-            return Get<Vector4>(properties, name);
-        }
-
         internal static T Get<T>(Dictionary<string, object> values, string name)
         {
             return values.TryGetValue(name, out var value) && value is T t ? t : default(T);

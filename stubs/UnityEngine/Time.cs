@@ -168,23 +168,6 @@ namespace UnityEngine
             SetString(key, value.ToString());
         }
 
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
-
         public static void Save()
         {
             File.WriteAllText(path, JsonSerializer.Serialize(Values));
