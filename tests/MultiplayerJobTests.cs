@@ -73,6 +73,56 @@ namespace Tests
         }
 
         [Fact]
+        public void LootChestsAirdropsGrenadesAndMinesReachTheOtherPlayer()
+        {
+            Backend.PlayersPerMatch = 2;
+            Play(zone: 2);
+            var other = second.game;
+            var loot = Game.LootManager.items.Values.OrderBy(i => (i.gameObject.transform.position - Local.character.transform.position).sqrMagnitude).First();
+            Walk(Local, loot.gameObject.transform.position);
+            Until(() => !other.LootManager.items.ContainsKey(loot.instanceId));
+
+            // Dropped as the HUD's dispose area drops it.
+            Game.RequestItemDrop(loot.itemId, Local.character.transform.position + Vector3.forward, true);
+            Until(() => other.LootManager.items.TryGetValue(1000, out var dropped) && dropped.itemId == loot.itemId);
+
+            Use(Game, Local, Game.ItemManager.GrenadeItemId, () => Game.grenadeManager.Launch(new GrenadeManager.Trajectory
+            {
+                startPosition = Local.character.transform.position, direction = Vector3.back, distance = 10, a = -0.1f, b = 1,
+            }, Game.ItemManager.GrenadeItemId, Game.LocalClientId));
+            int grenade = Game.grenadeManager.projectiles.Last().id;
+            Until(() => other.grenadeManager.projectiles.Any(p => p.id == grenade));
+            Until(() => Local.CurrentState == AvatarController.State.Foot);
+
+            int turret = Array.FindIndex(Settings.Instance.itemSettings.Items, i => i.data.name == "Turret");
+            Use(Game, Local, turret, () => Game.consumablesManger.SetConsumable(Local, Local.character.transform.position + Vector3.back * 3));
+            int mine = Game.mineManager.mines.Last().id;
+            Until(() => other.mineManager.mines.Any(m => m.id == mine));
+            EngineLoop.Run(1);
+            Assert.Equal(50, other.mineManager.mines.Single(m => m.id == mine).health);
+
+            Game.RequestAirdropOpen(3);
+            var opened = (HashSet<int>)typeof(AirdropManager).GetField("opened", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(other.AirdropManager);
+            Until(() => opened.Contains(3));
+
+            // The other player picks up a weapon and dies to the player's shot: its chest falls for both, and opens for both.
+            var weapon = other.LootManager.items.Values.Where(i => i.itemData is WeaponItemData).OrderBy(i => (i.gameObject.transform.position - second.Local.character.transform.position).sqrMagnitude).First();
+            Walk(second.Local, weapon.gameObject.transform.position);
+            Until(() => second.Local.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon) == weapon.itemId);
+            Game.RequestHitPlayer(Local.id, second.Local.id, Game.ItemManager.uziItemId, 1000, false);
+            Until(() => Chests().Count() == 2);
+            Walk(Local, Chests().First().position);
+            Until(() => !Chests().Any());
+            Assert.Equal(weapon.itemId, other.LootManager.items[40400].itemId);
+            Assert.Equal(weapon.itemId, Game.LootManager.items[40400].itemId);
+        }
+
+        static IEnumerable<Transform> Chests()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Player(Clone)");
+        }
+
+        [Fact]
         public void AnotherPlayersAvatarMovesDrivesAndUsesConsumablesFromItsStatePackets()
         {
             Backend.PlayersPerMatch = 2;

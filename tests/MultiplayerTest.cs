@@ -63,6 +63,7 @@ namespace Tests
             Until(() => Game != null);
             if (Backend.PlayersPerMatch > 1)
             {
+                Until(() => Local != null); // the player's avatar is placed in its zone first
                 MapButton.ZoneId = 3 - zone; // the second player picked the other zone
                 second = MultiplayerPeer.Join(Match, 2);
             }
