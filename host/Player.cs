@@ -139,7 +139,7 @@ namespace Host
                     yield return path + ": at " + at.x.ToString("0.0", Culture) + " " + at.y.ToString("0.0", Culture) + " " + at.z.ToString("0.0", Culture) + " facing " + t.eulerAngles.y.ToString("0", Culture);
                 }
                 var bar = t.GetComponents<Scrollbar>().FirstOrDefault();
-                if (bar != null) yield return path + ": [bar " + bar.size.ToString("0.00", Culture) + "]";
+                if (bar != null) yield return path + ": [bar " + (bar.valueSet ? bar.value : bar.size).ToString("0.00", Culture) + "]";
                 if (text != null) yield return path + ": " + System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "").Replace("\n", " | ");
             }
             foreach (var child in Children(t))

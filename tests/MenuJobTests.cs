@@ -50,7 +50,6 @@ namespace Tests
             StateServer.Start(10000);
             StateServer.Version = Application.version;
             GameSparksSettings.ConnectToStateServer = true;
-            GameSparksSettings.ApiKey = "stack";
             try
             {
                 Boot();
@@ -173,14 +172,18 @@ namespace Tests
         [Fact]
         public void ShopChestIsOpenedAtOnce()
         {
-            SignIn();
+            var account = SignIn();
             Click("MainCanvas/Characters/BigGuy");
             Click("MainCanvas/Characters/OpenShopButton");
-            Click("MainCanvas/Shop/Content/chest_silver_offer/BuyButton");
-            Until(() => Shows("MainCanvas/ChestView/NameText: Silver chest"));
+            See("MainCanvas/Shop/Content/chest_wooden_offer/CostText: 300");
+            Until(() => Shows("[button, off] MainCanvas/Shop/Content/chest_wooden_offer/BuyButton"));
+            account.silver = 1400;
+            RefreshProfile();
+            Click("MainCanvas/Shop/Content/chest_wooden_offer/BuyButton");
+            Until(() => Shows("MainCanvas/ChestView/NameText: Wooden chest"));
+            Until(() => Shows("MainCanvas/Head/Content/SilverText: 11")); // 1,400 less 300, with the chest's 20-40
             Click("MainCanvas/ChestView/Buttons/OpenFreeButton");
             Until(() => Shows("MainCanvas/RewardView/HeaderText"));
-            See("MainCanvas/Head/Content/GoldText: 60");
         }
 
         [Fact]
@@ -224,6 +227,7 @@ namespace Tests
         public void NewsWindowTabsLinksAndTheUnseenMarker()
         {
             SignIn();
+            See("MainCanvas/NewsBanner/FeedText: The weekly tournament has begun");
             Assert.NotNull(Player.Find("MainCanvas/ButtonsGroup/Messages/Marker"));
             Click("MainCanvas/ButtonsGroup/Messages");
             See("MainCanvas/NewsWindow/Screens/4/ViewPort/Content/Text: Matches now load faster");
@@ -247,10 +251,10 @@ namespace Tests
         public void PlayShowsTheSearchCancelledByButtonOrEscapeAndAFailureShowsTheErrorScreen()
         {
             SignIn();
-            Backend.MatchmakingTime = 100;
             Click("MainCanvas/PlayButton");
             Until(() => Shows("MainCanvas/MatchSearching(Clone)/Timer/TimeCounter"));
             Click("MainCanvas/MatchSearching(Clone)/MapButton");
+            EngineLoop.Run(3);
             Click("MainCanvas/MatchSearching(Clone)/CancelButton");
             Until(() => Shows("[button] MainCanvas/PlayButton"));
 
@@ -259,6 +263,7 @@ namespace Tests
             Key("Escape");
             Until(() => Shows("[button] MainCanvas/PlayButton"));
 
+            Backend.MatchmakingTime = 100;
             Click("MainCanvas/PlayButton");
             EngineLoop.Run(31);
             See("[button] MainCanvas/ErrorScreen(Clone)/Button");

@@ -58,7 +58,8 @@ public static class GameSparksSettings
         public string DevToDevSecretKey = "";
     }
 
-    public static string ApiKey = "";
-    public static bool ConnectToStateServer;
+    // As the game's GameSparks settings asset holds them: the key also names the state server's stack.
+    public static string ApiKey = "freeblood";
+    public static bool ConnectToStateServer = true;
     public static AnalyticsSettings AnalyticsConfig = new AnalyticsSettings();
 }

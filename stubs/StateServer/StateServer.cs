@@ -9,11 +9,11 @@ public static class StateServer
 {
     static HttpListener listener;
 
-    /// <summary>The game version the server requires (a setting).</summary>
-    public static string Version { get; set; } = "1.0";
+    /// <summary>The game version the server requires (a setting, STATE_SERVER_VERSION at the start).</summary>
+    public static string Version { get; set; } = Environment.GetEnvironmentVariable("STATE_SERVER_VERSION") ?? "1.0";
 
-    /// <summary>0 normal, 1 planned work, 2 crash (a setting).</summary>
-    public static int Status { get; set; }
+    /// <summary>0 normal, 1 planned work, 2 crash (a setting, STATE_SERVER_STATUS at the start).</summary>
+    public static int Status { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("STATE_SERVER_STATUS"), out var status) ? status : 0;
 
     public static int Port { get; private set; }
 

@@ -25,6 +25,9 @@ namespace UnityEngine.UI
         float current, handleSize = 0.2f;
         RectTransform handle;
 
+        /// <summary>Whether the code last set the value (the handle's place) rather than the size (a progress bar's fill).</summary>
+        public bool valueSet { get; private set; }
+
         /// <summary>The handle; under a placeholder, its child "Handle".</summary>
         public RectTransform handleRect
         {
@@ -35,13 +38,13 @@ namespace UnityEngine.UI
         public float value
         {
             get { return current; }
-            set { current = Mathf.Clamp01(value); }
+            set { current = Mathf.Clamp01(value); valueSet = true; }
         }
 
         public float size
         {
             get { return handleSize; }
-            set { handleSize = Mathf.Clamp01(value); }
+            set { handleSize = Mathf.Clamp01(value); valueSet = false; }
         }
     }
 

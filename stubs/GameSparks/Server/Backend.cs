@@ -25,7 +25,7 @@ namespace GameSparks.Server
         public readonly Dictionary<string, int> skills = new Dictionary<string, int>();
         public readonly Dictionary<string, int> cards = new Dictionary<string, int>();
         public readonly Dictionary<string, int> stats = new Dictionary<string, int>();
-        internal bool searching;
+        internal JsonNode searching; // the matchmaking request being searched for
     }
 
     /// <summary>Answers each request and event key from the stored accounts, as the game's Cloud Code did.</summary>
@@ -46,7 +46,7 @@ namespace GameSparks.Server
         public static bool FindsMatches = true;
 
         /// <summary>Seconds from a matchmaking request to its match.</summary>
-        public static float MatchmakingTime = 1f;
+        public static float MatchmakingTime = 5f;
 
         /// <summary>Participants of each match: the searching player, then made-up players whose access tokens are in MatchServer.Matches.</summary>
         public static int PlayersPerMatch = 1;
@@ -58,7 +58,7 @@ namespace GameSparks.Server
 
         public static void Reset()
         {
-            foreach (var account in Accounts) account.searching = false;
+            foreach (var account in Accounts) account.searching = null;
             Accounts.Clear();
             sessions.Clear();
             googlePurchases.Clear();
@@ -66,7 +66,7 @@ namespace GameSparks.Server
             data = null;
             random = new Random(1);
             Reachable = FindsMatches = true;
-            MatchmakingTime = 1f;
+            MatchmakingTime = 5f;
             PlayersPerMatch = 1;
             TimeShift = TimeSpan.Zero;
         }
@@ -392,6 +392,7 @@ namespace GameSparks.Server
             sd["sessionNum"] = a.sessionNum;
             CharactersBlock(a, sd);
             RatingBlock(a, sd);
+            sd["general_newsfeed"] = Data["newsfeed"].DeepClone();
             return null;
         }
 
@@ -648,13 +649,13 @@ namespace GameSparks.Server
         /// <summary>Answers at once; the match (or MatchNotFoundMessage) comes MatchmakingTime later unless cancelled.</summary>
         static JsonObject Matchmaking(Account a, JsonNode q, JsonObject sd)
         {
-            a.searching = (string)q["action"] != "cancel";
-            if (a.searching)
+            a.searching = (string)q["action"] != "cancel" ? q : null;
+            if (a.searching != null)
             {
                 GS.Push(() =>
                 {
-                    if (!a.searching) return null;
-                    a.searching = false;
+                    if (a.searching != q) return null;
+                    a.searching = null;
                     return FindsMatches ? MatchFound(a) : "{\"@class\":\".MatchNotFoundMessage\"}";
                 }, MatchmakingTime);
             }

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Client.MainMenu.UI
 {
     /// <summary>
-    /// Магазин: золото (за реальные деньги), серебро и сундуки (за золото).
+    /// Магазин: золото (за реальные деньги), серебро и сундуки (за золото или серебро).
     /// </summary>
     internal class Shop : MenuView
     {
@@ -41,9 +41,9 @@ namespace Client.MainMenu.UI
 
         public void Update()
         {
-            var gold = mainMenuManager.lobbyNetwork.LocalProfile.gold;
+            var profile = mainMenuManager.lobbyNetwork.LocalProfile;
             foreach (var item in items)
-                item.Value.interactable = item.Key.costGold <= gold;
+                item.Value.interactable = item.Key.costGold <= profile.gold && item.Key.costSilver <= profile.silver;
         }
 
         private void Fill(string category, bool chests)
@@ -69,7 +69,7 @@ namespace Client.MainMenu.UI
             item.gameObject.SetActive(true);
             item.FindChildComponent<ITextMeshProUGUIAdapter>("NameText").Text = LocalizationManager.GetLocalizedValue(good.name);
             item.FindChildComponent<ITextMeshProUGUIAdapter>("DescriptionText").Text = LocalizationManager.GetLocalizedValue(good.description);
-            item.FindChildComponent<ITextMeshProUGUIAdapter>("CostText").Text = good.costGold > 0 ? good.costGold.ToString() : LocalizationManager.GetLocalizedValue("shopRealPrice");
+            item.FindChildComponent<ITextMeshProUGUIAdapter>("CostText").Text = good.costGold > 0 ? good.costGold.ToString() : good.costSilver > 0 ? good.costSilver.ToString() : LocalizationManager.GetLocalizedValue("shopRealPrice");
             var button = item.FindChildComponent<Button>("BuyButton");
             button.onClick.AddListener(() => Buy(good, chest));
             items.Add(new KeyValuePair<VirtualGood, Button>(good, button));
@@ -77,7 +77,7 @@ namespace Client.MainMenu.UI
 
         private void Buy(VirtualGood good, bool chest)
         {
-            if (good.costGold == 0)
+            if (good.costGold == 0 && good.costSilver == 0)
             {
                 mainMenuManager.googlePurchaseManager.Purchase(good.code, response =>
                     messageLabel.Text = LocalizationManager.GetLocalizedValue(response.HasError ? "shopPurchaseFailed" : "shopPurchaseDone"));

@@ -125,7 +125,7 @@ namespace Client.MainMenu.UI.MatchResultView
             currentLeagueInfo = internalInfo.GetCurrentLeagueInfo();
             if (internalInfo.score < 0)
             {
-                internalInfo.scoreDelta += internalInfo.score;
+                finalScore -= internalInfo.score;
                 internalInfo.score = 0;
             }
             speed = info.scoreDelta / fillAnimTime;
