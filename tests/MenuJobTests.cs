@@ -180,6 +180,7 @@ namespace Tests
             Until(() => Shows("MainCanvas/ChestView/NameText: Silver chest"));
             Click("MainCanvas/ChestView/Buttons/OpenFreeButton");
             Until(() => Shows("MainCanvas/RewardView/HeaderText"));
+            See("MainCanvas/RewardView/HeaderText: Purchase");
             See("MainCanvas/Head/Content/GoldText: 60");
         }
 
