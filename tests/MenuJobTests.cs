@@ -183,7 +183,7 @@ namespace Tests
             Until(() => Shows("MainCanvas/ChestView/NameText: Wooden chest"));
             Until(() => Shows("MainCanvas/Head/Content/SilverText: 11")); // 1,400 less 300, with the chest's 20-40
             Click("MainCanvas/ChestView/Buttons/OpenFreeButton");
-            Until(() => Shows("MainCanvas/RewardView/HeaderText"));
+            Until(() => Shows("MainCanvas/RewardView/HeaderText: Purchase"));
         }
 
         [Fact]
