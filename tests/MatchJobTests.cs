@@ -94,8 +94,9 @@ namespace Tests
             Player.Touch(Hud + "Joysticks/Look", null);
             Until(() => Shows(Primary + "Title/AmmoLabel: 2"));
             Player.Lift(Hud + "Joysticks/Look");
+            See(Primary + "WeaponImage: [image AssaultRifle]");
             Click(Slots + "PrimaryWeaponButton");
-            Until(() => Shows(Primary + "Title/AmmoLabel: 30/30"));
+            Until(() => Shows(Primary + "Title/AmmoLabel: 30/0"));
 
             // The medkit dragged onto the dispose area falls on the ground.
             Player.Touch(Belt + "Consumables/Slot2", new Vector2(400, 400));

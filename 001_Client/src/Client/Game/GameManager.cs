@@ -75,7 +75,6 @@ namespace Client.Game
         int consumeIndex;
         int chestCount;
         float zoneDamageTime;
-        int primaryWeapon = -1, secondaryWeapon = -1;
         bool gameOver;
 
         internal GameManager(GameMode gameMode)
@@ -283,16 +282,6 @@ namespace Client.Game
                     float heal = consumable.EffectHealth * (1f + avatar.attributes.GetCalculatedValue(AttributeType.RelativeTakenHealBonus) * 0.01f);
                     avatar.Health = Mathf.Min(avatar.MaxHealth, avatar.Health + Mathf.Max(0, (int)heal));
                 }
-            }
-
-            // A switch swaps the weapons' slots: the HUD's slots follow (the server's state tells it online).
-            if (avatar != null)
-            {
-                int primary = avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon), secondary = avatar.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
-                if (primary >= 0 && primary == secondaryWeapon && secondary == primaryWeapon)
-                    avatar.character.isPrimaryOnLeft = !avatar.character.isPrimaryOnLeft;
-                primaryWeapon = primary;
-                secondaryWeapon = secondary;
             }
 
             // Outside the safe zone the avatar is hurt each second.
