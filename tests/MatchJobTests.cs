@@ -137,6 +137,11 @@ namespace Tests
             Player.Lift(Belt + "Skills/Skill2");
             Until(() => Avatar.buffs[(int)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[Avatar.chosenConsumable].data.buff].isActive);
             Until(() => Shows(Belt + "Skills/Skill2/Cooldown/Text: "));
+            // Its buff runs out after its ticks, one a second.
+            See(Hud + "BuffView/BuffIcon(Clone)/Time: 5");
+            EngineLoop.Run(3.5f);
+            See(Hud + "BuffView/BuffIcon(Clone)/Time: 2");
+            Until(() => !Shows(Hud + "BuffView/BuffIcon(Clone)"), 2);
         }
 
         [Fact]

@@ -75,6 +75,8 @@ namespace Client.Game
         int consumeIndex;
         int chestCount;
         float zoneDamageTime;
+        // When each of the local avatar's buffs loses its next tick.
+        readonly Dictionary<BuffType, float> buffTickTimes = new Dictionary<BuffType, float>();
         bool gameOver;
 
         internal GameManager(GameMode gameMode)
@@ -284,6 +286,15 @@ namespace Client.Game
                 }
             }
 
+            // A buff loses a tick each period from when it was given, as the server counts them (its state tells it online).
+            if (avatar != null)
+                foreach (var buff in avatar.buffs)
+                    if (buff.isActive && buffTickTimes.TryGetValue(buff.buffType, out float tickTime) && GameTime >= tickTime)
+                    {
+                        buffTickTimes[buff.buffType] = tickTime + buff.period;
+                        avatar.SetBuffDuration(buff.buffType, buff.remainingTicks - 1, buff.period, buff.amount);
+                    }
+
             // Outside the safe zone the avatar is hurt each second.
             zoneDamageTime += Time.deltaTime;
             if (zoneDamageTime >= 1f)
@@ -323,7 +334,10 @@ namespace Client.Game
             victim.Health = Mathf.Max(0, victim.Health - (damage - absorbed));
             var item = Settings.Instance.itemSettings.GetItem(weaponId);
             if (buffApplied && item != null && item.buff != BuffType.None)
+            {
                 victim.AddBuff(item.buff, item.buffTicks, item.buffPeriod, item.buffAmount, item.buffMaxAmount);
+                buffTickTimes[item.buff] = GameTime + item.buffPeriod;
+            }
             if (victim.Health > 0)
                 return;
 
@@ -456,7 +470,10 @@ namespace Client.Game
             var avatar = AvatarManager.LocalAvatar;
             var item = Settings.Instance.itemSettings.GetItem(itemId);
             if (avatar != null && item != null)
+            {
                 avatar.AddBuff(item.buff, item.buffTicks, item.buffPeriod, item.buffAmount, item.buffMaxAmount);
+                buffTickTimes[item.buff] = GameTime + item.buffPeriod;
+            }
         }
 
         internal virtual void RequestMineHit(int mineId, int shooterId, int damage)
