@@ -161,6 +161,10 @@ namespace Tests
             Assert.True(vehicle.transform.position.z > 12f);
             Click(Hud + "VehicleButton");
             Assert.Equal(AvatarController.State.Foot, Avatar.CurrentState);
+            // Beside the car, on the ground.
+            EngineLoop.Run(1);
+            Assert.InRange(Avatar.character.transform.position.y, 0.9f, 1.1f);
+            Assert.True(Client.Utility.DistanceXZ(Avatar.character.transform.position, vehicle.transform.position) > 1f);
         }
 
         [Fact]
