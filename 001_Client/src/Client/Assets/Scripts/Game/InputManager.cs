@@ -668,10 +668,8 @@ namespace Client
 							}
 							else
 							{
-								var direction = gameManager.AvatarManager.LocalAvatar.character.transform.forward;
-
 								if (BestTarget(
-									new Vector2(direction.x, direction.z),
+									gameManager.AvatarManager.LocalAvatar.character.center.position,
 									gameManager.AvatarManager.LocalAvatarId,
 									out Vector3 autoAimDirection,
 									out _
