@@ -22,6 +22,7 @@ namespace Tests
         [Fact]
         public void TheAvatarLandsByParachute()
         {
+            Assert.InRange(game.GameTime, 0f, 0.1f);
             Assert.Equal(AvatarController.State.Parachute, Avatar.CurrentState);
             Assert.True(Avatar.character.transform.position.y > 8);
             Assert.False(Shows("[stick] " + Hud + "Joysticks/Move"));

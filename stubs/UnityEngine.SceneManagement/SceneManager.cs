@@ -39,6 +39,7 @@ namespace UnityEngine.SceneManagement
             {
                 EngineLoop.DropScene();
                 active = new Scene { name = name };
+                Time.LevelLoaded();
                 if (builders.TryGetValue(name, out var build)) build();
                 sceneLoaded?.Invoke(active, LoadSceneMode.Single);
             });
