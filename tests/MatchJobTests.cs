@@ -22,6 +22,7 @@ namespace Tests
         [Fact]
         public void TheAvatarLandsByParachute()
         {
+            Assert.InRange(game.GameTime, 0f, 0.1f);
             Assert.Equal(AvatarController.State.Parachute, Avatar.CurrentState);
             Assert.True(Avatar.character.transform.position.y > 8);
             Assert.False(Shows("[stick] " + Hud + "Joysticks/Move"));
@@ -94,8 +95,9 @@ namespace Tests
             Player.Touch(Hud + "Joysticks/Look", null);
             Until(() => Shows(Primary + "Title/AmmoLabel: 2"));
             Player.Lift(Hud + "Joysticks/Look");
+            See(Primary + "WeaponImage: [image AssaultRifle]");
             Click(Slots + "PrimaryWeaponButton");
-            Until(() => Shows(Primary + "Title/AmmoLabel: 30/30"));
+            Until(() => Shows(Primary + "Title/AmmoLabel: 30/0"));
 
             // The medkit dragged onto the dispose area falls on the ground.
             Player.Touch(Belt + "Consumables/Slot2", new Vector2(400, 400));
@@ -136,6 +138,11 @@ namespace Tests
             Player.Lift(Belt + "Skills/Skill2");
             Until(() => Avatar.buffs[(int)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[Avatar.chosenConsumable].data.buff].isActive);
             Until(() => Shows(Belt + "Skills/Skill2/Cooldown/Text: "));
+            // Its buff runs out after its ticks, one a second.
+            See(Hud + "BuffView/BuffIcon(Clone)/Time: 5");
+            EngineLoop.Run(3.5f);
+            See(Hud + "BuffView/BuffIcon(Clone)/Time: 2");
+            Until(() => !Shows(Hud + "BuffView/BuffIcon(Clone)"), 2);
         }
 
         [Fact]
@@ -155,6 +162,10 @@ namespace Tests
             Assert.True(vehicle.transform.position.z > 12f);
             Click(Hud + "VehicleButton");
             Assert.Equal(AvatarController.State.Foot, Avatar.CurrentState);
+            // Beside the car, on the ground.
+            EngineLoop.Run(1);
+            Assert.InRange(Avatar.character.transform.position.y, 0.9f, 1.1f);
+            Assert.True(Client.Utility.DistanceXZ(Avatar.character.transform.position, vehicle.transform.position) > 1f);
         }
 
         [Fact]
