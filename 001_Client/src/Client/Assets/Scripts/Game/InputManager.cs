@@ -668,6 +668,8 @@ namespace Client
 							}
 							else
 							{
+								var direction = gameManager.AvatarManager.LocalAvatar.character.transform.forward;
+
 								if (BestTarget(
 									gameManager.AvatarManager.LocalAvatar.character.center.position,
 									gameManager.AvatarManager.LocalAvatarId,
