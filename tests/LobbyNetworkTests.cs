@@ -220,16 +220,6 @@ namespace Tests
         }
 
         [Fact]
-        public void PlayerStatsComeFromTheLeaderboards()
-        {
-            var account = SignIn();
-            account.stats["total_kills_leaderboard"] = 7;
-            var stats = Call<PlayerStatsResponse>(lobby.PlayerStatsRequest).stats;
-            Assert.Equal(7, stats["total_kills_leaderboard"].points);
-            Assert.Equal(1, stats["total_kills_leaderboard"].rank);
-        }
-
-        [Fact]
         public void AnalyticsEventsReachTheAnalyticsService()
         {
             SignIn();

@@ -104,7 +104,6 @@ namespace GameSparks.Server
                 else if (!sessions.TryGetValue(authToken ?? "", out var a)) error = Error("authentication", "NOTAUTHORIZED");
                 else if (type == ".AccountDetailsRequest") error = AccountDetails(a, reply, sd);
                 else if (type == ".LogEventRequest") error = LogEvent(a, q, sd);
-                else if (type == ".GetLeaderboardEntriesRequest") error = Leaderboards(a, q, reply);
                 else if (type == ".GooglePlayBuyGoodsRequest") error = GooglePurchase(a, q, reply);
                 else if (type == ".MatchmakingRequest") error = Matchmaking(a, q, sd);
                 else if (type == ".ListVirtualGoodsRequest") error = ListGoods(q, reply);
@@ -625,24 +624,6 @@ namespace GameSparks.Server
             reply["virtualGoods"] = new JsonArray(Data["goods"].AsArray()
                 .Where(g => tags == null || g["tags"].AsArray().Any(t => tags.Contains((string)t)))
                 .Select(g => g.DeepClone()).ToArray());
-            return null;
-        }
-
-        /// <summary>Entries of the player (SetPlayer, else the caller) on each leaderboard, from the stored stats.</summary>
-        static JsonObject Leaderboards(Account a, JsonNode q, JsonObject reply)
-        {
-            var player = Accounts.Find(x => x.id == (string)q["player"]) ?? a;
-            foreach (var code in q["leaderboards"].AsArray().Select(n => (string)n))
-            {
-                int score = player.stats.GetValueOrDefault(code);
-                reply[code] = new JsonObject
-                {
-                    ["userId"] = player.id,
-                    ["userName"] = player.displayName,
-                    ["rank"] = 1 + Accounts.Count(x => x.stats.GetValueOrDefault(code) > score),
-                    ["scorer"] = score,
-                };
-            }
             return null;
         }
 
