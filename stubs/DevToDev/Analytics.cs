@@ -6,7 +6,6 @@ namespace DevToDev
 {
     public static class Analytics
     {
-        public static string AppId { get; private set; }
         public static string UserId { get; set; }
 
         /// <summary>The events received, in order, with their parameters.</summary>
@@ -17,7 +16,6 @@ namespace DevToDev
 
         public static void Initialize(string appId, string secretKey)
         {
-            AppId = appId;
         }
 
         public static void CustomEvent(string eventName, Dictionary<string, object> parameters)

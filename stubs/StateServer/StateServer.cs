@@ -15,13 +15,10 @@ public static class StateServer
     /// <summary>0 normal, 1 planned work, 2 crash (a setting, STATE_SERVER_STATUS at the start).</summary>
     public static int Status { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("STATE_SERVER_STATUS"), out var status) ? status : 0;
 
-    public static int Port { get; private set; }
-
     /// <summary>Starts listening on 127.0.0.1 at the port; does nothing if it already listens or the port is taken.</summary>
     public static void Start(int port)
     {
         if (listener != null) return;
-        Port = port;
         listener = new HttpListener();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         try

@@ -29,12 +29,6 @@ namespace UnityEngine
             set { owner.name = value; }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public bool CompareTag(string value)
         {
             return owner.CompareTag(value);
@@ -48,11 +42,6 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             return owner.GetComponent(type);
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            return owner.TryGetComponent(out component);
         }
 
         public T[] GetComponents<T>()
@@ -114,11 +103,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             EngineLoop.StopCoroutines(this, null);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

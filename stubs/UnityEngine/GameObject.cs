@@ -145,12 +145,6 @@ namespace UnityEngine
             return found;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = (T)(object)FindComponent(typeof(T));
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             return components.Where(c => !c.destroyed).OfType<T>().ToArray();

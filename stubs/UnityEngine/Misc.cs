@@ -17,7 +17,6 @@ namespace UnityEngine
     {
         Left,
         Center,
-        Right,
     }
 }
 

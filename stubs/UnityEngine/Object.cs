@@ -90,11 +90,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, position, rotation, true);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, position, rotation, true);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return FindObjectsOfType<T>().FirstOrDefault();

@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal,
-        Ignore,
         Collide,
     }
 
@@ -15,7 +14,6 @@ namespace UnityEngine
     {
         Force = 0,
         Impulse = 1,
-        VelocityChange = 2,
         Acceleration = 5,
     }
 
@@ -93,20 +91,6 @@ namespace UnityEngine
         {
             var c = transform.TransformPoint(center);
             return new Shape(c, c, radius * UnityEngine.Shape.Scale(transform));
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        /// <summary>The axis: 0 x, 1 y, 2 z.</summary>
-        public int direction { get; set; } = 1;
-
-        internal override Shape Shape()
-        {
-            return UnityEngine.Shape.Capsule(transform, center, radius, height, direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up);
         }
     }
 

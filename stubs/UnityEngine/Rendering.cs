@@ -137,8 +137,6 @@ namespace UnityEngine
     {
         MinMaxGradient startColor = new MinMaxGradient(Color.white);
 
-        public bool isPlaying { get; private set; }
-
         public MainModule main
         {
             get { return new MainModule(this); }
@@ -146,17 +144,10 @@ namespace UnityEngine
 
         public void Play(bool withChildren = true)
         {
-            foreach (var p in Systems(withChildren)) p.isPlaying = true;
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            foreach (var p in Systems(withChildren)) p.isPlaying = false;
-        }
-
-        ParticleSystem[] Systems(bool withChildren)
-        {
-            return withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
         }
 
         public struct MainModule

@@ -65,10 +65,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)Activator.CreateInstance(typeof(T), true);
-        }
     }
 
     public class TextAsset : Object

@@ -16,7 +16,6 @@ namespace UnityEngine
         static float levelLoadTime;
         public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime => Step * timeScale;
@@ -47,7 +46,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception,
@@ -69,11 +67,6 @@ namespace UnityEngine
             Write(LogType.Log, message?.ToString(), "");
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message?.ToString(), "");
@@ -93,7 +86,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork,
     }
 
@@ -105,7 +97,6 @@ namespace UnityEngine
 
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.program.client";
-        public static bool isPlaying => true;
         public static bool isEditor { get; set; }
 
         /// <summary>Whether the device has a network (a setting).</summary>

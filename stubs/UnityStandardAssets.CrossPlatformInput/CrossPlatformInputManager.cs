@@ -26,35 +26,14 @@ namespace UnityStandardAssets.CrossPlatformInput
             return axes.TryGetValue(name, out var value) ? value : 0;
         }
 
-        public static void SetButtonDown(string name)
-        {
-            if (held.Add(name)) pressedFrames[name] = Time.frameCount;
-        }
-
-        public static void SetButtonUp(string name)
-        {
-            held.Remove(name);
-        }
-
         public static void SetAxis(string name, float value)
         {
             axes[name] = value;
         }
     }
 
-    /// <summary>An on-screen button's link to its virtual button (its pointer events call the two methods).</summary>
+    /// <summary>An on-screen button's link to its virtual button.</summary>
     public class ButtonHandler : MonoBehaviour
     {
-        public string Name;
-
-        public void SetDownState()
-        {
-            CrossPlatformInputManager.SetButtonDown(Name);
-        }
-
-        public void SetUpState()
-        {
-            CrossPlatformInputManager.SetButtonUp(Name);
-        }
     }
 }
