@@ -7,13 +7,11 @@ namespace Client.Collections
     /// </summary>
     internal class FastBag<T>
     {
-        readonly string debugName;
         T[] items;
 
         public FastBag(int capacity, string debugName)
         {
             items = new T[capacity];
-            this.debugName = debugName;
         }
 
         public int Count { get; private set; }
@@ -44,11 +42,6 @@ namespace Client.Collections
             items[index] = items[--Count];
             items[Count] = default(T);
             return true;
-        }
-
-        public override string ToString()
-        {
-            return debugName + " (" + Count + ")";
         }
     }
 }

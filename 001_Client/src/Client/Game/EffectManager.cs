@@ -19,8 +19,6 @@ namespace Client.Game
             ShieldHitGlow,
             Tracer,
             TracerGlow,
-            Muzzleflash,
-            EmptyBullets,
         }
 
         internal struct Effect

@@ -5,7 +5,6 @@ namespace Client.Lobby
     /// </summary>
     public interface IMarkerItemInfo
     {
-        int Id { get; }
         float LastCount { get; }
         float CurrentCount { get; }
         bool IsNew { get; }

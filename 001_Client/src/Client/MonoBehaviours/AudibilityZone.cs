@@ -12,24 +12,6 @@ namespace Client.MonoBehaviours
         internal enum Kind
         {
             None = 0,
-            Water = 1,
-            Gravel = 2,
-        }
-
-        public Kind kind = Kind.Water;
-
-        void OnTriggerEnter(Collider other)
-        {
-            var character = other.GetComponent<Character>();
-            if (character != null && character.avatar != null)
-                character.avatar.AddAudibilityZoneInfluence(kind);
-        }
-
-        void OnTriggerExit(Collider other)
-        {
-            var character = other.GetComponent<Character>();
-            if (character != null && character.avatar != null)
-                character.avatar.RemoveAudibilityZoneInfluence(kind);
         }
     }
 }
