@@ -1,5 +1,6 @@
 using System.Net;
 using Client.Analytics;
+using Client.Game;
 using Client.MainMenu;
 using Client.Network.Game;
 using Client.Network.Lobby;
@@ -9,7 +10,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Корень программы: получает сетевые интерфейсы, запускает меню или игру и переключает их.
 /// </summary>
-public partial class Main : MonoBehaviour
+public class Main : MonoBehaviour
 {
     public enum GameType
     {
@@ -45,6 +46,7 @@ public partial class Main : MonoBehaviour
     static ILobbyNetwork lobbyNetwork;
     static IGameNetwork gameNetwork;
     static MainMenuManager mainMenuManager;
+    static GameManager gameManager;
     static GameType gameType;
     static string loadingScene;
 
@@ -95,16 +97,10 @@ public partial class Main : MonoBehaviour
         loadingScene = scene;
         mainMenuManager?.Stop();
         mainMenuManager = null;
-        StopGame();
+        gameManager?.Stop();
+        gameManager = null;
         SceneManager.LoadScene(scene);
     }
-
-    /// <summary>
-    /// The match's part (MainGame.cs).
-    /// </summary>
-    static partial void StopGame();
-
-    partial void UpdateGame();
 
     void Awake()
     {
@@ -129,6 +125,23 @@ public partial class Main : MonoBehaviour
         if (mainMenuManager == null && lobbyNetwork != null && loadingScene == null && SceneManager.GetActiveScene().name == MainMenuScene)
             mainMenuManager = new MainMenuManager(lobbyNetwork);
         mainMenuManager?.Update();
-        UpdateGame();
+
+        // The match: its loading steps one a frame, then its frames.
+        if (gameManager == null && loadingScene == null && SceneManager.GetActiveScene().name == GameScene)
+            gameManager = gameType == GameType.Multiplayer ? new MultiplayerGameManager(gameNetwork, lobbyNetwork.MatchInfo) : new GameManager(GameManager.GameMode.BalanceTest);
+        if (gameManager == null && gameType == GameType.Tutorial && loadingScene == null && SceneManager.GetActiveScene().name == TutorialScene)
+            gameManager = new GameManager(GameManager.GameMode.Tutorial);
+        if (gameManager == null)
+            return;
+        if (gameManager.LoadingSteps.Count > 0)
+            gameManager.LoadingSteps.Dequeue()(gameManager);
+        else
+            gameManager.Update();
+    }
+
+    void LateUpdate()
+    {
+        if (gameManager != null && gameManager.LoadingSteps.Count == 0)
+            gameManager.LateUpdate();
     }
 }
