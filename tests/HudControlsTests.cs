@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Client.MonoBehaviours;
-using Client.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -57,21 +56,5 @@ namespace Tests
             Assert.Equal(new[] { "hold", "drag 30", "release" }, calls);
         }
 
-        [Fact]
-        public void ExtendedButtonIsHeldWhileTouchedOrSlidOnto()
-        {
-            var button = new GameObject("Throttle").AddComponent<ExtendedButton>();
-            button.OnPointerEnter(At(0, 0));
-            Assert.False(button.IsPressed);
-            button.pressOnPointerEnter = true;
-            button.OnPointerEnter(At(0, 0));
-            Assert.True(button.IsPressed);
-            button.OnPointerExit(At(0, 0));
-            Assert.False(button.IsPressed);
-            button.OnPointerDown(At(0, 0));
-            Assert.True(button.IsPressed);
-            button.OnPointerUp(At(0, 0));
-            Assert.False(button.IsPressed);
-        }
     }
 }

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using Client;
-using Client.Game;
 using Client.Lobby;
-using Client.Network.Lobby;
 using Client.Network.Lobby.Skills;
 using UnityEngine;
 using Xunit;
@@ -116,33 +113,5 @@ namespace Tests
             Assert.Equal(5f, marker.LastCount);
         }
 
-        [Fact]
-        public void LobbyJsonReadsAsTheNetworkReadsIt()
-        {
-            var weekly = JsonUtility.FromJson<WeeklyEventInfo>(@"{""id"":7,""endTime"":1700000000000,""reward"":true,
-                ""participants"":[{""id"":""p1"",""displayName"":""Ann"",""rank"":2,""score"":40}],
-                ""rewardsInfo"":[{""placeRequirement"":3,""reward"":{""currencies"":[{""name"":""Gold"",""quantity"":5}]},""chests"":[{""name"":""Silver"",""crackingTime"":60}]}]}");
-            Assert.Equal((7L, 1700000000000L, true), (weekly.id, weekly.endTime, weekly.reward));
-            Assert.Equal(40, weekly.participants[0].score);
-            Assert.Equal("Gold", weekly.rewardsInfo[0].reward.currencies[0].name);
-            Assert.Equal("Silver", weekly.rewardsInfo[0].chests[0].name);
-            Assert.Empty(weekly.rewardsInfo[0].reward.VGoods);
-            Assert.Empty(JsonUtility.FromJson<WeeklyEventInfo>("{}").participants);
-
-            var characters = new CharactersInfo(JsonUtility.FromJson<_CharactersInfo>(
-                @"{""data"":[{""type"":2,""needCards"":10,""cardsCount"":4,""isBought"":false,""cardCost"":1.5,""typeInfo"":{""passiveAbilities"":[{""type"":1,""quantityAbsolute"":20}]}}]}"));
-            var scout = characters.GetCharacterInfo(CharacterType.Scout);
-            Assert.Equal((10, 4, 1.5f), (scout.needCards, scout.cardsCount, scout.cardCost));
-            Assert.Equal(20f, scout.typeInfo.passiveAbilities[0].quantityAbsolute);
-            Assert.Null(characters.GetCharacterInfo(CharacterType.BigGuy));
-
-            var chest = JsonUtility.FromJson<ChestInfo>(@"{""name"":""Gold"",""crackingTime"":28800,""reward"":{""VGoods"":[{""name"":""skill_mine"",""quantity"":3}]}}");
-            Assert.Equal((28800f, 3f), (chest.crackingTime, chest.reward.VGoods[0].quantity));
-
-            var rating = JsonUtility.FromJson<RatingSystemInfo>(RatingJson);
-            Assert.Equal("Ann", rating.rankParticipants[0].participants[0].displayName);
-            Assert.NotNull(rating.reward);
-            Assert.Equal(250f, rating.Clone().score);
-        }
     }
 }

@@ -28,17 +28,6 @@ namespace Tests
             Until(() => lobby.NetworkStatus == LobbyNetworkStatus.Connected);
         }
 
-        protected static void Until(Func<bool> condition, float seconds = 10f)
-        {
-            Wait(condition, seconds);
-        }
-
-        internal static void Wait(Func<bool> condition, float seconds)
-        {
-            for (float end = Time.time + seconds; !condition(); EngineLoop.Step())
-                Assert.True(Time.time < end, "timed out");
-        }
-
         /// <summary>Sends a request and steps frames until its callback.</summary>
         protected static T Call<T>(Action<Action<T>> request)
         {

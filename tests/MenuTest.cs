@@ -50,11 +50,6 @@ namespace Tests
             EngineLoop.Step();
         }
 
-        protected static void Until(Func<bool> condition, float seconds = 15f)
-        {
-            LobbyTest.Wait(condition, seconds);
-        }
-
         protected static void Click(string path)
         {
             Assert.True(Player.Click(path), "nothing to click at " + path);
@@ -65,18 +60,6 @@ namespace Tests
         {
             Player.Key(key);
             EngineLoop.Step();
-        }
-
-        /// <summary>Asserts that the screen shows a line starting with the text; the screen is the message when not.</summary>
-        protected static void See(string line)
-        {
-            Assert.True(Shows(line), line + " is not on the screen:\n" + string.Join("\n", Player.Screen()));
-        }
-
-        /// <summary>Whether a screen line starts with the text ("path: text" or "[button] path").</summary>
-        protected static bool Shows(string line)
-        {
-            return Player.Screen().Any(l => l.StartsWith(line));
         }
     }
 }

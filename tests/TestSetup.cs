@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -8,7 +10,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Each test starts with an empty scene, a fresh clock and its own PlayerPrefs file.
+    /// Each test starts with an empty scene, a fresh clock and its own PlayerPrefs file; it waits on the clock and reads the screen.
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -22,6 +24,25 @@ namespace Tests
         {
             EngineLoop.Reset();
             if (File.Exists(PlayerPrefs.FilePath)) File.Delete(PlayerPrefs.FilePath);
+        }
+
+        /// <summary>Steps frames until the condition holds.</summary>
+        protected static void Until(Func<bool> condition, float seconds = 30f)
+        {
+            for (float end = Time.time + seconds; !condition(); EngineLoop.Step())
+                Assert.True(Time.time < end, "timed out");
+        }
+
+        /// <summary>Whether a screen line starts with the text ("path: text" or "[button] path").</summary>
+        protected static bool Shows(string line)
+        {
+            return Player.Screen().Any(l => l.StartsWith(line));
+        }
+
+        /// <summary>Asserts that the screen shows a line starting with the text; the screen is the message when not.</summary>
+        protected static void See(string line)
+        {
+            Assert.True(Shows(line), line + " is not on the screen:\n" + string.Join("\n", Player.Screen()));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EachStepAdvancesOnThePlayersAction()
+        public void EachStepAdvancesOnThePlayersActionAndVictoryShowsTheResultSavesTheStateAndLoadsTheMenu()
         {
             // The dialogs wait for their button; the bot comes meanwhile.
             Until(() => Shows(Dialog + "Message: Someone is coming!"));
@@ -66,18 +66,6 @@ namespace Tests
 
             ThrowGrenades();
             Assert.Empty(BotsOnFoot);
-        }
-
-        [Fact]
-        public void VictoryShowsTheResultSavesTheStateAndLoadsTheMenu()
-        {
-            HideInTheBush();
-            KnifeTheFirstBot();
-            PickUpTheUzi();
-            ShootTheBarrels();
-            KillTheThreeBots();
-            WalkToTheGrenadeRoom();
-            ThrowGrenades();
 
             See("GameCanvas(Clone)/TutorialResultScreen(Clone)/Title: Winner!");
             See("GameCanvas(Clone)/TutorialResultScreen(Clone)/Message: Training complete");

@@ -61,27 +61,10 @@ namespace Tests
             get { return DevToDev.Analytics.Events.Select(e => e.Key).ToArray(); }
         }
 
-        /// <summary>Steps time until the condition holds, looking every tenth of a second.</summary>
-        protected static void Until(Func<bool> condition, float seconds = 30f)
-        {
-            for (float end = Time.time + seconds; !condition(); EngineLoop.Run(0.1f))
-                Assert.True(Time.time < end, "timed out");
-        }
-
         /// <summary>A dialog shows (or comes or goes).</summary>
         internal static bool Talking
         {
             get { return Game.HUD.DialogIsVisible; }
-        }
-
-        protected static bool Shows(string line)
-        {
-            return Player.Screen().Any(l => l.StartsWith(line));
-        }
-
-        protected static void See(string line)
-        {
-            Assert.True(Shows(line), line + " is not on the screen:\n" + string.Join("\n", Player.Screen()));
         }
 
         /// <summary>Waits for the dialog's message and closes it with its button; a finger left on a stick is lifted.</summary>

@@ -48,8 +48,7 @@ namespace Client.Game
                 if (avatar.isLocalAvatar || avatar.CurrentState == AvatarController.State.Dead)
                     continue;
                 // In sight, the avatar is on the local player's map.
-                avatar.VisibleOnMap = PointIsVisible(avatar.character.center.position);
-                if (avatar.VisibleOnMap)
+                if (PointIsVisible(avatar.character.center.position))
                     avatar.LastVisibleTime = Time.time;
                 avatar.SetInvisibleFlag(AvatarController.InvisibleFlags.FogOfWar, Time.time - avatar.LastVisibleTime > avatar.calculatedInvisibleDelayTime);
                 avatar.VisibleOnMap = avatar.Visible;

@@ -2,8 +2,7 @@ namespace Client.Game.Attributes
 {
     public enum AttributeType
     {
-        NONE,
-        MaxHealth,
+        MaxHealth = 1,
         MaxArmor,
         Regeneration,
         Protection,
