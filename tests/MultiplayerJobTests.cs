@@ -29,7 +29,8 @@ namespace Tests
         public void BotsFightAndTheirDeathsGoToTheServerAndBackInTheDeathLog()
         {
             MatchServer.BotsPerPeer = 3;
-            Play(zone: 2);
+            Play();
+            Assert.Equal(110, Local.Health); // the bots started off the spawn points and held fire on the parachute
             var bots = Game.BotManager;
             var nearest = bots.bots.Select(b => b.avatarController).OrderBy(b => (b.character.transform.position - Local.character.transform.position).sqrMagnitude).First();
             // The player's shot, as the avatar's hit requests it.
@@ -37,8 +38,12 @@ namespace Tests
 
             UntilSee("KillCanvas(Clone)/Message: You killed " + bots.GetBotName(nearest.id));
             Assert.Equal(1, Game.LocalClient.kills);
-            Assert.Contains(bots.botDeathLog, d => d.killerId >= 200 && d.victimId != nearest.id);
-            See(Hud + "StatsBg(Clone)/PlayersLeft(Clone): " + (4 - bots.botDeathLog.Count));
+            // The other two meet far from the player, and fight.
+            var others = bots.bots.Select(b => b.avatarController).ToArray();
+            Walk(others[0], new Vector3(200, 0, 200));
+            Walk(others[1], new Vector3(203, 0, 200));
+            Until(() => bots.botDeathLog.Exists(d => d.killerId >= 200));
+            UntilSee(Hud + "StatsBg(Clone)/PlayersLeft(Clone): " + (4 - bots.botDeathLog.Count));
         }
 
         [Fact]

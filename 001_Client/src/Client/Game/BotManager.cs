@@ -101,6 +101,9 @@ namespace Client.Game
             avatar.ResetWeapon(false);
             avatar.Health = avatar.MaxHealth;
             avatar.character.transform.position = points.GetChild((bots.Count + 1) % points.childCount).position;
+            // Online every spawn point is a player's: the bot starts out of its weapon's reach of it.
+            if (gameManager is MultiplayerGameManager)
+                avatar.character.transform.position += Quaternion.Euler(0f, Random.Range(0f, 360f), 0f) * Vector3.forward * avatar.attributes.GetCalculatedValue(AttributeType.WeaponRange);
             // The tutorial moves its bots itself.
             avatar.IsEnabledLocalTransformSimulation = gameManager.gameMode != GameManager.GameMode.Tutorial;
             bots.Add(new BotController { avatarController = avatar, destination = avatar.character.transform.position });
@@ -143,7 +146,7 @@ namespace Client.Game
             AvatarController target = null;
             foreach (var other in gameManager.AvatarManager.avatars)
             {
-                if (other == avatar || other.Health <= 0 || other.CurrentState == AvatarController.State.Dead || !other.Visible)
+                if (other == avatar || other.Health <= 0 || other.CurrentState == AvatarController.State.Dead || other.CurrentState == AvatarController.State.Parachute || !other.Visible)
                     continue;
                 var direction = other.character.center.position - position;
                 if (direction.magnitude < range && FogOfWarManager.InSight(position, other.character.center.position))
