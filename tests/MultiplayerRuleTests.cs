@@ -13,6 +13,10 @@ namespace Tests
             MatchServer.ZoneCenters = new[] { new Vector2(1000, 1000) };
             Play();
             Until(() => Local.Health < 110);
+            // The zone kills while the network is off: the death log comes again once it is back.
+            MatchServer.Reachable = false;
+            EngineLoop.Run(15);
+            MatchServer.Reachable = true;
             UntilSee(Finished + "Label1: Killed by the zone");
             See(Finished + "Place: 1");
 

@@ -10,9 +10,9 @@ namespace GameSparks.Server
     /// <summary>
     /// One match. Answers Ping, Init (the zone's centres) and Sync (its clock); keeps each player's health, armor and
     /// buffs from the hits, heals, armor and buffs the clients report, and from the zone and falls; keeps the bots'
-    /// lives, the turrets and the vehicles; answers each avatar state with the client state and sends the whole death
-    /// log as it grows; relays the packets a client sends to all or to chosen peers. A player's end (death or win)
-    /// goes to the backend.
+    /// lives, the turrets and the vehicles; answers each avatar state with the client state and the whole death log,
+    /// and sends both to all as the log grows; relays the packets a client sends to all or to chosen peers. A player's
+    /// end (death or win) goes to the backend.
     /// </summary>
     public class Match
     {
@@ -129,6 +129,7 @@ namespace GameSparks.Server
                 case AvatarState:
                     TakeState(player, r);
                     Send(sender, ClientState, State());
+                    Send(sender, DeathLog, Log());
                     break;
                 case AvatarHit:
                     int shooter = r.Int(), victim = r.Int(), weapon = r.Int(), packed = r.Int();
@@ -345,10 +346,16 @@ namespace GameSparks.Server
             foreach (int peer in peers.Keys.ToList())
             {
                 Send(peer, ClientState, State());
-                var log = new Writer().Int(deathLog.Count).Int(deathLog.Count);
-                foreach (int entry in deathLog) log.Int(entry);
-                Send(peer, DeathLog, log);
+                Send(peer, DeathLog, Log());
             }
+        }
+
+        /// <summary>DeathLog: the whole log, its length twice, then each entry.</summary>
+        Writer Log()
+        {
+            var log = new Writer().Int(deathLog.Count).Int(deathLog.Count);
+            foreach (int entry in deathLog) log.Int(entry);
+            return log;
         }
 
         /// <summary>The last one alive, if a player, wins.</summary>
