@@ -167,8 +167,16 @@ namespace Tests
         public void WinningShowsTheFinishedScreenThenTheResultWithItsLeagueAndChest()
         {
             Backend.PlayersPerMatch = 2;
+            MatchServer.BotsPerPeer = 1;
             Play(zone: 1);
             account.rating = 90;
+            // The player's shot at the other player's bot (240; its own is 220) counts in its damage; the other player
+            // finishes both bots.
+            Until(() => Game.AvatarManager.GetAvatar(240) != null && second.game.AvatarManager.GetAvatar(220) != null);
+            Game.RequestHitBot(240, Local.id, Game.ItemManager.uziItemId, 100, 0, false);
+            second.game.RequestHitBot(240, 2, Game.ItemManager.uziItemId, 1000, 0, false);
+            second.game.RequestHitBot(220, 2, Game.ItemManager.uziItemId, 1000, 0, false);
+            UntilSee(Hud + "StatsBg(Clone)/PlayersLeft(Clone): 2");
             Game.RequestHitPlayer(Local.id, 2, Game.ItemManager.uziItemId, 1000, false);
             UntilSee(Finished + "Label1: Winner!");
             See(Finished + "Place: 1");
@@ -179,7 +187,8 @@ namespace Tests
             const string result = "MainCanvas/MatchRewardView/WindowBg/";
             UntilSee(result + "PlaceCard/Mask/ValueLabel: 1");
             See(result + "KillsCard/Mask/ValueLabel: 1");
-            See(result + "DamageCard/Mask/ValueLabel: 100");
+            See(result + "DamageCard/Mask/ValueLabel: 200");
+            See(result + "DamageCard/Mask/SilverAmountLabel: 2");
             See(result + "PlaceCard/Mask/SilverAmountLabel: 50");
             See(result + "KillsCard/Mask/SilverAmountLabel: 5");
             See(result + "LeaguesBar/Scrollbar/Handle/DifScoreLabel: +30");
@@ -189,7 +198,7 @@ namespace Tests
             UntilSee("[button] MainCanvas/RewardView/ContinueButton");
             See("MainCanvas/RewardView/HeaderText: League reward");
             Click("MainCanvas/RewardView/ContinueButton");
-            UntilSee(result + "Button/TotalSilverLabel: 56");
+            UntilSee(result + "Button/TotalSilverLabel: 57");
             Click(result + "Button");
             UntilSee("MainCanvas/ChestView/NameText: Silver chest");
         }

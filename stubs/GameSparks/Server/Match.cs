@@ -18,8 +18,8 @@ namespace GameSparks.Server
     {
         // The game's packet kinds (opcodes) the server reads or writes.
         const int Init = 1, ClientState = 3, AvatarState = 5, AvatarHit = 6, DeathLog = 7, GiveArmor = 8, VehicleHit = 11,
-            VehicleCollision = 12, Medkit = 40, Mine = 43, ApplyBuff = 45, TurretHit = 46, BotHit = 61, BotDeathLog = 64,
-            FinishingHit = 66, Sync = 99, Ping = 100, Pong = 101;
+            VehicleCollision = 12, Medkit = 40, Mine = 43, ApplyBuff = 45, TurretHit = 46, BotHit = 61, RemoteBotHit = 62,
+            BotDeathLog = 64, FinishingHit = 66, Sync = 99, Ping = 100, Pong = 101;
         // The game's avatar states, buffs and damage sources the server knows.
         const int InVehicle = 2, Finishing = 10, Bleed = 1, Injury = 2, Burn = 11, Zone = -1, Height = -2, FinishingHitWeapon = -6;
 
@@ -37,6 +37,7 @@ namespace GameSparks.Server
         readonly List<int> deathLog = new List<int>();
         readonly Dictionary<int, int> turrets = new Dictionary<int, int>();
         readonly Dictionary<(int, int, int), float> turretHits = new Dictionary<(int, int, int), float>();
+        readonly Dictionary<(int, int, int), float> botHits = new Dictionary<(int, int, int), float>();
         readonly Dictionary<int, int> vehicles = new Dictionary<int, int>();
         int packetNumber, tickFrame = -1;
         float nextSecond;
@@ -167,6 +168,11 @@ namespace GameSparks.Server
                     var finished = Player(finishing & 0xFFFF);
                     if (finished != null && finished.Alive) Death(finished, (finishing >> 16) & 0xFFFF, FinishingHitWeapon);
                     break;
+                case RemoteBotHit:
+                    int botHitPacked = r.Int();
+                    r.Int();
+                    HitBot(r.Int(), r.Int(), (botHitPacked >> 1) & 0x7FFF);
+                    break;
                 case BotDeathLog:
                     TakeBotDeaths(player, r);
                     break;
@@ -284,14 +290,26 @@ namespace GameSparks.Server
 
         void HitTurret(int mineId, int shooterId, int damage)
         {
-            if (!turrets.ContainsKey(mineId)) return;
-            var key = (mineId, shooterId, damage);
-            if (turretHits.TryGetValue(key, out float time) && Clock - time < SecureCopiesTime) return;
-            turretHits[key] = Clock;
+            if (!turrets.ContainsKey(mineId) || !FirstCopy(turretHits, (mineId, shooterId, damage))) return;
             turrets[mineId] -= damage;
             if (turrets[mineId] <= 0) turrets.Remove(mineId);
             var shooter = Player(shooterId);
             if (shooter != null) shooter.damage += damage;
+        }
+
+        /// <summary>A player's hit on a bot another peer simulates counts in the player's damage.</summary>
+        void HitBot(int shooterId, int botId, int damage)
+        {
+            var shooter = Player(shooterId);
+            if (shooter != null && FirstCopy(botHits, (botId, shooterId, damage))) shooter.damage += damage;
+        }
+
+        /// <summary>Whether this is the first of a secure packet's three copies.</summary>
+        bool FirstCopy(Dictionary<(int, int, int), float> hits, (int, int, int) key)
+        {
+            if (hits.TryGetValue(key, out float time) && Clock - time < SecureCopiesTime) return false;
+            hits[key] = Clock;
+            return true;
         }
 
         /// <summary>The bot deaths a peer logged (killer, victim pairs from the last one acknowledged on): each costs
