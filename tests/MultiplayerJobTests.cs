@@ -206,6 +206,7 @@ namespace Tests
         [Fact]
         public void LosingTheConnectionShowsTheDisconnectWindowUntilItIsBack()
         {
+            MatchServer.BotsPerPeer = 1;
             Play();
             MatchServer.Reachable = false;
             UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
@@ -215,6 +216,9 @@ namespace Tests
             UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
             Click(Hud + "ConnectionWindow/Window/ExitButton");
             UntilSee("[button] MainCanvas/PlayButton");
+            // Left alive with the bot alive: second place.
+            UntilSee("MainCanvas/MatchRewardView/WindowBg/PlaceCard/Mask/ValueLabel: 2");
+            See("MainCanvas/MatchRewardView/WindowBg/PlaceCard/Mask/SilverAmountLabel: 35");
         }
     }
 }

@@ -92,7 +92,7 @@ namespace GameSparks.Server
             }
         }
 
-        /// <summary>A player who leaves alive is out of the match, with the bots it simulated.</summary>
+        /// <summary>A player who leaves alive is out of the match, in the place it had, with the bots it simulated.</summary>
         internal void Leave(GameSparksRTUnity peer)
         {
             foreach (var id in peers.Where(p => p.Value == peer).Select(p => p.Key).ToList())
@@ -102,6 +102,7 @@ namespace GameSparks.Server
                 var participant = Player(id);
                 if (participant.Alive && !participant.ended)
                 {
+                    End(participant, AliveCount);
                     participant.botLives = 0;
                     Death(participant, id, 0);
                 }
