@@ -29,7 +29,8 @@ namespace Tests
         public void BotsFightAndTheirDeathsGoToTheServerAndBackInTheDeathLog()
         {
             MatchServer.BotsPerPeer = 3;
-            Play(zone: 2);
+            Play();
+            Assert.Equal(110, Local.Health); // the bots started off the spawn points and held fire on the parachute
             var bots = Game.BotManager;
             var nearest = bots.bots.Select(b => b.avatarController).OrderBy(b => (b.character.transform.position - Local.character.transform.position).sqrMagnitude).First();
             // The player's shot, as the avatar's hit requests it.
@@ -37,8 +38,12 @@ namespace Tests
 
             UntilSee("KillCanvas(Clone)/Message: You killed " + bots.GetBotName(nearest.id));
             Assert.Equal(1, Game.LocalClient.kills);
-            Assert.Contains(bots.botDeathLog, d => d.killerId >= 200 && d.victimId != nearest.id);
-            See(Hud + "StatsBg(Clone)/PlayersLeft(Clone): " + (4 - bots.botDeathLog.Count));
+            // The other two meet far from the player, and fight.
+            var others = bots.bots.Select(b => b.avatarController).ToArray();
+            Walk(others[0], new Vector3(200, 0, 200));
+            Walk(others[1], new Vector3(203, 0, 200));
+            Until(() => bots.botDeathLog.Exists(d => d.killerId >= 200));
+            UntilSee(Hud + "StatsBg(Clone)/PlayersLeft(Clone): " + (4 - bots.botDeathLog.Count));
         }
 
         [Fact]
@@ -162,8 +167,16 @@ namespace Tests
         public void WinningShowsTheFinishedScreenThenTheResultWithItsLeagueAndChest()
         {
             Backend.PlayersPerMatch = 2;
+            MatchServer.BotsPerPeer = 1;
             Play(zone: 1);
             account.rating = 90;
+            // The player's shot at the other player's bot (240; its own is 220) counts in its damage; the other player
+            // finishes both bots.
+            Until(() => Game.AvatarManager.GetAvatar(240) != null && second.game.AvatarManager.GetAvatar(220) != null);
+            Game.RequestHitBot(240, Local.id, Game.ItemManager.uziItemId, 100, 0, false);
+            second.game.RequestHitBot(240, 2, Game.ItemManager.uziItemId, 1000, 0, false);
+            second.game.RequestHitBot(220, 2, Game.ItemManager.uziItemId, 1000, 0, false);
+            UntilSee(Hud + "StatsBg(Clone)/PlayersLeft(Clone): 2");
             Game.RequestHitPlayer(Local.id, 2, Game.ItemManager.uziItemId, 1000, false);
             UntilSee(Finished + "Label1: Winner!");
             See(Finished + "Place: 1");
@@ -174,7 +187,8 @@ namespace Tests
             const string result = "MainCanvas/MatchRewardView/WindowBg/";
             UntilSee(result + "PlaceCard/Mask/ValueLabel: 1");
             See(result + "KillsCard/Mask/ValueLabel: 1");
-            See(result + "DamageCard/Mask/ValueLabel: 100");
+            See(result + "DamageCard/Mask/ValueLabel: 200");
+            See(result + "DamageCard/Mask/SilverAmountLabel: 2");
             See(result + "PlaceCard/Mask/SilverAmountLabel: 50");
             See(result + "KillsCard/Mask/SilverAmountLabel: 5");
             See(result + "LeaguesBar/Scrollbar/Handle/DifScoreLabel: +30");
@@ -184,7 +198,7 @@ namespace Tests
             UntilSee("[button] MainCanvas/RewardView/ContinueButton");
             See("MainCanvas/RewardView/HeaderText: League reward");
             Click("MainCanvas/RewardView/ContinueButton");
-            UntilSee(result + "Button/TotalSilverLabel: 56");
+            UntilSee(result + "Button/TotalSilverLabel: 57");
             Click(result + "Button");
             UntilSee("MainCanvas/ChestView/NameText: Silver chest");
         }
@@ -192,6 +206,7 @@ namespace Tests
         [Fact]
         public void LosingTheConnectionShowsTheDisconnectWindowUntilItIsBack()
         {
+            MatchServer.BotsPerPeer = 1;
             Play();
             MatchServer.Reachable = false;
             UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
@@ -201,6 +216,9 @@ namespace Tests
             UntilSee("[button] " + Hud + "ConnectionWindow/Window/ExitButton");
             Click(Hud + "ConnectionWindow/Window/ExitButton");
             UntilSee("[button] MainCanvas/PlayButton");
+            // Left alive with the bot alive: second place.
+            UntilSee("MainCanvas/MatchRewardView/WindowBg/PlaceCard/Mask/ValueLabel: 2");
+            See("MainCanvas/MatchRewardView/WindowBg/PlaceCard/Mask/SilverAmountLabel: 35");
         }
     }
 }
