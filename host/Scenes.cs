@@ -63,8 +63,9 @@ namespace Host
             var vehicles = new GameObject("VehicleSpawnPoints");
             Point(vehicles, "Point0", new Vector3(0, 0, 10));
             var loot = new GameObject("LootSpawnPoints");
-            for (int i = 0; i < 16; i++)
-                Point(loot, "Point" + i, new Vector3(i % 4 * 5 - 7.5f, 0, i / 4 * 5 - 20));
+            // Loot beside each zone's point.
+            for (int i = 0; i < 32; i++)
+                Point(loot, "Point" + i, new Vector3(i % 4 * 5 - 7.5f + i / 16 * 60, 0, i / 4 % 4 * 5 - 20 + i / 16 * 60));
         }
 
         static Transform Point(GameObject parent, string name, Vector3 position)
