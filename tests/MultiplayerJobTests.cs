@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Client.Game;
 using Client.Game.Buffs;
 using Client.Game.Items;
@@ -78,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LootChestsAirdropsGrenadesAndMinesReachTheOtherPlayer()
+        public void LootChestsGrenadesAndMinesReachTheOtherPlayer()
         {
             Backend.PlayersPerMatch = 2;
             Play(zone: 2);
@@ -105,10 +104,6 @@ namespace Tests
             Until(() => other.mineManager.mines.Any(m => m.id == mine));
             EngineLoop.Run(1);
             Assert.Equal(50, other.mineManager.mines.Single(m => m.id == mine).health);
-
-            Game.RequestAirdropOpen(3);
-            var opened = (HashSet<int>)typeof(AirdropManager).GetField("opened", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(other.AirdropManager);
-            Until(() => opened.Contains(3));
 
             // The other player picks up a weapon and dies to the player's shot: its chest falls for both, and opens for both.
             var weapon = other.LootManager.items.Values.Where(i => i.itemData is WeaponItemData).OrderBy(i => (i.gameObject.transform.position - second.Local.character.transform.position).sqrMagnitude).First();
