@@ -948,7 +948,7 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
         localProfile.lastWeeklyEventInfo = ParseWeeklyEventInfo(scriptData.GetString("lastWeeklyEventInfo"));
 
         var participants = localProfile.curWeeklyEventInfo.participants;
-        if (participants != null)
+        if (participants != null && participants.Any(info => info.id == localProfile.id))
         {
             var local = participants
                 .First(info => info.id == localProfile.id);
@@ -1638,6 +1638,7 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
                 if (resp.HasErrors == true)
                 {
                     Debug.LogError(resp.Errors.JSON);
+                    callback(new VirtualGood[0]);
                 }
                 else
                 {
@@ -1964,7 +1965,10 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
         {
             Action<IIncomingPacket> handler;
             if (!handlers.TryGetValue(kind, out handler))
+            {
+                packet.Data?.Dispose();
                 return;
+            }
 
             IncomingPacket incomingPacket = new IncomingPacket(packet);
             handler(incomingPacket);
