@@ -68,6 +68,49 @@ namespace Tests
         }
 
         [Fact]
+        public void StateServerAnswerThatIsNotJsonIsAskedForAgain()
+        {
+            // A state server on another loopback address that answers the state with a body that is not JSON.
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.2:10000/");
+            listener.Start();
+            int requests = 0;
+            new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        if (context.Request.Url.AbsolutePath.EndsWith("/state/")) System.Threading.Interlocked.Increment(ref requests);
+                        context.Response.StatusCode = context.Request.Url.AbsolutePath.EndsWith("/state/") ? 200 : 404;
+                        context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("maintenance"));
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            UnityEngine.Networking.UnityWebRequest.Address = "127.0.0.2";
+            GameSparksSettings.ConnectToStateServer = true;
+            try
+            {
+                Boot();
+                SignIn();
+                Click("MainCanvas/PlayButton");
+                Until(() => requests >= 2, 5);
+            }
+            finally
+            {
+                GameSparksSettings.ConnectToStateServer = false;
+                UnityEngine.Networking.UnityWebRequest.Address = "127.0.0.1";
+                listener.Close();
+            }
+        }
+
+        [Fact]
         public void SettingsLinkVkChooseTheOtherAccountAndUnlink()
         {
             Backend.Accounts.Add(new Account { id = "other", userName = "other", password = "secret", displayName = "Other", vkId = "1001",

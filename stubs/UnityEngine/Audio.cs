@@ -10,6 +10,9 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool isPlaying { get; private set; }
 
+        /// <summary>0 plays the same everywhere (2D), 1 from the source's position (3D).</summary>
+        public float spatialBlend { get; set; }
+
         /// <summary>Plays until stopped; as in Unity, a disabled source does not play.</summary>
         public void Play()
         {

@@ -59,6 +59,7 @@ namespace Client.Game
             next = (next + 1) % sources.Length;
             if (position.HasValue)
                 source.transform.position = position.Value;
+            source.spatialBlend = position.HasValue ? 1f : 0f;
             source.clip = Resources.Load<AudioClip>("Audio/Game/" + clipName);
             source.Play();
         }

@@ -292,6 +292,8 @@ namespace Client.Game
                                 TransparencyManager.SetOpacity(item.item.itemMaterial, newTransparency);
                             }
                         }
+                        else
+                            TransparencyManager.SetOpacity(item.item.itemMaterial, 0f);
 
                         var psColor = item.item.psMaterial.GetColor("_Color");
                         psColor.a = Mathf.LerpUnclamped(0, item.item.defaultParticleColor, newTransparency);

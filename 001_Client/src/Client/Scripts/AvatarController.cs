@@ -590,7 +590,7 @@ namespace Client.Game
 							{
 								LocalBuffs[localBuffIndex] = new LocalBuffInfo
 								{
-									buffType = (LocalBuffType)i,
+									buffType = passiveSkill.localBuffType,
 									activeTimer = 0f,
 									cooldownTimer = 0f,
 									count = 0,
@@ -985,7 +985,7 @@ namespace Client.Game
 					num2 = Mathf.Clamp(num2, 0f, calculatedValue3);
 					break;
 				}
-				calculatedValue3 -= num2 + num;
+				calculatedValue3 -= num2;
 			}
 			return calculatedValue3;
 		}
@@ -2412,7 +2412,7 @@ namespace Client.Game
 									num = hitInfo3.distance;
 									end = hitInfo3.point;
 									PhysicMaterial sharedMaterial = hitInfo3.collider.sharedMaterial;
-									avatarManager.gameManager.GameAudioManager.PlayHitSound((sharedMaterial == null) ? null : sharedMaterial.name, hitInfo.point);
+									avatarManager.gameManager.GameAudioManager.PlayHitSound((sharedMaterial == null) ? null : sharedMaterial.name, hitInfo3.point);
 									if (sharedMaterial != null)
 									{
 										effectManager.EmitFromPool(sharedMaterial.name, end, primaryWeapon.bulletSpawn.rotation);
@@ -2463,7 +2463,7 @@ namespace Client.Game
 					PassiveSkill.Action action = passiveSkill.action;
 					if (action != PassiveSkill.Action.DeathMark)
 					{
-						break;
+						continue;
 					}
 					markedAvatars.Add(victimAvatarId);
 					return;

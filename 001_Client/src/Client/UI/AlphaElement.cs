@@ -14,7 +14,14 @@ namespace Client.UI
 
         CanvasGroup Group
         {
-            get { return canvasGroup ? canvasGroup : canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>(); }
+            get
+            {
+                if (!canvasGroup)
+                    canvasGroup = GetComponent<CanvasGroup>();
+                if (!canvasGroup)
+                    canvasGroup = gameObject.AddComponent<CanvasGroup>();
+                return canvasGroup;
+            }
         }
 
         public bool IsHidden

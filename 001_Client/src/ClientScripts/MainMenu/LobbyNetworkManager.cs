@@ -105,10 +105,12 @@ namespace Client
                             }
                             else
                             {
-                                var state = JsonUtility.FromJson<State>(stateDownloadAsyncOperation.webRequest.downloadHandler.text);
+                                var stateJson = stateDownloadAsyncOperation.webRequest.downloadHandler.text;
 
                                 stateDownloadAsyncOperation.webRequest.Dispose();
                                 stateDownloadAsyncOperation = null;
+
+                                var state = JsonUtility.FromJson<State>(stateJson);
 
                                 if (Application.version != state.version)
                                 {

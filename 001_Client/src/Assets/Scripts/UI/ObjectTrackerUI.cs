@@ -29,7 +29,7 @@ namespace Client.Game.HUD
                 return;
             }
 
-            Vector3 uiPos = Camera.main.WorldToScreenPoint(target.position) / canvas.scaleFactor;
+            Vector3 uiPos = camera.WorldToScreenPoint(target.position) / canvas.scaleFactor;
             uiObjTransform.anchoredPosition = new Vector2(uiPos.x, uiPos.y) + Offset;
         }
 
@@ -48,7 +48,7 @@ namespace Client.Game.HUD
             }
             set
             {
-                if (target == null)
+                if (value != target)
                 {
                     HideRound();
                 }

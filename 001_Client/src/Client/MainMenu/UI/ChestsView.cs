@@ -51,7 +51,7 @@ namespace Client.MainMenu.UI
             if (seconds <= 0)
                 return LocalizationManager.GetLocalizedValue("chestReady");
             var left = TimeSpan.FromSeconds(Mathf.CeilToInt(seconds));
-            return left.Hours > 0 ? LocalizationManager.GetFormat("chestTimeHours", left.Hours, left.Minutes) : LocalizationManager.GetFormat("chestTimeMinutes", left.Minutes, left.Seconds);
+            return left.TotalHours >= 1 ? LocalizationManager.GetFormat("chestTimeHours", (int)left.TotalHours, left.Minutes) : LocalizationManager.GetFormat("chestTimeMinutes", left.Minutes, left.Seconds);
         }
     }
 }

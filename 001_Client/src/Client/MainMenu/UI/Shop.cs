@@ -55,7 +55,7 @@ namespace Client.MainMenu.UI
             items.Clear();
             mainMenuManager.lobbyNetwork.GetVirtualGoods(category, goods =>
             {
-                if (this.category != category)
+                if (this.category != category || items.Count > 0)
                     return;
                 foreach (var good in goods)
                     AddItem(good, chests);

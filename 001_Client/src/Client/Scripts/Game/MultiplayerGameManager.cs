@@ -516,7 +516,7 @@
   
                 if (state == AvatarController.State.Knee && botController.CurrentState != AvatarController.State.Finishing)
                   botController.SetKneeState();
-                else
+                else if (state != AvatarController.State.Knee)
                   botController.RiseFromKnees();
   
                 Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
@@ -1448,7 +1448,7 @@
               PacketTemplates.WriteWorldPosition(packet, avatarController.character.transform.position, MapOffset);
               packet.WriteInt(Get16BitAngle(avatarController.WishDirection));
             }
-            else if (avatarController.CurrentState == AvatarController.State.Dash)
+            else if (avatarController.CurrentState == AvatarController.State.Dash || avatarController.CurrentState == AvatarController.State.Roll)
             {
               PacketTemplates.WriteWorldPosition(packet, avatarController.DashEndPosition, MapOffset);
               packet.WriteInt(Get16BitAngle(avatarController.WishDirection));

@@ -68,6 +68,7 @@ namespace Client.MainMenu.UI
 			labelTime = 0;
 			searchTime = 0;
 			isShown = false;
+			finishState = false;
 		}
 
 		public void Hide()
@@ -96,6 +97,7 @@ namespace Client.MainMenu.UI
 		public void SetSuccessState()
 		{
 			int playerCnt = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
+			finishState = true;
 			playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", playerCnt, playerCnt);
 		}
 

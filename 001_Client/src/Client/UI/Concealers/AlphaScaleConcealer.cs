@@ -29,7 +29,9 @@ namespace Client.UI.Concealers
         public AlphaScaleConcealer(GameObject target, bool isVisibleAtStart)
         {
             this.target = target;
-            canvasGroup = target.GetComponent<CanvasGroup>() ?? target.AddComponent<CanvasGroup>();
+            canvasGroup = target.GetComponent<CanvasGroup>();
+            if (!canvasGroup)
+                canvasGroup = target.AddComponent<CanvasGroup>();
             scale = target.transform.localScale;
             visible = isVisibleAtStart;
             shown = visible ? 1 : 0;

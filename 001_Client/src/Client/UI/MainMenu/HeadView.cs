@@ -35,7 +35,6 @@ namespace Client.MainMenu.UI
             goldText.Text = "0";
 
             settingsButtonObject = Transform.Find("Content/IconSettings").gameObject;
-            settingsButtonObject.GetComponent<Button>().onClick.AddListener(OnSettingsButtonClick); ;
 
             Transform.Find<Button>("Content/IconGold").onClick.AddListener(() => { ShowShop("Gold"); });
             Transform.Find<Button>("Content/IconSilver").onClick.AddListener(() => { ShowShop("Silver"); });

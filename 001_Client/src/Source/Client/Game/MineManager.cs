@@ -355,7 +355,7 @@ namespace Client.Game
 		{
 			var mine = InstantiateMine(itemId);
 			var consumable = (ConsumableItemData)Settings.Instance.itemSettings.Items[itemId].data;
-			mine.id = ++index | ((avatarId + 10) << 10) | (itemId << 22);
+			mine.id = (++index & 1023) | ((avatarId + 10) << 10) | (itemId << 22);
 			mine.startTime = gameManager.GameTime + consumable.Time;
 			mine.item = itemId;
 			mine.peer = avatarId;
@@ -396,6 +396,9 @@ namespace Client.Game
 			mine.peer = point;
 			mine.transform.localPosition = position;
 			var consumable = (ConsumableItemData)Settings.Instance.itemSettings.Items[itemId].data;
+			if (consumable.effect == ConsumableEffect.Turret) {
+				mine.health = 50;
+			}
 			mine.isVisible = consumable.Skill || consumable.effect == ConsumableEffect.Puddle;
 			mines.Add(mine);
 			SetTurrentRange(mine);
@@ -636,7 +639,7 @@ namespace Client.Game
 					hitPosition = srcPos + dir * 40f;
 				}
 
-				var shootingDistance = hit.distance;
+				var shootingDistance = hit.collider != null ? hit.distance : Vector3.Distance(srcPos, hitPosition);
 				if (mine.transform.gameObject.activeSelf)
 				{
 					effectManager.Emit("Weapons/Minigun/Trace", srcPos, hitPosition, 1, shootingDistance);

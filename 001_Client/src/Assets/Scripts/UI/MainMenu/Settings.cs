@@ -141,6 +141,7 @@ namespace Client.MainMenu.UI
                                 mainMenuManager.lobbyNetwork.UpdateProfile();
                             }
                         });
+                        return;
                     }
                     else
                     {
@@ -228,7 +229,7 @@ namespace Client.MainMenu.UI
 
         internal void Update()
         {
-            if(Input.GetKeyDown(KeyCode.L))
+            if(Application.isEditor && Input.GetKeyDown(KeyCode.L))
             {
                 mainMenuManager.lobbyNetwork.Logout();
                 Main.LoadMainMenu();

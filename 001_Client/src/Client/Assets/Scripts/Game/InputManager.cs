@@ -191,7 +191,7 @@ namespace Client
 					gameManager.HUD.shotProgressImage.enabled = false;
 				}
 
-				if (Input.GetKey(KeyCode.T))
+				if (Application.isEditor && Input.GetKey(KeyCode.T))
 				{
 					foreach (var avatarController in gameManager.AvatarManager.avatars)
 					{
@@ -203,7 +203,7 @@ namespace Client
 						avatar.character.transform.position = avatarController.character.transform.position;
 					}
 				}
-				if (Input.GetKeyDown(KeyCode.Y))
+				if (Application.isEditor && Input.GetKeyDown(KeyCode.Y))
 				{
 					avatar.character.transform.position = GameObject.Find("CoverPoint").transform.position;
 				}

@@ -45,7 +45,7 @@ namespace Client.MainMenu.UI.SkillsWindow
                 images[i] = slots[i].FindChildComponent<SkillImage>("AbilityImage");
                 highlights[i] = slots[i].Find("Highlight").gameObject;
                 highlights[i].SetActive(false);
-                slots[i].GetComponent<Button>().onClick.AddListener(() => OnSlotClick?.Invoke(skills[slotNum], slotNum));
+                slots[i].GetComponent<Button>().onClick.AddListener(() => OnSlotClick?.Invoke(slotNum < skills.Length ? skills[slotNum] : null, slotNum));
             }
         }
 

@@ -580,13 +580,17 @@ namespace Client.Game.HUD
         {
             if (lastAlivePlayersCount != gameManager.alivePlayersCount)
             {
+                int died = lastAlivePlayersCount - gameManager.alivePlayersCount;
                 lastAlivePlayersCount = gameManager.alivePlayersCount;
 
-                playersDiffValue++;
-                lastPlayersDiffShowTime = Time.time;
+                if (died > 0)
+                {
+                    playersDiffValue += died;
+                    lastPlayersDiffShowTime = Time.time;
 
-                playersDiffLabel.Text = "-" + playersDiffValue;
-                playersDiffLabel.Enabled = true;
+                    playersDiffLabel.Text = "-" + playersDiffValue;
+                    playersDiffLabel.Enabled = true;
+                }
                 playersLeftLabel.Text = gameManager.alivePlayersCount.ToString();
             }
         }

@@ -78,7 +78,7 @@ namespace Client.MainMenu.UI.Rating
 
         private void SetScreen(Screen screen)
         {
-            notAnoughDataObj.SetActive(screen == Screen.RatingMap && info.score < info.GetMinScore());
+            notAnoughDataObj.SetActive(screen == Screen.RatingMap && (info == null || info.score < info.GetMinScore()));
 
             ratingMapButton.Enabled = screen == Screen.RatingMap;
             ratingLeaderboardsButton.Enabled = screen == Screen.RatingTable;

@@ -335,7 +335,10 @@ namespace Client.MainMenu.UI.MatchResultView
             //End of anim.
             showAnimPlaying = false;
             IsShown = true;
-            SetState(LeaguesBar.State.DelayAfterShown);
+            if (internalInfo != null)
+            {
+                SetState(LeaguesBar.State.DelayAfterShown);
+            }
         }
 
         public void Show()
@@ -370,7 +373,6 @@ namespace Client.MainMenu.UI.MatchResultView
             InitBar(internalInfo);
             SetLabels((int)internalInfo.score, (int)internalInfo.scoreDelta);
             SetState(State.Idle);
-            onAnimationFinished();
         }
 
         void InitBar(RatingSystemInfo info)

@@ -643,7 +643,7 @@ namespace Client.Game.HUD
 			for (int i = 0; i < skillSlots.Length; i++)
 			{
 				var slot = skillSlots[i];
-				if (slot.itemId == itemId)
+				if (slot.itemId == itemId && slot.amount != 0)
 				{
 					slot.version = version;
 					break;

@@ -51,7 +51,10 @@ namespace Client.MainMenu.UI.SkillsWindow
                 return s1.Name.CompareTo(s2.Name);
             });
             if (this.skills.Count == 0)
+            {
+                ClearCards(0, skillCards.Count - 1);
                 return;
+            }
             var _expandedFound = false;
             for (int i = 0; i < this.skills.Count; i++)
             {

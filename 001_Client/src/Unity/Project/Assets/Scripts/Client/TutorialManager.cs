@@ -597,7 +597,7 @@ namespace Client.Game
                 }
             }
 
-            if (gameManager.LocalClient.kills == 4)
+            if (gameManager.LocalClient.kills >= 4)
             {
                 Main.SendAnalyticsEventGlobal(new AnalyticsData("TutorialKilledNextBots"));
 
