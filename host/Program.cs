@@ -28,7 +28,8 @@ namespace Host
                 switch (parts[0])
                 {
                     case "wait":
-                        EngineLoop.Run(float.Parse(argument, CultureInfo.InvariantCulture));
+                        if (float.TryParse(argument, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var seconds)) EngineLoop.Run(seconds);
+                        else Console.WriteLine("not a number of seconds: " + argument);
                         break;
                     case "click":
                         Console.WriteLine(Player.Click(argument) ? "clicked " + argument : "nothing to click at " + argument);
@@ -45,7 +46,9 @@ namespace Host
                         break;
                     case "touch":
                         var touch = argument.Split(' ');
-                        var offset = touch.Length == 3 ? new Vector2(float.Parse(touch[1], CultureInfo.InvariantCulture), float.Parse(touch[2], CultureInfo.InvariantCulture)) : (Vector2?)null;
+                        float dx = 0, dy = 0;
+                        if (touch.Length == 3 && !(float.TryParse(touch[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dx) && float.TryParse(touch[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dy))) { Console.WriteLine("not an offset: " + argument); break; }
+                        var offset = touch.Length == 3 ? new Vector2(dx, dy) : (Vector2?)null;
                         Console.WriteLine(Player.Touch(touch[0], offset) ? "touched " + argument : "nothing to touch at " + touch[0]);
                         EngineLoop.Step();
                         break;
@@ -60,7 +63,7 @@ namespace Host
                         break;
                     case "axis":
                         var axis = argument.Split(' ');
-                        if (axis.Length != 2 || !Player.Axis(axis[0], float.Parse(axis[1], CultureInfo.InvariantCulture))) Console.WriteLine("no such axis: " + argument);
+                        if (axis.Length != 2 || !float.TryParse(axis[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value) || !Player.Axis(axis[0], value)) Console.WriteLine("no such axis: " + argument);
                         EngineLoop.Step();
                         break;
                     case "network":
