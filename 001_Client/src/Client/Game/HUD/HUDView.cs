@@ -37,7 +37,7 @@ namespace Client.Game.HUD
 
         private readonly AirdropView airdropView;
         private readonly StealthImage stealthImage;
-        public readonly PlayerZoneSchemеView zoneSchemeView;
+        public readonly PlayerZoneSchemeView zoneSchemeView;
 
         public readonly Canvas canvas;
         private readonly CanvasGroup canvasGroup;
@@ -266,7 +266,7 @@ namespace Client.Game.HUD
             activateButton = new ActivateButton(this);
 
             zoneSchemeView =
-                new PlayerZoneSchemеView(gameManager.AvatarManager, canvas.transform, alphaScaleConcealerBuilder);
+                new PlayerZoneSchemeView(gameManager.AvatarManager, canvas.transform, alphaScaleConcealerBuilder);
 
             respawnTimer = new RespawnTimer(this);
 

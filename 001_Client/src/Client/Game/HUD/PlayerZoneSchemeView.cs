@@ -8,7 +8,7 @@ using Client;
 
 namespace Client.Game.HUD
 {
-    internal class PlayerZoneSchemеView
+    internal class PlayerZoneSchemeView
     {
         private Scrollbar redZoneScrollbar;
         private RectTransform playerRectTransform;
@@ -24,7 +24,7 @@ namespace Client.Game.HUD
 
         private Color zoneVignetteColor = new Color32(0, 213, 255, 255);
 
-        public PlayerZoneSchemеView(AvatarManager avatarManager, Transform canvasTransform, ConcealerBuilder concealerBuilder)
+        public PlayerZoneSchemeView(AvatarManager avatarManager, Transform canvasTransform, ConcealerBuilder concealerBuilder)
         {
             Transform prefab = Resources.Load<Transform>(ResourcesInfo.playerZoneSchemePrefabPath);
             Transform node = Object.Instantiate(prefab);
