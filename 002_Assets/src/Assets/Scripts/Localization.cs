@@ -8,21 +8,21 @@ public class Localization : MonoBehaviour
 {
 	private void Awake()
 	{
-		TextMeshProUGUI component = base.GetComponent<TextMeshProUGUI>();
-		if (component != null)
+		TextMeshProUGUI textMeshPro = GetComponent<TextMeshProUGUI>();
+		if (textMeshPro != null)
 		{
-			component.text = LocalizationManager.GetLocalizedValue(component.text);
+			textMeshPro.text = LocalizationManager.GetLocalizedValue(textMeshPro.text);
 			return;
 		}
-		Text component2 = base.GetComponent<Text>();
-		if (component2 != null)
+		Text text = GetComponent<Text>();
+		if (text != null)
 		{
-			component2.text = LocalizationManager.GetLocalizedValue(component2.text);
+			text.text = LocalizationManager.GetLocalizedValue(text.text);
 		}
 		else
 		{
-		Debug.LogWarning("Could not apply localization! GameObject path in hierarchy: " + Client.Utility.GetFullPathFromTransform(transform, true, 0, (Transform)null));
-    }
+			Debug.LogWarning("Could not apply localization! GameObject path in hierarchy: " + Client.Utility.GetFullPathFromTransform(transform, true, 0, null));
+		}
 		UnityEngine.Object.Destroy(this);
 	}
 }
