@@ -1503,7 +1503,7 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
                         var skillName = localProfile.skillSet.skills[i] != null
                             ? localProfile.skillSet.skills[i].Name
                             : "Empty";
-                        analytic.AddParam("skill " + (i + 1), (object) skillName);
+                        analytic.AddParam("skill " + (i + 1), skillName);
                     }
                 }
                 analytic.AddParam("matchNum", totalMatchesCount != null ? totalMatchesCount.Value : -1);
@@ -1804,12 +1804,12 @@ public class GameSparksInitializer : MonoBehaviour, ILobbyNetwork, IGameNetwork
     
     public IOutgoingPacket CreatePacket(PacketKind kind, PacketDeliveryIntent deliveryIntent, bool sendAll = false)
     {
-        return new OutgoingPacket(kind, (GameSparksRT.DeliveryIntent) (int) deliveryIntent, gameSparksRtUnity, this, sendAll);
+        return new OutgoingPacket(kind, (GameSparksRT.DeliveryIntent) deliveryIntent, gameSparksRtUnity, this, sendAll);
     }
 
     public IOutgoingPacket CreatePacket(PacketKind kind, PacketDeliveryIntent deliveryIntent, int[] targetPeers)
     {
-        return new OutgoingPacket(kind, (GameSparksRT.DeliveryIntent) (int) deliveryIntent, gameSparksRtUnity, this, targetPeers);
+        return new OutgoingPacket(kind, (GameSparksRT.DeliveryIntent) deliveryIntent, gameSparksRtUnity, this, targetPeers);
     }
 
     private void SendPing()
