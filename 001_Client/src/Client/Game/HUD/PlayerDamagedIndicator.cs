@@ -21,8 +21,8 @@ namespace Client.Game.HUD
 
         public void Update(AvatarController localAvatar)
         {
-            int lastHp = localAvatar.Health;
-            if (lastHealthAmount > lastHp)
+            int health = localAvatar.Health;
+            if (lastHealthAmount > health)
             {
                 int diff = (lastHealthAmount - localAvatar.Health);
                 float alpha = (effectCanvasGroup.alpha + diff * alphaPointsPerHpOnHit);
@@ -33,7 +33,7 @@ namespace Client.Game.HUD
 
                 effectCanvasGroup.alpha = alpha;
             }
-            lastHealthAmount = lastHp;
+            lastHealthAmount = health;
         }
 
         public void Update()
