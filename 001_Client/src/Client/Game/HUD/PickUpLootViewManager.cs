@@ -73,8 +73,8 @@ namespace Client.Game.HUD
                 }
                 else
                 {
-                    Vector3 findPosF = new Vector3(lastPlayerPos.x, lastPlayerPos.y + localAvatar.EyeHeight, lastPlayerPos.z);
-                    hud.gameManager.LootManager.FindNearestItemInstance(findPosF, 3f);
+                    Vector3 searchPosition = new Vector3(lastPlayerPos.x, lastPlayerPos.y + localAvatar.EyeHeight, lastPlayerPos.z);
+                    hud.gameManager.LootManager.FindNearestItemInstance(searchPosition, 3f);
                 }
 
                 if (hud.gameManager.LootManager.PickupTarget == null)
@@ -161,7 +161,7 @@ namespace Client.Game.HUD
                 }
             }
 
-            if (timeLeftForPickUp <= 0 || (allowSwapWeapon && localAvatar.CurrentState != default(AvatarController.State)))
+            if (timeLeftForPickUp <= 0 || (allowSwapWeapon && localAvatar.CurrentState != AvatarController.State.Dead))
             {
                 if (hud.gameManager.LootManager.PickupTarget != null)
                 {
