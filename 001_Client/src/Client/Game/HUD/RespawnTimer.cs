@@ -24,9 +24,8 @@ namespace Client.Game.HUD
             youKilledByLabel = node.FindChildComponent<Text>("KilledBy");
             timeLeftLabel = node.FindChildComponent<Text>("RespawnTimer");
 
-            var tmp = new AlphaScaleConcealer(node.gameObject, false);
-            tmp.SetUpdater(hud);
-            concealer = tmp;
+            concealer = new AlphaScaleConcealer(node.gameObject, false);
+            concealer.SetUpdater(hud);
         }
 
         public void ShowKilledByPlayer(string killerName, float timeout)
