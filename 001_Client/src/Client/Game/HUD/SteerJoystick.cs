@@ -31,10 +31,10 @@ namespace Client.Game.HUD
             buttonRight = node.FindChildComponent<ExtendedButton>("ButtonRight");
             buttonLeft.pressOnPointerEnter = buttonRight.pressOnPointerEnter = true;
 
-            var tmp = new AlphaScaleConcealer(node.gameObject, false);
-            tmp.Speed = 10f;
-            tmp.SetUpdater(hud);
-            concealer = tmp;
+            var nodeConcealer = new AlphaScaleConcealer(node.gameObject, false);
+            nodeConcealer.Speed = 10f;
+            nodeConcealer.SetUpdater(hud);
+            concealer = nodeConcealer;
         }
 
         public void Update()
