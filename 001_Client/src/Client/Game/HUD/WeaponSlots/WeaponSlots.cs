@@ -238,7 +238,7 @@ namespace Client.Game.HUD.WeaponSlots
             Image image,
             Image titleImage = null,
             Image fakeTitleImage = null,
-            ParticleSystem[] ps = null,
+            ParticleSystem[] particles = null,
             Image animationImage = null,
             Image animationImage2 = null)
         {
@@ -289,12 +289,12 @@ namespace Client.Game.HUD.WeaponSlots
                 animationImage2.color = colorTrans;
             }
 
-            if (ps != null)
+            if (particles != null)
             {
-                foreach (ParticleSystem p in ps)
+                foreach (ParticleSystem particle in particles)
                 {
-                    ParticleSystem.MainModule ma = p.main;
-                    ma.startColor = new ParticleSystem.MinMaxGradient(rarityColor);
+                    ParticleSystem.MainModule main = particle.main;
+                    main.startColor = new ParticleSystem.MinMaxGradient(rarityColor);
                 }
             }
 
@@ -437,9 +437,9 @@ namespace Client.Game.HUD.WeaponSlots
             shootButtonWeaponImage.gameObject.SetActive(visible);
         }
 
-        internal void SetEnabled(bool en)
+        internal void SetEnabled(bool enabled)
         {
-            shootButtonWeaponImageFrame.transform.parent.gameObject.SetActive(en);
+            shootButtonWeaponImageFrame.transform.parent.gameObject.SetActive(enabled);
         }
     }
 }
