@@ -533,10 +533,10 @@ namespace Client.Game.HUD
 		{
 			var data = (ConsumableItemData)Settings.Instance.itemSettings.Items[itemId].data;
 			Slot emptySlot = null;
-			var cSlots = data.Skill ? skillSlots : consumableSlots;
-			for (int i = 0; i < cSlots.Length; i++)
+			var slots = data.Skill ? skillSlots : consumableSlots;
+			for (int i = 0; i < slots.Length; i++)
 			{
-				var slot = cSlots[i];
+				var slot = slots[i];
 
 				if (slot.amount == 0)
 				{
@@ -599,11 +599,11 @@ namespace Client.Game.HUD
 				emptySlot.outline.gameObject.SetActive(true);
 				emptySlot.circle.color = new Color(1, 1, 1, 1);
 				var spawnSetting = Settings.Instance.itemSettings.Items[itemId];
-				var item = spawnSetting.baseItem;
-				emptySlot.icon.sprite = sprites[item];
+				var baseItem = spawnSetting.baseItem;
+				emptySlot.icon.sprite = sprites[baseItem];
 				if (emptySlot.iconTop != null)
 				{
-					emptySlot.iconTop.sprite = sprites[item];
+					emptySlot.iconTop.sprite = sprites[baseItem];
 				}
 				if (emptySlot.circleGlow != null)
 				{
@@ -658,8 +658,8 @@ namespace Client.Game.HUD
 					emptySlot.itemId = itemId;
 					emptySlot.amount = 1;
 					emptySlot.outline.gameObject.SetActive(true);
-					var item = Settings.Instance.itemSettings.Items[itemId].baseItem;
-					emptySlot.icon.sprite = sprites[item];
+					var baseItem = Settings.Instance.itemSettings.Items[itemId].baseItem;
+					emptySlot.icon.sprite = sprites[baseItem];
 					emptySlot.readyIconColor = new Color32(98, 194, 255, 255);
 					emptySlot.cooldownIconColor = new Color32(98, 194, 255, 127);
 					emptySlot.icon.color = emptySlot.readyIconColor;
