@@ -112,14 +112,14 @@ namespace Client.Game.HUD
             }
         }
 
-        public void UpdateStateTime(ZoneState state, int minutsLeft, int secondsLeft)
+        public void UpdateStateTime(ZoneState state, int minutesLeft, int secondsLeft)
         {
             if (state.Equals(ZoneState.ZoneLimited))
             {
                 return;
             }
 
-            timeLabel.Text = string.Format("{0:00}:{1:00}", minutsLeft, secondsLeft);
+            timeLabel.Text = string.Format("{0:00}:{1:00}", minutesLeft, secondsLeft);
         }
 
         private float GetDistanceBetweenZonesBorders()
