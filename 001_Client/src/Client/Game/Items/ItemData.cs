@@ -12,18 +12,18 @@ namespace Client.Game.Items
             switch (rarity)
             {
                 case Rarity.Common:
-                    return new Color32((byte) 120, (byte) 112, (byte) 112, (byte) 255);
+                    return new Color32(120, 112, 112, 255);
                 case Rarity.Uncommon:
-                    return new Color32((byte) 5, (byte) 133, (byte) 0, (byte) 255);
+                    return new Color32(5, 133, 0, 255);
                 case Rarity.Rare:
-                    return new Color32((byte) 0, (byte) 107, (byte) 255, (byte) 255);
+                    return new Color32(0, 107, 255, 255);
                 case Rarity.Epic:
-                    return new Color32((byte) 83, (byte) 0, (byte) 255, (byte) 255);
+                    return new Color32(83, 0, 255, 255);
                 case Rarity.Legendary:
-                    return new Color32((byte) 135, (byte) 0, (byte) 255, (byte) 255);
+                    return new Color32(135, 0, 255, 255);
             }
 
-            return new Color32((byte) 255, (byte) 255, (byte) 255, (byte) 255);
+            return new Color32(255, 255, 255, 255);
         }
     }
 
