@@ -10,12 +10,12 @@ namespace Client.Game.Items
     {
         internal GameObject LoadAndInstantiate(string name, SlotType slot, Rarity rarity)
         {
-            var obj = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Items/" + slot + "/" + name));
-            var item = obj.GetComponent<Item>();
+            var itemObject = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Items/" + slot + "/" + name));
+            var item = itemObject.GetComponent<Item>();
             Color color = RarityColor.Get(rarity);
             color.a = item.defaultParticleColor;
             item.psMaterial.SetColor("_Color", color);
-            return obj;
+            return itemObject;
         }
     }
 }
