@@ -35,7 +35,7 @@ namespace Client.Game
 				||
 				avatar.CurrentState != AvatarController.State.Foot
 				||
-				avatar.CurWeaponType != 0
+				avatar.CurWeaponType != AvatarController.WeaponType.Shoot
 				||
 				avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon) < 0
 				||
