@@ -367,7 +367,7 @@ namespace Client.Game
                 dir.y = 0f;
                 dir.Normalize();
                 gameManager.disableInputManager = true;
-                gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * 57.29578f); // 57.29578 = Rad2Deg
+                gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg);
                 avatar.Velocity = dir * 3.5f;
             }
 
@@ -404,7 +404,7 @@ namespace Client.Game
                     dir.y = 0f;
                     dir.Normalize();
                     gameManager.disableInputManager = true;
-                    gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * 57.29578f); // 57.29578 = Rad2Deg
+                    gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg);
                     avatar.Velocity = dir * 3.5f;
                 }
             }
@@ -455,7 +455,7 @@ namespace Client.Game
                 Vector3 dir = (botController.avatar.character.transform.position - gameManager.AvatarManager.LocalAvatar.character.transform.position);
                 dir.y = 0f;
                 dir.Normalize();
-                gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * 57.29578f); // 57.29578 = Rad2Deg
+                gameManager.CameraController.RotateToAngle(Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg);
             }
         }
 
@@ -587,13 +587,13 @@ namespace Client.Game
                     }
                 }
 
-                foreach (var bc in botControllers)
+                foreach (var botController in botControllers)
                 {
-                    if (!bc.IsCompleteMove || bc.avatar.Health <= 0)
+                    if (!botController.IsCompleteMove || botController.avatar.Health <= 0)
                         continue;
 
-                    bc.enableAttack = localAvatar.character.transform.position.x > -15.5f && bc.avatar.Visible;
-                    bc.avatar.WishDirection = Vector3.Lerp(bc.avatar.WishDirection, localAvatar.character.transform.position - bc.avatar.character.transform.position, 15f);
+                    botController.enableAttack = localAvatar.character.transform.position.x > -15.5f && botController.avatar.Visible;
+                    botController.avatar.WishDirection = Vector3.Lerp(botController.avatar.WishDirection, localAvatar.character.transform.position - botController.avatar.character.transform.position, 15f);
                 }
             }
 
@@ -708,9 +708,9 @@ namespace Client.Game
 
                 for (int i = 0; i < tutorialObjectCollection.animatedVehicles.Length; i++)
                 {
-                    Vector3 p = tutorialObjectCollection.animatedVehicles[i].transform.position;
+                    Vector3 position = tutorialObjectCollection.animatedVehicles[i].transform.position;
                     Quaternion rot = tutorialObjectCollection.animatedVehicles[i].transform.rotation;
-                    gameManager.VehicleManager.GetVehicle(i + 1).gameObject.transform.position = p;
+                    gameManager.VehicleManager.GetVehicle(i + 1).gameObject.transform.position = position;
                     gameManager.VehicleManager.GetVehicle(i + 1).gameObject.transform.rotation = rot;
                     UnityEngine.Object.Destroy(tutorialObjectCollection.animatedVehicles[i].gameObject);
                 }
@@ -777,21 +777,21 @@ namespace Client.Game
                 localAvatar.Velocity = Vector3.zero;
             }
 
-            foreach (var bc in botControllers)
+            foreach (var botController in botControllers)
             {
-                if (!bc.IsCompleteMove || bc.avatar.Health <= 0)
+                if (!botController.IsCompleteMove || botController.avatar.Health <= 0)
                     continue;
 
-                bc.avatar.WishDirection = Vector3.Lerp(bc.avatar.WishDirection, localPos - bc.avatar.character.transform.position, 15f);
+                botController.avatar.WishDirection = Vector3.Lerp(botController.avatar.WishDirection, localPos - botController.avatar.character.transform.position, 15f);
             }
 
             if (!localAvatar.Inventory.ContainsKey(gameManager.ItemManager.GrenadeItemId) || localAvatar.Inventory[gameManager.ItemManager.GrenadeItemId] == 0)
             {
                 if (gameManager.LootManager.items.Count == 0)
                 {
-                    int sc = grenadeSpawnpoints.childCount;
+                    int spawnPointCount = grenadeSpawnpoints.childCount;
 
-                    for (int i = 0; i < sc; i++)
+                    for (int i = 0; i < spawnPointCount; i++)
                     {
                         gameManager.LootManager.SetItem(i + 20, gameManager.ItemManager.GrenadeItemId, grenadeSpawnpoints.GetChild(i).position);
                     }
