@@ -119,10 +119,10 @@ namespace Client.Game
 							} else {
 								var progress = (mine.startTime - gameManager.GameTime) / consumable.Time;
 								if (progress > 0 && progress < 1) {
-									var percentage = progress * Mathf.PI * 2;
-									var cos = Mathf.Sin(percentage);
-									var sin = Mathf.Cos(percentage);
-									mine.progressMaterial.SetVector("_Progress", new Vector4(cos, sin));
+									var angle = progress * Mathf.PI * 2;
+									var sin = Mathf.Sin(angle);
+									var cos = Mathf.Cos(angle);
+									mine.progressMaterial.SetVector("_Progress", new Vector4(sin, cos));
 								}
 								int wave = (int)(progress * 3);
 								mine.transform.gameObject.SetActive(true);
@@ -168,14 +168,14 @@ namespace Client.Game
 								}
 								var delta = mine.transform.position - avatar.character.transform.position;
 								var distanceSqr = delta.sqrMagnitude;
-								var fartestDistanse =  Mathf.Min(consumable.EffectRadius, Settings.Instance.mineSettings.warningRange);
+								var warningDistance =  Mathf.Min(consumable.EffectRadius, Settings.Instance.mineSettings.warningRange);
 								if (distanceSqr < Settings.Instance.mineSettings.detonationRange * Settings.Instance.mineSettings.detonationRange) {
 									DestroyMine(mineIndex, true);
 									destroyed = true;
 									ExplodeMine(mine, consumable);
 									break;
 								} else {
-									if (mine.state != MineState.Warning && distanceSqr < fartestDistanse * fartestDistanse) {
+									if (mine.state != MineState.Warning && distanceSqr < warningDistance * warningDistance) {
 										mine.state = MineState.Warning;
 										mine.explosionTime = gameManager.GameTime + consumable.EffectDelay;
 										mine.transform.gameObject.SetActive(true);
@@ -274,10 +274,10 @@ namespace Client.Game
 				var sqrDist = (mine.transform.position - avatar.character.transform.position).sqrMagnitude;
 				if (sqrDist < consumable.EffectRadius * consumable.EffectRadius)
 				{
-					float proc = avatar.attributes.GetCalculatedValue(AttributeType.RelativeTakenExplosiveDamageBonus) * 0.01f;
-					var additionalDamage = proc * (int)consumable.EffectHealth;
+					float bonus = avatar.attributes.GetCalculatedValue(AttributeType.RelativeTakenExplosiveDamageBonus) * 0.01f;
+					var additionalDamage = bonus * (int)consumable.EffectHealth;
 					var damage = consumable.EffectHealth + additionalDamage;
-					damage = Mathf.Clamp(damage, 0, (float)(damage));
+					damage = Mathf.Clamp(damage, 0, damage);
 					pendingDamage.Add(new PendingDamage {
 						culpritPeer = mine.peer,
 						victimPeer = avatar.id,
@@ -335,7 +335,7 @@ namespace Client.Game
 				});
 		}
 
-		void SetTurrentRange(Mine mine) {
+		void SetTurretRange(Mine mine) {
 			var item = Settings.Instance.itemSettings.Items[mine.item];
 			var consumable = (ConsumableItemData)item.data;
 			if (consumable.effect == ConsumableEffect.Turret) {
@@ -366,7 +366,7 @@ namespace Client.Game
 			mine.isVisible = consumable.Skill || consumable.effect == ConsumableEffect.Puddle;
 			mines.Add(mine);
 			pendingMines.Add(mine);
-			SetTurrentRange(mine);
+			SetTurretRange(mine);
 
 			if (mine.wave) {
 				var main = mine.wave.main;
@@ -387,13 +387,13 @@ namespace Client.Game
 					return;        // already added
 				}
 			}
-			int itemId = mineId >> (10 + 12), point = ((mineId >> 10) & ((1 << 12) - 1)) - 10;
+			int itemId = mineId >> (10 + 12), ownerId = ((mineId >> 10) & ((1 << 12) - 1)) - 10;
 
 			var mine = InstantiateMine(itemId);
 			mine.id = mineId;
 			mine.startTime = startTime;
 			mine.item = itemId;
-			mine.peer = point;
+			mine.peer = ownerId;
 			mine.transform.localPosition = position;
 			var consumable = (ConsumableItemData)Settings.Instance.itemSettings.Items[itemId].data;
 			if (consumable.effect == ConsumableEffect.Turret) {
@@ -401,7 +401,7 @@ namespace Client.Game
 			}
 			mine.isVisible = consumable.Skill || consumable.effect == ConsumableEffect.Puddle;
 			mines.Add(mine);
-			SetTurrentRange(mine);
+			SetTurretRange(mine);
 
 			if (mine.wave) {
 				var main = mine.wave.main;
@@ -588,20 +588,20 @@ namespace Client.Game
 					var avatarController = gameManager.AvatarManager.GetAvatar(mine.peer);
 					if (gameManager.AvatarManager.LocalAvatar != null && avatarController != null && avatarController.peerId == gameManager.AvatarManager.LocalAvatar.peerId)
 					{
-						var shooterDamage = (float)mine.attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
-						bool critial = mine.attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
-						if (critial)
+						var shooterDamage = mine.attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
+						bool critical = mine.attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
+						if (critical)
 						{
 							shooterDamage *= mine.attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
 						}
 
-						if (gameManager.AvatarManager.CheckHitAvatar(hit.collider.gameObject, mine.peer, mine.item, ref shooterDamage, critial, out AvatarController victim, false))
+						if (gameManager.AvatarManager.CheckHitAvatar(hit.collider.gameObject, mine.peer, mine.item, ref shooterDamage, critical, out AvatarController victim, false))
 						{
 							effectManager.EmitFromPool("Meat", position, hitQuaternion);
 
-							var pierceProcent = mine.attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
-							float bonusDamage = shooterDamage * pierceProcent;
-							float pierceDamage = (float)shooterDamage - bonusDamage;
+							var piercing = mine.attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
+							float bonusDamage = shooterDamage * piercing;
+							float pierceDamage = shooterDamage - bonusDamage;
 							int victimArmor = victim.Armor;
 							if (pierceDamage > victimArmor)
 							{
@@ -609,7 +609,7 @@ namespace Client.Game
 							}
 							if (mine.peer == gameManager.AvatarManager.LocalAvatarId)
 							{
-								effectManager.CreateDamageLabel(gameManager.AvatarManager.LocalAvatar.character.transform.position, position, (int)bonusDamage, critial);
+								effectManager.CreateDamageLabel(gameManager.AvatarManager.LocalAvatar.character.transform.position, position, (int)bonusDamage, critical);
 							}
 						} else
 						{
