@@ -63,8 +63,8 @@ namespace Client.Game
             float totalChance = 0;
             for (int i = 0; i < Settings.Instance.itemSettings.Items.Length; i++)
             {
-                var itemRarity = Settings.Instance.itemSettings.Items[i];
-                totalChance += itemRarity.chance;
+                var spawnChance = Settings.Instance.itemSettings.Items[i];
+                totalChance += spawnChance.chance;
                 itemsChance.Add(totalChance);
             }
 
@@ -75,11 +75,11 @@ namespace Client.Game
                 var position = points[index];
                 points.RemoveAt(index);
 
-                var i = gameManager.random.NextFloat() * totalChance;
+                var roll = gameManager.random.NextFloat() * totalChance;
                 int itemDataIndex = -1;
                 for (int j = 0; j < itemsChance.Count; j++)
                 {
-                    if (i < itemsChance[j])
+                    if (roll < itemsChance[j])
                     {
                         itemDataIndex = j;
                         break;
@@ -218,12 +218,12 @@ namespace Client.Game
             return -1;
         }
 
-        internal void ApplyParabolicTrajectory(int itemInstance)
+        internal void ApplyParabolicTrajectory(int instanceId)
         {
-            if (!items.TryGetValue(itemInstance, out ItemInstance item))
+            if (!items.TryGetValue(instanceId, out ItemInstance item))
                 return;
 
-            ulong seed = gameManager.random.GetSeed() + (ulong)itemInstance;
+            ulong seed = gameManager.random.GetSeed() + (ulong)instanceId;
             RNGState rngState = new RNGState();
             RandomXoroshiro.Seed(ref rngState, seed);
             float trajectoryHeight = 1f + RandomXoroshiro.NextFloat(ref rngState) * 5f;
@@ -308,10 +308,10 @@ namespace Client.Game
                     var pos = Vector3.LerpUnclamped(item.trajectoryStart, item.trajectoryEnd, item.trajectoryProgress);
                     pos.y += Mathf.Sin(item.trajectoryProgress * Mathf.PI) * item.trajectoryHeight;
                     item.gameObject.transform.position = pos;
-                    var dir = item.instanceId % 3 + 1;
-                    item.gameObject.transform.Rotate(Vector3.right, dir * Time.deltaTime * 300);
-                    item.gameObject.transform.Rotate(-Vector3.back, dir * Time.deltaTime * 30);
-                    item.gameObject.transform.Rotate(-Vector3.down, dir * Time.deltaTime * 600);
+                    var spinSpeed = item.instanceId % 3 + 1;
+                    item.gameObject.transform.Rotate(Vector3.right, spinSpeed * Time.deltaTime * 300);
+                    item.gameObject.transform.Rotate(-Vector3.back, spinSpeed * Time.deltaTime * 30);
+                    item.gameObject.transform.Rotate(-Vector3.down, spinSpeed * Time.deltaTime * 600);
 
                     item.trajectoryProgress += Time.deltaTime * 2.0f;
 
