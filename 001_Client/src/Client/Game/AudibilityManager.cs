@@ -30,20 +30,20 @@ namespace Client.Game
 
         public readonly List<Noise> noises = new List<Noise>();
         public readonly List<Sound> sounds;
-        readonly AvatarManager playerManager;
+        readonly AvatarManager avatarManager;
         readonly GameObject shockWavePrefab;
         readonly List<GameObject> shockWaves = new List<GameObject>();
 
-        internal AudibilityManager(AvatarManager playerManager)
+        internal AudibilityManager(AvatarManager avatarManager)
         {
-            this.playerManager = playerManager;
+            this.avatarManager = avatarManager;
             sounds = new List<Sound>();
             shockWavePrefab = Resources.Load<GameObject>("Prefabs/Effects/ShockWave");
         }
 
         internal void AddNoise(NoiseType noiseType, Vector3 position)
         {
-            var avatar = playerManager.LocalAvatar;
+            var avatar = avatarManager.LocalAvatar;
             if (avatar == null)
                 return;
 
@@ -70,8 +70,8 @@ namespace Client.Game
                     break;
             }
             
-            var realDistance2 = (avatar.character.transform.position - position).sqrMagnitude;
-            if(realDistance2 > distance * distance)
+            var sqrDistance = (avatar.character.transform.position - position).sqrMagnitude;
+            if(sqrDistance > distance * distance)
                 return;
 
             var noiseDirection = (position - avatar.character.transform.position);
@@ -82,7 +82,7 @@ namespace Client.Game
             if(angle < 0f)
                 angle += 360f;
             
-            var realDistance = Mathf.Sqrt(realDistance2);
+            var realDistance = Mathf.Sqrt(sqrDistance);
             var arcLength = GetArcLengthByNoiseDistance(realDistance, distance);
            
             var noiseCategory = (byte)noiseType >> 4;
@@ -143,7 +143,7 @@ namespace Client.Game
             noises.RemoveAll(s => s.endTime + Settings.Instance.audibilitySettings.noiseMarkerHideTime < Time.time);
             sounds.RemoveAll(s => s.endTime < Time.time);
 
-            foreach (var playerController in playerManager.avatars)
+            foreach (var playerController in avatarManager.avatars)
             {
                 if (playerController.isLocalAvatar)
                     continue;
@@ -174,12 +174,10 @@ namespace Client.Game
         {
             foreach (var sound in sounds)
             {
-                var currentSound = sound;
-
-                var diff = new Vector2(position.x - currentSound.position.x, position.z - currentSound.position.z);
+                var diff = new Vector2(position.x - sound.position.x, position.z - sound.position.z);
                 if(Vector2.Dot(diff, diff) < Settings.Instance.audibilitySettings.minDistanceBetweenSounds *
                    Settings.Instance.audibilitySettings.minDistanceBetweenSounds &&
-                   time - currentSound.endTime < Settings.Instance.audibilitySettings.minTimeBetweenSounds)
+                   time - sound.endTime < Settings.Instance.audibilitySettings.minTimeBetweenSounds)
                     return false;
             }
             return true;
