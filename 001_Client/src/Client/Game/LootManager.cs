@@ -180,19 +180,19 @@ namespace Client.Game
             ItemData itemData = Settings.Instance.itemSettings.Items[itemDataId].data;
 
             //Instance item
-            var obj = loader.LoadAndInstantiate(itemData.name, itemData.slot, itemData.rarity);
+            var itemObject = loader.LoadAndInstantiate(itemData.name, itemData.slot, itemData.rarity);
             
             //Set base params
-            obj.transform.position = position;
-            obj.transform.rotation = Quaternion.Euler(obj.transform.rotation.eulerAngles.x, UnityEngine.Random.Range(0f, 360f), obj.transform.rotation.eulerAngles.z);
+            itemObject.transform.position = position;
+            itemObject.transform.rotation = Quaternion.Euler(itemObject.transform.rotation.eulerAngles.x, UnityEngine.Random.Range(0f, 360f), itemObject.transform.rotation.eulerAngles.z);
             itemInstance = new ItemInstance
             {
-                gameObject = obj,
-                item = obj.GetComponent<Item>(),
+                gameObject = itemObject,
+                item = itemObject.GetComponent<Item>(),
                 itemData = itemData,
                 instanceId = instanceId,
                 itemId = itemDataId,
-                initialRotation = obj.transform.rotation
+                initialRotation = itemObject.transform.rotation
             };
 
             items[instanceId] = itemInstance;
