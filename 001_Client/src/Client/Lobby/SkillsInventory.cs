@@ -39,12 +39,12 @@ namespace Client.Lobby
 
             if (skill.level - 1 < SkillSystem.skillUpgradeInfo.Count)
             {
-                int c = SkillSystem.skillUpgradeInfo[skill.level - 1].cardsCost;
-                int s = SkillSystem.skillUpgradeInfo[skill.level - 1].silverCost;
-                silverCost = s;
-                cardsCost = c;
+                int cardsNeeded = SkillSystem.skillUpgradeInfo[skill.level - 1].cardsCost;
+                int silverNeeded = SkillSystem.skillUpgradeInfo[skill.level - 1].silverCost;
+                silverCost = silverNeeded;
+                cardsCost = cardsNeeded;
 
-                return GetCardsCount(skill) >= c && silverAmount >= s;
+                return GetCardsCount(skill) >= cardsNeeded && silverAmount >= silverNeeded;
             }
 
             silverCost = cardsCost = 0;
