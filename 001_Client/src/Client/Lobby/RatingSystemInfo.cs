@@ -168,7 +168,7 @@ namespace Client.Lobby
 
         public RatingSystemInfo Clone()
         {
-            var skillInfo = new RatingSystemInfo() 
+            var clone = new RatingSystemInfo() 
             {
                 ranksInfo = ranksInfo,
                 score = score,
@@ -179,15 +179,15 @@ namespace Client.Lobby
 
             if (rankParticipants != null)
             {
-                skillInfo.rankParticipants = (RankParticipants[])rankParticipants.Clone();
+                clone.rankParticipants = (RankParticipants[])rankParticipants.Clone();
             }
 
             if (reward != null)
             {
-                skillInfo.reward = reward.Clone();
+                clone.reward = reward.Clone();
             }
 
-            return skillInfo;
+            return clone;
         }
 
         public int GetMinScore()
