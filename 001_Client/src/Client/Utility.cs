@@ -10,11 +10,9 @@ namespace Client
         public static string GetFullPathFromTransform(Transform transform, bool includeSelf, int skip, Transform root)
         {
             var path = includeSelf ? transform.name : "";
-            var parents = 0;
             for (var t = transform.parent; t != null && t != root; t = t.parent)
             {
                 path = t.name + (path.Length > 0 ? "/" + path : "");
-                parents++;
             }
             for (int i = 0; i < skip && path.Contains("/"); i++)
                 path = path.Substring(path.IndexOf('/') + 1);
