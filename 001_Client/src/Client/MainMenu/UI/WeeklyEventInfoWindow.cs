@@ -63,8 +63,8 @@ namespace Client.MainMenu.UI
             var lastEventInfo = localPlayerProfile.lastWeeklyEventInfo;
             if (curEventInfo.id != 0)
             {
-                var endsate = (DateTime)new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localPlayerProfile.curWeeklyEventInfo.endTime);
-                timer.Init(endsate);
+                var endDate = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localPlayerProfile.curWeeklyEventInfo.endTime);
+                timer.Init(endDate);
                 UpdateEventsInfo(localPlayerProfile);
             }
             else if (lastEventInfo.id != 0)
