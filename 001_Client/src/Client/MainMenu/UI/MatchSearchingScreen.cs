@@ -183,7 +183,7 @@ namespace Client.MainMenu.UI
 				int realPlayersCount = 0;
 				int totalPlayerCount = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
 
-				float t = Mathf.Clamp01(searchTime / (float)Client.MonoBehaviours.Settings.Instance.matchMakingTime);
+				float t = Mathf.Clamp01(searchTime / Client.MonoBehaviours.Settings.Instance.matchMakingTime);
 				t = (-(1f-t)*(1f-t))+1f;
 
 				realPlayersCount = (int)(t * totalPlayerCount);
@@ -245,16 +245,16 @@ namespace Client.MainMenu.UI
 
 			emptySkillListTextObject = matchSearchingScreen.Find("SkillBg/EmptySkillList").gameObject;
 
-			Transform labelsParentLoot = matchSearchingScreen.Find("MapButton/Labels");
-			Transform markersParentLoot = matchSearchingScreen.Find("MapButton/Markers");
-			int labelCnt = labelsParentLoot.childCount;
+			Transform labelsParent = matchSearchingScreen.Find("MapButton/Labels");
+			Transform markersParent = matchSearchingScreen.Find("MapButton/Markers");
+			int labelCnt = labelsParent.childCount;
 			mapLabelTexts = new ITextMeshProUGUIAdapter[labelCnt];
 			mapLabelMarkers = new GameObject[labelCnt];
 
 			for (int i = 0; i < labelCnt; i++)
 			{
-				mapLabelTexts[i] = labelsParentLoot.GetChild(i).GetComponent<ITextMeshProUGUIAdapter>();
-				mapLabelMarkers[i] = markersParentLoot.GetChild(i).gameObject;
+				mapLabelTexts[i] = labelsParent.GetChild(i).GetComponent<ITextMeshProUGUIAdapter>();
+				mapLabelMarkers[i] = markersParent.GetChild(i).gameObject;
 			}
 		}
 	}
