@@ -201,8 +201,8 @@ namespace Client.MainMenu
 
             OnChestSlotsUpdate();
 
-            var @event = new AnalyticsData("MainMenuLoaded");
-            lobbyNetwork.SendAnalyticsEvent(@event);
+            var analyticData = new AnalyticsData("MainMenuLoaded");
+            lobbyNetwork.SendAnalyticsEvent(analyticData);
         }
 
         internal void Update()
