@@ -341,7 +341,7 @@ namespace Client.MainMenu.UI
                     case ContentType.Currency:
                         characterIconsBg.SetActive(false);
                         characterCardBg.SetActive(false);
-                        headerLabel.Text = LocalizationManager.GetLocalizedValue("currencyName" + rewardName); ;
+                        headerLabel.Text = LocalizationManager.GetLocalizedValue("currencyName" + rewardName);
                         currencyImg.DownloadIcon(currencyIconsPath + rewardName);
                         for (int i = 0; i < characterIcons.Length; i++)
                         {
