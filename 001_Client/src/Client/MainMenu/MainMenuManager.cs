@@ -586,10 +586,10 @@ namespace Client.MainMenu
         private void OnSkillUpgradeRequest(Skill skill)
         {
             int needSilver;
-            int needGold;
+            int needCards;
 
             lobbyNetwork.LocalProfile.skillsInventory.GetCanUpgrade(skill, (int) lobbyNetwork.LocalProfile.silver,
-                out needSilver, out needGold);
+                out needSilver, out needCards);
 
             if (needSilver > lobbyNetwork.LocalProfile.silver)
             {
