@@ -201,8 +201,8 @@ namespace Client.MainMenu
 
             OnChestSlotsUpdate();
 
-            var @event = new AnalyticsData("MainMenuLoaded");
-            lobbyNetwork.SendAnalyticsEvent(@event);
+            var analyticData = new AnalyticsData("MainMenuLoaded");
+            lobbyNetwork.SendAnalyticsEvent(analyticData);
         }
 
         internal void Update()
@@ -586,10 +586,10 @@ namespace Client.MainMenu
         private void OnSkillUpgradeRequest(Skill skill)
         {
             int needSilver;
-            int needGold;
+            int needCards;
 
             lobbyNetwork.LocalProfile.skillsInventory.GetCanUpgrade(skill, (int) lobbyNetwork.LocalProfile.silver,
-                out needSilver, out needGold);
+                out needSilver, out needCards);
 
             if (needSilver > lobbyNetwork.LocalProfile.silver)
             {
