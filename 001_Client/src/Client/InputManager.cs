@@ -365,7 +365,7 @@ namespace Client
 							range = hit.distance;
 						}
 
-						var consumableTrajectory = new GrenadeManager.Trajectory
+						var rollTrajectory = new GrenadeManager.Trajectory
 						{
 							startPosition = gameManager.AvatarManager.LocalAvatar.character.transform.position,
 							direction = localTargetDirection,
@@ -375,7 +375,7 @@ namespace Client
 						};
 
 						gameManager.consumablesManger.UseConsumable(avatar, gameManager.ItemManager.RollItemId);
-						gameManager.grenadeManager.Launch(consumableTrajectory, gameManager.ItemManager.RollItemId, avatar.id);
+						gameManager.grenadeManager.Launch(rollTrajectory, gameManager.ItemManager.RollItemId, avatar.id);
 
 						avatar.UseConsumable(gameManager.GameTime + consumableData.Time);
 						avatar.WishDirection = localTargetDirection;
@@ -435,8 +435,8 @@ namespace Client
 					targetDirection.Normalize();
 				}
 
-				bool test = gameManager.HUD.DialogIsVisible || disableVelocityByInput;
-				gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(test ? Vector3.zero : targetDirection);
+				bool inputBlocked = gameManager.HUD.DialogIsVisible || disableVelocityByInput;
+				gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(inputBlocked ? Vector3.zero : targetDirection);
 			}
 
 			bool IsEnemyNear(out AvatarController kneeStateEnemy)
@@ -660,16 +660,14 @@ namespace Client
 								direction.Normalize();
 								gameManager.AvatarManager.LocalAvatar.WishDirection = direction;
 
-								CalculatePorabolicTrajectory(direction, initialConsumableDistance);
+								CalculateParabolicTrajectory(direction, initialConsumableDistance);
 							}
 							else if (consumableAimed)
 							{
-								CalculatePorabolicTrajectory(consumableTrajectory.direction, consumableTrajectory.distance);
+								CalculateParabolicTrajectory(consumableTrajectory.direction, consumableTrajectory.distance);
 							}
 							else
 							{
-								var direction = gameManager.AvatarManager.LocalAvatar.character.transform.forward;
-
 								if (BestTarget(
 									gameManager.AvatarManager.LocalAvatar.character.center.position,
 									gameManager.AvatarManager.LocalAvatarId,
@@ -680,17 +678,17 @@ namespace Client
 									autoAimDirection.y = 0;
 									var magnitude = autoAimDirection.magnitude;
 
-									CalculatePorabolicTrajectory(autoAimDirection / magnitude, magnitude);
+									CalculateParabolicTrajectory(autoAimDirection / magnitude, magnitude);
 								}
 								else
 								{
-									CalculatePorabolicTrajectory(gameManager.AvatarManager.LocalAvatar.character.transform.forward, consumableItem.ReachDistance);
+									CalculateParabolicTrajectory(gameManager.AvatarManager.LocalAvatar.character.transform.forward, consumableItem.ReachDistance);
 								}
 							}
 
-							var arr = points.ToArray();
-							trajectory.positionCount = arr.Length;
-							trajectory.SetPositions(arr);
+							var trajectoryPoints = points.ToArray();
+							trajectory.positionCount = trajectoryPoints.Length;
+							trajectory.SetPositions(trajectoryPoints);
 						}
 						else
 						{
@@ -845,7 +843,7 @@ namespace Client
 			
 
 
-			void CalculatePorabolicTrajectory(Vector3 direction, float distance)
+			void CalculateParabolicTrajectory(Vector3 direction, float distance)
 			{
 				// calculate trajectory end point
 				var startPosition = gameManager.AvatarManager.LocalAvatar.character.transform.position;
@@ -890,20 +888,20 @@ namespace Client
 
 
 				var step = consumableTrajectory.distance / (pointsNumber - 1);
-				var s = consumableTrajectory.startPosition;
+				var previousPoint = consumableTrajectory.startPosition;
 
-				var distnaceSum = 0f;
+				var distanceSum = 0f;
 				points.Clear();
-				points.Add(s);
+				points.Add(previousPoint);
 
 				consumableTrajectory.direction = direction;
 				for (var i = 1; i < pointsNumber; ++i)
 				{
-					distnaceSum += step;
-					Vector3 pos = consumableTrajectory.startPosition + consumableTrajectory.direction * distnaceSum;
-					pos.y += (consumableTrajectory.a * distnaceSum + consumableTrajectory.b) * distnaceSum;
+					distanceSum += step;
+					Vector3 pos = consumableTrajectory.startPosition + consumableTrajectory.direction * distanceSum;
+					pos.y += (consumableTrajectory.a * distanceSum + consumableTrajectory.b) * distanceSum;
 
-					if (Physics.Linecast(s, pos, out hit, trajectoryLayerMask))
+					if (Physics.Linecast(previousPoint, pos, out hit, trajectoryLayerMask))
 					{
 						points.Add(hit.point);
 						zone.localPosition = hit.point;
@@ -916,7 +914,7 @@ namespace Client
 					}
 
 					points.Add(pos);
-					s = pos;
+					previousPoint = pos;
 				}
 
 				if (setInitialConsumableDistanceFlag)
@@ -948,8 +946,8 @@ namespace Client
 						inputDirection
 					))
 					{
-						var k = Mathf.Max(0, Vector3.Dot(handlerDirection, inputDirection));
-						lockWeight *= k;
+						var directionAlignment = Mathf.Max(0, Vector3.Dot(handlerDirection, inputDirection));
+						lockWeight *= directionAlignment;
 						lockWeight = Mathf.Min(lockWeight + Time.deltaTime, 1f);
 
 						consumableTrajectory.direction = Vector3.Lerp(handlerDirection, targetAimDirection.normalized, lockWeight);
@@ -968,12 +966,12 @@ namespace Client
 
 					if (consumableAimed == false)
 					{
-						var direction = gameManager.AvatarManager.LocalAvatar.primaryWeapon.bulletSpawn != null
+						var shotOrigin = gameManager.AvatarManager.LocalAvatar.primaryWeapon.bulletSpawn != null
 							? gameManager.AvatarManager.LocalAvatar.primaryWeapon.bulletSpawn.position
 							: gameManager.AvatarManager.LocalAvatar.character.center.position;
 
 						if (!itemData.Dash && !itemData.Roll && BestTarget(
-							direction,
+							shotOrigin,
 							gameManager.AvatarManager.LocalAvatarId,
 							out Vector3 autoAimDirection,
 							out _
