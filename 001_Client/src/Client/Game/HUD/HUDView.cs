@@ -255,11 +255,11 @@ namespace Client.Game.HUD
 
             seatButtonImage = seatButtonObject.GetComponent<Image>();
 
-            var moveSpaceOffset = ((RectTransform)moveJoystick.transform.Find("Origin")).rect.width;
-            moveJoystick.maxDistance = moveSpaceOffset * Screen.width * 0.33f / Screen.currentResolution.width;
+            var moveOriginWidth = ((RectTransform)moveJoystick.transform.Find("Origin")).rect.width;
+            moveJoystick.maxDistance = moveOriginWidth * Screen.width * 0.33f / Screen.currentResolution.width;
 
-            var spaceOffset = ((RectTransform)shootJoystick.transform.Find("Origin")).rect.width;
-            shootJoystick.maxDistance = spaceOffset * Screen.width / Screen.currentResolution.width;
+            var shootOriginWidth = ((RectTransform)shootJoystick.transform.Find("Origin")).rect.width;
+            shootJoystick.maxDistance = shootOriginWidth * Screen.width / Screen.currentResolution.width;
             
             shootJoystick.deadZone = shootJoystick.maxDistance * 0.15f;
 
@@ -415,15 +415,15 @@ namespace Client.Game.HUD
                 return;
             }
 
-            var pc = gameManager.AvatarManager.LocalAvatar;
-            if (pc != null)
+            var localAvatar = gameManager.AvatarManager.LocalAvatar;
+            if (localAvatar != null)
             {
-                var isHideCanvas = DialogIsVisible || pc.CurrentState == AvatarController.State.Parachute;
+                var isHideCanvas = DialogIsVisible || localAvatar.CurrentState == AvatarController.State.Parachute;
 
                 canvasGroup.interactable = !isHideCanvas;
-                var val = canvasGroup.alpha;
-                val = Mathf.Clamp01(val + (isHideCanvas ? -Time.deltaTime * 2f : Time.deltaTime * 2f));
-                canvasGroup.alpha = val;
+                var alpha = canvasGroup.alpha;
+                alpha = Mathf.Clamp01(alpha + (isHideCanvas ? -Time.deltaTime * 2f : Time.deltaTime * 2f));
+                canvasGroup.alpha = alpha;
                 if (isHideCanvas)
                 {
                     moveJoystick.Reset();
@@ -463,8 +463,8 @@ namespace Client.Game.HUD
                 observers[i].Update();
             }
 
-            var pi = gameManager.LocalClient;
-            if (pi == null)
+            var localPlayer = gameManager.LocalClient;
+            if (localPlayer == null)
             {
                 return;
             }
@@ -482,8 +482,8 @@ namespace Client.Game.HUD
             consumeProgress.Update();
             consumables.Update();
 
-            UpdateLocalPlayerInfo(pi);
-            UpdateLocalAvatarInfo(pc);
+            UpdateLocalPlayerInfo(localPlayer);
+            UpdateLocalAvatarInfo(localAvatar);
             UpdatePlayersLeftLabel();
             UpdateDiffLabels();
             UpdateEnemiesProgressbars();
@@ -491,10 +491,10 @@ namespace Client.Game.HUD
             airdropView.Update();
             settings.Update();
 
-            if (pc != null)
-                weaponSlots.Update(pc);
+            if (localAvatar != null)
+                weaponSlots.Update(localAvatar);
 
-            UpdateAim(pc);
+            UpdateAim(localAvatar);
 
             if (notificationCurrentShowTime > 0 && Time.time - notificationCurrentShowTime > notificationShowTime &&
                 !notificationAnimation.isPlaying)
@@ -513,9 +513,9 @@ namespace Client.Game.HUD
             }
 
 
-            if (gameManager.gameMode != GameManager.GameMode.Tutorial && pc != null)
+            if (gameManager.gameMode != GameManager.GameMode.Tutorial && localAvatar != null)
             {
-                var worldPosition = pc.character.transform.position;
+                var worldPosition = localAvatar.character.transform.position;
                 worldPosition.y = 0f;
                 var markerPosition = new Vector3(safeZoneInfo.nextZone.center.x, 0f, safeZoneInfo.nextZone.center.y) +
                                      gameManager.MapOffset;
@@ -533,9 +533,9 @@ namespace Client.Game.HUD
                     if (!zoneWorldMarker.gameObject.activeSelf)
                         zoneWorldMarker.gameObject.SetActive(true);
                     direction.Normalize();
-                    var atan2 = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
-                    zoneWorldMarker.transform.position = pc.character.transform.position;
-                    zoneWorldMarker.transform.rotation = Quaternion.Euler(0f, atan2, 0f);
+                    var markerYaw = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
+                    zoneWorldMarker.transform.position = localAvatar.character.transform.position;
+                    zoneWorldMarker.transform.rotation = Quaternion.Euler(0f, markerYaw, 0f);
                 }
 
                 noiseMarkerView.Update();
@@ -883,16 +883,16 @@ namespace Client.Game.HUD
 
         private void UpdateAim(AvatarController localAvatar)
         {
-            float oldAlpha = Mathf.Max(aimImage.color.a, aimImage2.color.a);
+            float aimAlpha = Mathf.Max(aimImage.color.a, aimImage2.color.a);
 
             if (aimEnabled)
-                oldAlpha += Time.deltaTime * 4;
+                aimAlpha += Time.deltaTime * 4;
             else
-                oldAlpha -= Time.deltaTime * 0.5f;
+                aimAlpha -= Time.deltaTime * 0.5f;
 
-            oldAlpha = Mathf.Clamp01(oldAlpha);
+            aimAlpha = Mathf.Clamp01(aimAlpha);
             aimImage.color = new Color(aimImage.color.r, aimImage.color.g, aimImage.color.b, 0);
-            aimImage2.color = new Color(aimImage.color.r, aimImage.color.g, aimImage.color.b, oldAlpha);
+            aimImage2.color = new Color(aimImage.color.r, aimImage.color.g, aimImage.color.b, aimAlpha);
 
             aimImage.transform.position = aimPosition;
             aimImage2.transform.position = aimPosition;
