@@ -823,7 +823,7 @@ namespace Client.Game
 				ConfigureAnimator();
 				weaponVisible = true;
 				avatarStoppedTime = Time.time + Client.MonoBehaviours.Settings.Instance.kneeStateSettings.riseFromKneeTime;
-				buffs[13].isActive = false;
+				buffs[(int)BuffType.KneeStateRegen].isActive = false;
 			}
 		}
 
@@ -869,7 +869,7 @@ namespace Client.Game
 			{
 				invisible &= ~(int)flag;
 			}
-			bool flag2 = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & -5) == 0));
+			bool flag2 = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
 			primaryWeapon.IsVisible = weaponVisible && flag2;
 			if (secondaryWeapon != null)
 			{
@@ -952,7 +952,7 @@ namespace Client.Game
 
 		internal float GetModifiedVelocityAttribute()
 		{
-			if (avatarStoppedTime > Time.time || buffs[3].isActive)
+			if (avatarStoppedTime > Time.time || buffs[(int)BuffType.Stun].isActive)
 			{
 				return 0f;
 			}
@@ -1172,7 +1172,7 @@ namespace Client.Game
 			{
 				if (!Hidden)
 				{
-					LocalBuffInfo localBuffInfo = LocalBuffs[3];
+					LocalBuffInfo localBuffInfo = LocalBuffs[(int)LocalBuffType.Ambush];
 					if (localBuffInfo != null)
 					{
 						localBuffInfo.cooldownTimer = localBuffInfo.cooldown;
@@ -1185,7 +1185,7 @@ namespace Client.Game
 				else
 				{
 					AddLocalBuff(LocalBuffType.Ambush);
-					LocalBuffInfo localBuffInfo2 = LocalBuffs[3];
+					LocalBuffInfo localBuffInfo2 = LocalBuffs[(int)LocalBuffType.Ambush];
 					if (localBuffInfo2 != null)
 					{
 						localBuffInfo2.activeTimer = localBuffInfo2.activeTime;
@@ -1194,11 +1194,11 @@ namespace Client.Game
 			}
 			if (drone != null)
 			{
-				drone.IsDroneActive = buffs[12].isActive;
+				drone.IsDroneActive = buffs[(int)BuffType.Drone].isActive;
 			}
 			bool stateChanged = prevState != CurrentState;
 			prevState = CurrentState;
-			Audible = (Velocity != Vector3.zero && AudibilityZone != Client.MonoBehaviours.AudibilityZone.Kind.None || (Buttons & Buttons.Fire) != 0) && !buffs[5].isActive;
+			Audible = (Velocity != Vector3.zero && AudibilityZone != Client.MonoBehaviours.AudibilityZone.Kind.None || (Buttons & Buttons.Fire) != 0) && !buffs[(int)BuffType.Invisibility].isActive;
 			if (!isLocalAvatar)
 			{
 				if (Velocity == Vector3.zero)
@@ -1222,48 +1222,48 @@ namespace Client.Game
 			UpdateReadinessStatus();
 			UpdatePlayerVelocity();
 			velocityModifier.value = 0f;
-			if (buffs[7].isActive)
+			if (buffs[(int)BuffType.Slow].isActive)
 			{
-				velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * (buffs[7].amount * 0.01f);
+				velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * (buffs[(int)BuffType.Slow].amount * 0.01f);
 			}
-			if (buffs[8].isActive)
+			if (buffs[(int)BuffType.Speed].isActive)
 			{
-				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * (buffs[8].amount * 0.01f);
+				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * (buffs[(int)BuffType.Speed].amount * 0.01f);
 			}
-			if (buffs[10].isActive)
+			if (buffs[(int)BuffType.DefenceMode].isActive)
 			{
-				velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * buffs[10].amount;
+				velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * buffs[(int)BuffType.DefenceMode].amount;
 			}
-			if (LocalBuffs[1] != null && LocalBuffs[1].count > 0)
+			if (LocalBuffs[(int)LocalBuffType.Withdraw] != null && LocalBuffs[(int)LocalBuffType.Withdraw].count > 0)
 			{
-				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * LocalBuffs[1].amount * 0.01f;
+				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * LocalBuffs[(int)LocalBuffType.Withdraw].amount * 0.01f;
 			}
-			if (LocalBuffs[2] != null && LocalBuffs[2].count > 0)
+			if (LocalBuffs[(int)LocalBuffType.Coward] != null && LocalBuffs[(int)LocalBuffType.Coward].count > 0)
 			{
-				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * LocalBuffs[2].amount * 0.01f;
+				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * LocalBuffs[(int)LocalBuffType.Coward].amount * 0.01f;
 			}
 			float num = 0f;
 			float num2 = 0f;
-			if (buffs[6].isActive)
+			if (buffs[(int)BuffType.Berserk].isActive)
 			{
-				num += buffs[6].amount;
+				num += buffs[(int)BuffType.Berserk].amount;
 			}
-			if (buffs[9].isActive)
+			if (buffs[(int)BuffType.Bloodthirst].isActive)
 			{
-				num += buffs[9].amount;
+				num += buffs[(int)BuffType.Bloodthirst].amount;
 			}
-			if (LocalBuffs[3] != null)
+			if (LocalBuffs[(int)LocalBuffType.Ambush] != null)
 			{
-				LocalBuffInfo localBuffInfo3 = LocalBuffs[3];
-				if (LocalBuffs[3].count > 0)
+				LocalBuffInfo localBuffInfo3 = LocalBuffs[(int)LocalBuffType.Ambush];
+				if (LocalBuffs[(int)LocalBuffType.Ambush].count > 0)
 				{
 					num += localBuffInfo3.amount * (float)localBuffInfo3.count * 0.01f;
 				}
 			}
-			if (LocalBuffs[4] != null)
+			if (LocalBuffs[(int)LocalBuffType.Evolve] != null)
 			{
-				LocalBuffInfo localBuffInfo4 = LocalBuffs[4];
-				if (LocalBuffs[4].count > 0)
+				LocalBuffInfo localBuffInfo4 = LocalBuffs[(int)LocalBuffType.Evolve];
+				if (LocalBuffs[(int)LocalBuffType.Evolve].count > 0)
 				{
 					num += localBuffInfo4.amount * (float)localBuffInfo4.count * 0.01f;
 					num2 += localBuffInfo4.amount * (float)localBuffInfo4.count * 0.006f;
@@ -1271,14 +1271,14 @@ namespace Client.Game
 			}
 			damageModifier.value = attributes.GetCalculatedValueWithoutSmartModifier(AttributeType.WeaponBulletDamage) * num;
 			protectionModifier.value = num2;
-			if (buffs[1].isActive && lastBleedTime < Time.time)
+			if (buffs[(int)BuffType.Bleed].isActive && lastBleedTime < Time.time)
 			{
-				lastBleedTime = Time.time + buffs[1].period;
+				lastBleedTime = Time.time + buffs[(int)BuffType.Bleed].period;
 				avatarManager.gameManager.EffectManager.EmitFromPool("Meat", character.transform.localPosition, new Quaternion(0.70710677f, 0f, 0f, 0.70710677f));
 			}
-			if (buffs[11].isActive && lastBurnTime < Time.time)
+			if (buffs[(int)BuffType.Burn].isActive && lastBurnTime < Time.time)
 			{
-				lastBurnTime = Time.time + buffs[11].period;
+				lastBurnTime = Time.time + buffs[(int)BuffType.Burn].period;
 				avatarManager.gameManager.EffectManager.EmitFromPool("Meat", character.transform.localPosition, new Quaternion(0.70710677f, 0f, 0f, 0.70710677f));
 			}
 			bool flag2 = CurrentState != State.Dead && CurrentState != State.Finishing;
@@ -1287,17 +1287,17 @@ namespace Client.Game
 				ItemData data = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[chosenConsumable].data;
 				flag2 = data.buff != BuffType.Shield && data.buff != BuffType.Berserk;
 			}
-			if (buffs[4].isActive && character.boundingSphere.layer == boundingLayer)
+			if (buffs[(int)BuffType.Shield].isActive && character.boundingSphere.layer == boundingLayer)
 			{
 				character.boundingSphere.layer = shieldLayer;
 			}
-			else if (!buffs[4].isActive && character.boundingSphere.layer == shieldLayer)
+			else if (!buffs[(int)BuffType.Shield].isActive && character.boundingSphere.layer == shieldLayer)
 			{
 				character.boundingSphere.layer = boundingLayer;
 			}
 			if (flag2)
 			{
-				if (buffs[3].isActive)
+				if (buffs[(int)BuffType.Stun].isActive)
 				{
 					CurrentState = State.Stunned;
 				}
@@ -1337,10 +1337,10 @@ namespace Client.Game
 							{
 								switch (j)
 								{
-								case 3:
+								case (int)BuffType.Stun:
 									buffEffects[j].transform.SetParent(character.head.GetChild(0), false);
 									break;
-								case 13:
+								case (int)BuffType.KneeStateRegen:
 								{
 									buffEffects[j].transform.SetParent(character.transform);
 									Vector3 position = character.transform.position;
@@ -1348,7 +1348,7 @@ namespace Client.Game
 									buffEffects[j].transform.position = position;
 									break;
 								}
-								case 14:
+								case (int)BuffType.FinishingAdrenaline:
 									buffEffects[j].transform.SetParent(character.transform);
 									buffEffects[j].transform.position = character.transform.position + Vector3.up * 0.2f;
 									break;
@@ -1386,7 +1386,7 @@ namespace Client.Game
 					}
 				}
 			}
-			SetInvisibleFlag(InvisibleFlags.Skill, buffs[5].isActive);
+			SetInvisibleFlag(InvisibleFlags.Skill, buffs[(int)BuffType.Invisibility].isActive);
 			switch (CurrentState)
 			{
 			case State.Dead:
@@ -1592,7 +1592,7 @@ namespace Client.Game
 				break;
 			case State.Knee:
 				animator.SetKneeState();
-				buffs[5].isActive = false;
+				buffs[(int)BuffType.Invisibility].isActive = false;
 				TargetLocked = false;
 				if (Time.time < avatarStoppedTime)
 				{
@@ -1796,7 +1796,7 @@ namespace Client.Game
 			primaryWeapon = avatarManager.PopWeapon(weaponId);
 			primaryWeapon.gameObject.SetActive(value: true);
 			primaryWeapon.transform.SetParent(character.weapon, false);
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & -5) == 0));
+			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
 			primaryWeapon.IsVisible = weaponVisible && flag;
 			character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
 			character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
@@ -1821,7 +1821,7 @@ namespace Client.Game
 			secondaryWeapon = avatarManager.PopWeapon(weaponId);
 			secondaryWeapon.gameObject.SetActive(value: true);
 			secondaryWeapon.transform.SetParent(character.weapon, false);
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & -5) == 0));
+			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
 			secondaryWeapon.IsVisible = weaponVisible && flag;
 			character.weaponBagOnBackLeft.gameObject.SetActive(secondaryWeapon.IsVisible);
 			character.weaponBagOnBackRight.gameObject.SetActive(secondaryWeapon.IsVisible);
@@ -1986,7 +1986,7 @@ namespace Client.Game
 
 		private void UpdateStealthModeInvisible()
 		{
-			if (CurrentState == State.Foot && (FootState == FootState.Crouch || (invisible & 4) != 0) && (stealthAvatarZoneInvisibleInfluence > 0 || ((invisible & 4) != 0 && isLocalAvatar)))
+			if (CurrentState == State.Foot && (FootState == FootState.Crouch || (invisible & (int)InvisibleFlags.Skill) != 0) && (stealthAvatarZoneInvisibleInfluence > 0 || ((invisible & (int)InvisibleFlags.Skill) != 0 && isLocalAvatar)))
 			{
 				if (0f.Equals(StealthModeInvisibleProgress))
 				{
@@ -2551,7 +2551,7 @@ namespace Client.Game
 						Quaternion quat = Quaternion.LookRotation(vector4);
 						if (victimAvatar.Visible || victimAvatar.isLocalAvatar)
 						{
-							if (victimAvatar.buffs[4].isActive)
+							if (victimAvatar.buffs[(int)BuffType.Shield].isActive)
 							{
 								vector3 += vector4;
 								effectManager.Emit(EffectManager.EffectType.ShieldHit, vector3, quat, 1);
@@ -2755,7 +2755,7 @@ namespace Client.Game
 		{
 			dashEndTime = endTime;
 			DashEndPosition = endPosition;
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & -5) == 0));
+			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
 			if (CurrentState != State.Dash && CurrentState != State.Dead && flag)
 			{
 				avatarManager.gameManager.EffectManager.CreateEffect("Dash", character.effectTransform, endTime - avatarManager.gameManager.GameTime);
@@ -3122,9 +3122,9 @@ namespace Client.Game
 		{
 			get
 			{
-				if (buffs[13] != null)
+				if (buffs[(int)BuffType.KneeStateRegen] != null)
 				{
-					return buffs[13].isActive;
+					return buffs[(int)BuffType.KneeStateRegen].isActive;
 				}
 				return false;
 			}
