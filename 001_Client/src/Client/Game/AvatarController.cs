@@ -141,9 +141,9 @@ namespace Client.Game
 
 			public void CorrectInfoBySpeed(float speed)
 			{
-				float num = animLength;
+				float oldAnimLength = animLength;
 				animLength /= speed;
-				animFinishTime -= num - animLength;
+				animFinishTime -= oldAnimLength - animLength;
 			}
 		}
 
@@ -673,21 +673,21 @@ namespace Client.Game
 			{
 				if (health < value && CurrentState != State.Knee && CurrentState != State.Finishing && !HasKneeStateBuff)
 				{
-					int num = value - health;
+					int healthGain = value - health;
 					if (isLocalAvatar || Visible)
 					{
-						avatarManager.gameManager.EffectManager.CreateHealingLabel(character.head.position, num);
+						avatarManager.gameManager.EffectManager.CreateHealingLabel(character.head.position, healthGain);
 					}
-					if (num > 15)
+					if (healthGain > 15)
 					{
 						avatarManager.gameManager.GameAudioManager.PlayHealSound(character.head.position, CharacterType);
 					}
 				}
 				if (healthDependentAttributes)
 				{
-					int num2 = 10 * health / MaxHealth;
-					int num3 = 10 * value / MaxHealth;
-					if (num2 != num3)
+					int oldHealthTenths = 10 * health / MaxHealth;
+					int newHealthTenths = 10 * value / MaxHealth;
+					if (oldHealthTenths != newHealthTenths)
 					{
 						health = value;
 						CalculateAttributes();
@@ -738,8 +738,7 @@ namespace Client.Game
 
 		public void OnDeath(Vector3 impulse)
 		{
-			bool flag = finishingStateInfo.inited && !finishingStateInfo.isKiller && Time.time >= finishingStateInfo.animFinishTime;
-			bool flag2 = !flag;
+			bool finishingDeathPlayed = finishingStateInfo.inited && !finishingStateInfo.isKiller && Time.time >= finishingStateInfo.animFinishTime;
 			if (!character.gameObject.activeSelf || CurrentState == State.Dead)
 			{
 				return;
@@ -751,7 +750,7 @@ namespace Client.Game
 			}
 			CurrentState = State.Dead;
 			characterController.enabled = false;
-			if (flag2)
+			if (!finishingDeathPlayed)
 			{
 				if (isLocalAvatar)
 				{
@@ -768,7 +767,7 @@ namespace Client.Game
 				UnityEngine.Object.Destroy(drone.gameObject);
 				drone = null;
 			}
-			if (!flag)
+			if (!finishingDeathPlayed)
 			{
 				if (!TryCreateCorpse(impulse))
 				{
@@ -847,11 +846,11 @@ namespace Client.Game
 			Modifiers.Clear();
 			for (int i = 0; i < 4; i++)
 			{
-				int num = (passiveHash >> i * 10 & 0x3FF) - 1;
-				if (num >= 0)
+				int itemId = (passiveHash >> i * 10 & 0x3FF) - 1;
+				if (itemId >= 0)
 				{
-					passiveSkills.Add(num);
-					Inventory[num] = 1;
+					passiveSkills.Add(itemId);
+					Inventory[itemId] = 1;
 				}
 			}
 			RefreshItemModifiers();
@@ -860,7 +859,7 @@ namespace Client.Game
 
 		internal void SetInvisibleFlag(InvisibleFlags flag, bool enabled)
 		{
-			int num = invisible;
+			int oldInvisible = invisible;
 			if (enabled)
 			{
 				invisible |= (int)flag;
@@ -869,22 +868,21 @@ namespace Client.Game
 			{
 				invisible &= ~(int)flag;
 			}
-			bool flag2 = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
-			primaryWeapon.IsVisible = weaponVisible && flag2;
+			bool isVisible = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
+			primaryWeapon.IsVisible = weaponVisible && isVisible;
 			if (secondaryWeapon != null)
 			{
-				secondaryWeapon.IsVisible = weaponVisible && flag2;
+				secondaryWeapon.IsVisible = weaponVisible && isVisible;
 			}
 			character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
 			character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
-			if (num != invisible)
+			if (oldInvisible != invisible)
 			{
-				Renderer[] array = renderers;
-				foreach (Renderer renderer in array)
+				foreach (Renderer renderer in renderers)
 				{
-					renderer.enabled = flag2;
+					renderer.enabled = isVisible;
 				}
-				if (flag2)
+				if (isVisible)
 				{
 					EnableBuffEffects();
 				}
@@ -956,38 +954,38 @@ namespace Client.Game
 			{
 				return 0f;
 			}
-			float calculatedValue = attributes.GetCalculatedValue(AttributeType.Strength);
-			float calculatedValue2 = attributes.GetCalculatedValue(AttributeType.Weight);
-			float calculatedValue3 = attributes.GetCalculatedValue(AttributeType.PlayerVelocity);
-			float num = Mathf.Clamp((calculatedValue - calculatedValue2) * 0.01f * calculatedValue3, 0f - calculatedValue3, 0f);
-			calculatedValue3 += num;
+			float strength = attributes.GetCalculatedValue(AttributeType.Strength);
+			float weight = attributes.GetCalculatedValue(AttributeType.Weight);
+			float velocity = attributes.GetCalculatedValue(AttributeType.PlayerVelocity);
+			float overweightSlowdown = Mathf.Clamp((strength - weight) * 0.01f * velocity, -velocity, 0f);
+			velocity += overweightSlowdown;
 			if (CurrentState == State.Knee)
 			{
-				calculatedValue3 *= Client.MonoBehaviours.Settings.Instance.kneeStateSettings.kneeStateMovementSpeed;
+				velocity *= Client.MonoBehaviours.Settings.Instance.kneeStateSettings.kneeStateMovementSpeed;
 			}
 			else if (CurrentState != State.Finishing)
 			{
-				float num2 = 0f;
+				float readinessDeceleration = 0f;
 				switch (weaponState)
 				{
 				case WeaponState.Preparation:
 				case WeaponState.SwitchPreparation:
-					num2 = calculatedValue3 * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness) * weaponStateProgress;
-					num2 = Mathf.Clamp(num2, 0f, calculatedValue3);
+					readinessDeceleration = velocity * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness) * weaponStateProgress;
+					readinessDeceleration = Mathf.Clamp(readinessDeceleration, 0f, velocity);
 					break;
 				case WeaponState.Ready:
 				case WeaponState.Reload:
-					num2 = calculatedValue3 * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness);
+					readinessDeceleration = velocity * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness);
 					break;
 				case WeaponState.Disarmament:
 				case WeaponState.SwitchDisarment:
-					num2 = calculatedValue3 * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness) * (1f - weaponStateProgress);
-					num2 = Mathf.Clamp(num2, 0f, calculatedValue3);
+					readinessDeceleration = velocity * attributes.GetCalculatedValue(AttributeType.DecelerationInReadiness) * (1f - weaponStateProgress);
+					readinessDeceleration = Mathf.Clamp(readinessDeceleration, 0f, velocity);
 					break;
 				}
-				calculatedValue3 -= num2;
+				velocity -= readinessDeceleration;
 			}
-			return calculatedValue3;
+			return velocity;
 		}
 
 		internal void CalculateVelocityByInput(Vector3 input)
@@ -1141,13 +1139,13 @@ namespace Client.Game
 			{
 				if (LocalBuffs[i] != null)
 				{
-					bool flag = LocalBuffs[i].count > 0;
+					bool isActive = LocalBuffs[i].count > 0;
 					if (LocalBuffs[i].activeTimer < 500f)
 					{
 						LocalBuffs[i].activeTimer -= Time.deltaTime;
 					}
 					LocalBuffs[i].cooldownTimer -= Time.deltaTime;
-					if (flag && LocalBuffs[i].activeTimer < 0f)
+					if (isActive && LocalBuffs[i].activeTimer < 0f)
 					{
 						LocalBuffs[i].count = 0;
 					}
@@ -1172,23 +1170,23 @@ namespace Client.Game
 			{
 				if (!Hidden)
 				{
-					LocalBuffInfo localBuffInfo = LocalBuffs[(int)LocalBuffType.Ambush];
-					if (localBuffInfo != null)
+					LocalBuffInfo ambushBuff = LocalBuffs[(int)LocalBuffType.Ambush];
+					if (ambushBuff != null)
 					{
-						localBuffInfo.cooldownTimer = localBuffInfo.cooldown;
+						ambushBuff.cooldownTimer = ambushBuff.cooldown;
 						if (CurrentState == State.Knee)
 						{
-							localBuffInfo.count = 0;
+							ambushBuff.count = 0;
 						}
 					}
 				}
 				else
 				{
 					AddLocalBuff(LocalBuffType.Ambush);
-					LocalBuffInfo localBuffInfo2 = LocalBuffs[(int)LocalBuffType.Ambush];
-					if (localBuffInfo2 != null)
+					LocalBuffInfo ambushBuff = LocalBuffs[(int)LocalBuffType.Ambush];
+					if (ambushBuff != null)
 					{
-						localBuffInfo2.activeTimer = localBuffInfo2.activeTime;
+						ambushBuff.activeTimer = ambushBuff.activeTime;
 					}
 				}
 			}
@@ -1242,35 +1240,35 @@ namespace Client.Game
 			{
 				velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) * LocalBuffs[(int)LocalBuffType.Coward].amount * 0.01f;
 			}
-			float num = 0f;
-			float num2 = 0f;
+			float damageBonus = 0f;
+			float protectionBonus = 0f;
 			if (buffs[(int)BuffType.Berserk].isActive)
 			{
-				num += buffs[(int)BuffType.Berserk].amount;
+				damageBonus += buffs[(int)BuffType.Berserk].amount;
 			}
 			if (buffs[(int)BuffType.Bloodthirst].isActive)
 			{
-				num += buffs[(int)BuffType.Bloodthirst].amount;
+				damageBonus += buffs[(int)BuffType.Bloodthirst].amount;
 			}
 			if (LocalBuffs[(int)LocalBuffType.Ambush] != null)
 			{
-				LocalBuffInfo localBuffInfo3 = LocalBuffs[(int)LocalBuffType.Ambush];
+				LocalBuffInfo ambushBuff = LocalBuffs[(int)LocalBuffType.Ambush];
 				if (LocalBuffs[(int)LocalBuffType.Ambush].count > 0)
 				{
-					num += localBuffInfo3.amount * (float)localBuffInfo3.count * 0.01f;
+					damageBonus += ambushBuff.amount * ambushBuff.count * 0.01f;
 				}
 			}
 			if (LocalBuffs[(int)LocalBuffType.Evolve] != null)
 			{
-				LocalBuffInfo localBuffInfo4 = LocalBuffs[(int)LocalBuffType.Evolve];
+				LocalBuffInfo evolveBuff = LocalBuffs[(int)LocalBuffType.Evolve];
 				if (LocalBuffs[(int)LocalBuffType.Evolve].count > 0)
 				{
-					num += localBuffInfo4.amount * (float)localBuffInfo4.count * 0.01f;
-					num2 += localBuffInfo4.amount * (float)localBuffInfo4.count * 0.006f;
+					damageBonus += evolveBuff.amount * evolveBuff.count * 0.01f;
+					protectionBonus += evolveBuff.amount * evolveBuff.count * 0.006f;
 				}
 			}
-			damageModifier.value = attributes.GetCalculatedValueWithoutSmartModifier(AttributeType.WeaponBulletDamage) * num;
-			protectionModifier.value = num2;
+			damageModifier.value = attributes.GetCalculatedValueWithoutSmartModifier(AttributeType.WeaponBulletDamage) * damageBonus;
+			protectionModifier.value = protectionBonus;
 			if (buffs[(int)BuffType.Bleed].isActive && lastBleedTime < Time.time)
 			{
 				lastBleedTime = Time.time + buffs[(int)BuffType.Bleed].period;
@@ -1281,11 +1279,11 @@ namespace Client.Game
 				lastBurnTime = Time.time + buffs[(int)BuffType.Burn].period;
 				avatarManager.gameManager.EffectManager.EmitFromPool("Meat", character.transform.localPosition, new Quaternion(0.70710677f, 0f, 0f, 0.70710677f));
 			}
-			bool flag2 = CurrentState != State.Dead && CurrentState != State.Finishing;
+			bool canBeStunned = CurrentState != State.Dead && CurrentState != State.Finishing;
 			if (CurrentState == State.UsingConsumable)
 			{
 				ItemData data = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[chosenConsumable].data;
-				flag2 = data.buff != BuffType.Shield && data.buff != BuffType.Berserk;
+				canBeStunned = data.buff != BuffType.Shield && data.buff != BuffType.Berserk;
 			}
 			if (buffs[(int)BuffType.Shield].isActive && character.boundingSphere.layer == boundingLayer)
 			{
@@ -1295,7 +1293,7 @@ namespace Client.Game
 			{
 				character.boundingSphere.layer = boundingLayer;
 			}
-			if (flag2)
+			if (canBeStunned)
 			{
 				if (buffs[(int)BuffType.Stun].isActive)
 				{
@@ -1437,23 +1435,23 @@ namespace Client.Game
 				Move();
 				if (consumableItemData.target != ConsumableTarget.Self)
 				{
-					float num4 = Mathf.Min(consumableUseEndTime - consumableUseStartTime, 0.5f);
-					float num5 = Mathf.Min(1f, (avatarManager.gameManager.GameTime - consumableUseStartTime) / num4);
-					if (num5 > 1f)
+					float turnDuration = Mathf.Min(consumableUseEndTime - consumableUseStartTime, 0.5f);
+					float turnProgress = Mathf.Min(1f, (avatarManager.gameManager.GameTime - consumableUseStartTime) / turnDuration);
+					if (turnProgress > 1f)
 					{
-						num5 = 1f;
+						turnProgress = 1f;
 					}
-					Vector3 rotationDirection = ((consumableItemData.target != ConsumableTarget.Direction) ? Vector3.Slerp(LookDirection, WishDirection, num5) : WishDirection);
+					Vector3 rotationDirection = ((consumableItemData.target != ConsumableTarget.Direction) ? Vector3.Slerp(LookDirection, WishDirection, turnProgress) : WishDirection);
 					character.transform.localRotation = Quaternion.LookRotation(rotationDirection);
 				}
 				if (stateChanged)
 				{
 					animator.SetUsingConsumableState(consumableItemData.animationType);
 					WeaponVisible = consumableItemData.animationType == ConsumableAnimationType.Roll;
-					GameObject gameObject = Resources.Load<GameObject>("Prefabs/Consumables/" + consumableItemData.name);
-					if (gameObject != null)
+					GameObject consumablePrefab = Resources.Load<GameObject>("Prefabs/Consumables/" + consumableItemData.name);
+					if (consumablePrefab != null)
 					{
-						consumableObject = UnityEngine.Object.Instantiate(gameObject, character.weapon);
+						consumableObject = UnityEngine.Object.Instantiate(consumablePrefab, character.weapon);
 					}
 					if (consumableItemData.showEnemyDirectionLine && !isLocalAvatar)
 					{
@@ -1473,12 +1471,12 @@ namespace Client.Game
 							{
 								Inventory[chosenConsumable]--;
 							}
-							float num6 = 0f;
+							float cooldown = 0f;
 							if (GetItemModifier(chosenConsumable, out var itemModifier))
 							{
-								num6 = itemModifier.cooldown;
+								cooldown = itemModifier.cooldown;
 							}
-							avatarManager.gameManager.HUD.consumables.SetCooldown(chosenConsumable, num6);
+							avatarManager.gameManager.HUD.consumables.SetCooldown(chosenConsumable, cooldown);
 						}
 						if (consumableItemData2.DelayAfterUsage > 0f)
 						{
@@ -1634,9 +1632,9 @@ namespace Client.Game
 					forward.y = 0f;
 					Quaternion quaternion = Quaternion.LookRotation(forward);
 					character.transform.rotation = Quaternion.Slerp(character.transform.rotation, quaternion, Time.deltaTime * 10f);
-					float calculatedValue = Vector3.Dot(navMeshAgent.velocity, character.transform.forward);
-					float calculatedValue2 = Vector3.Dot(navMeshAgent.velocity, character.transform.right);
-					animator.SetMovement(calculatedValue, calculatedValue2);
+					float forwardSpeed = Vector3.Dot(navMeshAgent.velocity, character.transform.forward);
+					float sideSpeed = Vector3.Dot(navMeshAgent.velocity, character.transform.right);
+					animator.SetMovement(forwardSpeed, sideSpeed);
 					if (finishingStateInfo.stateTime > 3f && !finishingStateInfo.isTargetPosition)
 					{
 						character.transform.position = navMeshAgent.pathEndPosition;
@@ -1661,13 +1659,13 @@ namespace Client.Game
 							break;
 						}
 						character.transform.SetPositionAndRotation(finishingStateInfo.targetPosition, finishingStateInfo.targetRotation);
-						bool flag3 = avatarManager.CheckAttackingAvatar(character.transform.position, Client.MonoBehaviours.Settings.Instance.kneeStateSettings.dangerCheckRadius, out var _);
-						float num7 = ((!flag3) ? 1f : Client.MonoBehaviours.Settings.Instance.kneeStateSettings.finishingSpeedOnDanger);
-						finishingStateInfo.CorrectInfoBySpeed(num7);
+						bool inDanger = avatarManager.CheckAttackingAvatar(character.transform.position, Client.MonoBehaviours.Settings.Instance.kneeStateSettings.dangerCheckRadius, out var _);
+						float finishingSpeed = ((!inDanger) ? 1f : Client.MonoBehaviours.Settings.Instance.kneeStateSettings.finishingSpeedOnDanger);
+						finishingStateInfo.CorrectInfoBySpeed(finishingSpeed);
 						character.transform.rotation = finishingStateInfo.targetRotation;
-						animator.PlayFinishAnim(true, CharacterType, finishingStateInfo.weaponType, num7, finishingStateInfo.universalAnim);
+						animator.PlayFinishAnim(true, CharacterType, finishingStateInfo.weaponType, finishingSpeed, finishingStateInfo.universalAnim);
 						animator.ApplyRootMotion = true;
-						finishingStateInfo.opponent.PlayFinishingDeath(CharacterType, finishingStateInfo.weaponType, num7);
+						finishingStateInfo.opponent.PlayFinishingDeath(CharacterType, finishingStateInfo.weaponType, finishingSpeed);
 						WeaponVisible = finishingStateInfo.universalAnim || ((CharacterType != CharacterType.BigGuy && CharacterType != CharacterType.Scout) || finishingStateInfo.weaponType != default(FinishingAnimWeapon));
 						if (finishingStateInfo.universalAnim)
 						{
@@ -1713,16 +1711,16 @@ namespace Client.Game
 
 		private void PlayRocketEffects()
 		{
-			Transform transform = consumableObject.transform.Find("Handle");
-			if (transform != null)
+			Transform handle = consumableObject.transform.Find("Handle");
+			if (handle != null)
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(handle.gameObject);
 			}
-			Transform transform2 = consumableObject.transform.Find("Particles");
-			if (transform2 != null)
+			Transform particles = consumableObject.transform.Find("Particles");
+			if (particles != null)
 			{
-				transform2.SetParent(null, true);
-				transform2.gameObject.SetActive(value: true);
+				particles.SetParent(null, true);
+				particles.gameObject.SetActive(value: true);
 			}
 			CameraShake.Shake(0.2f, 0.1f);
 		}
@@ -1796,8 +1794,8 @@ namespace Client.Game
 			primaryWeapon = avatarManager.PopWeapon(weaponId);
 			primaryWeapon.gameObject.SetActive(value: true);
 			primaryWeapon.transform.SetParent(character.weapon, false);
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
-			primaryWeapon.IsVisible = weaponVisible && flag;
+			bool isVisible = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
+			primaryWeapon.IsVisible = weaponVisible && isVisible;
 			character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
 			character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
 			character.currentWeapon = primaryWeapon;
@@ -1821,8 +1819,8 @@ namespace Client.Game
 			secondaryWeapon = avatarManager.PopWeapon(weaponId);
 			secondaryWeapon.gameObject.SetActive(value: true);
 			secondaryWeapon.transform.SetParent(character.weapon, false);
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
-			secondaryWeapon.IsVisible = weaponVisible && flag;
+			bool isVisible = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
+			secondaryWeapon.IsVisible = weaponVisible && isVisible;
 			character.weaponBagOnBackLeft.gameObject.SetActive(secondaryWeapon.IsVisible);
 			character.weaponBagOnBackRight.gameObject.SetActive(secondaryWeapon.IsVisible);
 			character.secondaryWeapon = secondaryWeapon;
@@ -2755,8 +2753,8 @@ namespace Client.Game
 		{
 			dashEndTime = endTime;
 			DashEndPosition = endPosition;
-			bool flag = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
-			if (CurrentState != State.Dash && CurrentState != State.Dead && flag)
+			bool isVisible = ((!isLocalAvatar) ? (invisible == 0) : ((invisible & ~(int)InvisibleFlags.Skill) == 0));
+			if (CurrentState != State.Dash && CurrentState != State.Dead && isVisible)
 			{
 				avatarManager.gameManager.EffectManager.CreateEffect("Dash", character.effectTransform, endTime - avatarManager.gameManager.GameTime);
 			}
