@@ -1838,31 +1838,31 @@ namespace Client.Game
 		{
 			if (Equipment.PeekItem(EquipmentSlotType.Drone) >= 0 && drone == null)
 			{
-				GameObject original = Resources.Load<GameObject>("Prefabs/Drone");
-				drone = UnityEngine.Object.Instantiate(original).GetComponent<Drone>();
+				GameObject dronePrefab = Resources.Load<GameObject>("Prefabs/Drone");
+				drone = UnityEngine.Object.Instantiate(dronePrefab).GetComponent<Drone>();
 				drone.transform.position = character.transform.position;
 				drone.owner = character;
 			}
-			int num = -1;
-			int num3 = -1;
+			int weaponId = -1;
+			int baseItemId = -1;
 			if (!IsMeleeHit)
 			{
-				num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+				weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
 			}
-			if (num >= 0)
+			if (weaponId >= 0)
 			{
-				num3 = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[num].baseItem;
+				baseItemId = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem;
 			}
 			else
 			{
-				num = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+				weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
 			}
-			int num2 = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
-			if (lastSecondaryWeaponId != num2)
+			int secondaryWeaponId = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
+			if (lastSecondaryWeaponId != secondaryWeaponId)
 			{
-				if (num2 >= 0)
+				if (secondaryWeaponId >= 0)
 				{
-					LoadSecondaryWeapon(num2);
+					LoadSecondaryWeapon(secondaryWeaponId);
 				}
 				else if (secondaryWeapon != null)
 				{
@@ -1873,8 +1873,8 @@ namespace Client.Game
 					secondaryWeapon = null;
 				}
 			}
-			lastSecondaryWeaponId = num2;
-			if (lastWeaponId == num)
+			lastSecondaryWeaponId = secondaryWeaponId;
+			if (lastWeaponId == weaponId)
 			{
 				return;
 			}
@@ -1882,31 +1882,31 @@ namespace Client.Game
 			{
 				CancelReloadWeapon();
 			}
-			if (num3 >= 0 && !Clips.ContainsKey(num3))
+			if (baseItemId >= 0 && !Clips.ContainsKey(baseItemId))
 			{
-				if ((Inventory.ContainsKey(num3) && Inventory[num3] > 1) || IsBot)
+				if ((Inventory.ContainsKey(baseItemId) && Inventory[baseItemId] > 1) || IsBot)
 				{
-					Clips[num3] = (int)attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
+					Clips[baseItemId] = (int)attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
 				}
 				else if (!isLocalAvatar && !IsBot)
 				{
-					Clips[num3] = (int)attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
+					Clips[baseItemId] = (int)attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
 				}
 			}
 			nextShotTime = 0f;
 			currentShot = 0;
-			if (lastWeaponId != num)
+			if (lastWeaponId != weaponId)
 			{
 				character.changeWeaponAudioSource.Play();
 			}
-			if (num < 0)
+			if (weaponId < 0)
 			{
-				num = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+				weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
 			}
-			LoadWeapon(num);
-			lastWeaponId = num;
-			Client.Game.Items.WeaponItemData weaponItemData2 = (Client.Game.Items.WeaponItemData)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[num].data;
-			animator.SetWeaponType(weaponItemData2.weaponType);
+			LoadWeapon(weaponId);
+			lastWeaponId = weaponId;
+			Client.Game.Items.WeaponItemData weaponItemData = (Client.Game.Items.WeaponItemData)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].data;
+			animator.SetWeaponType(weaponItemData.weaponType);
 			CurWeaponState = WeaponState.NotReady;
 			animator.WeaponState = WeaponState.NotReady;
 		}
@@ -1928,8 +1928,8 @@ namespace Client.Game
 			{
 				return;
 			}
-			int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int baseItem = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[num].baseItem;
+			int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			int baseItem = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem;
 			if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] > 1)
 			{
 				CurWeaponState = WeaponState.Reload;
@@ -2001,7 +2001,7 @@ namespace Client.Game
 				SetCharacterOpacity(lastWeaponOpacity);
 				return;
 			}
-			bool flag = StealthModeInvisibleProgress > 0f;
+			bool justBecameOpaque = StealthModeInvisibleProgress > 0f;
 			StealthModeInvisibleProgress -= Time.deltaTime * Client.MonoBehaviours.Settings.Instance.playerSettings.stealthZoneVelocityApplySpeed;
 			if (StealthModeInvisibleProgress < 0f)
 			{
@@ -2009,9 +2009,9 @@ namespace Client.Game
 			}
 			else
 			{
-				flag = false;
+				justBecameOpaque = false;
 			}
-			if (flag)
+			if (justBecameOpaque)
 			{
 				MakeCharacterOpaque();
 				EnableBuffEffects();
@@ -2056,9 +2056,9 @@ namespace Client.Game
 			{
 				characterController.SimpleMove(Velocity);
 			}
-			Vector3 vector = new Vector3(Velocity.x, 0f, Velocity.z);
-			float z = Vector3.Dot(character.transform.forward, vector);
-			float x = Vector3.Dot(character.transform.right, vector);
+			Vector3 horizontalVelocity = new Vector3(Velocity.x, 0f, Velocity.z);
+			float z = Vector3.Dot(character.transform.forward, horizontalVelocity);
+			float x = Vector3.Dot(character.transform.right, horizontalVelocity);
 			animator.SetMovement(z, x);
 		}
 
@@ -2090,8 +2090,8 @@ namespace Client.Game
 					continue;
 				case PassiveSkill.Condition.RifleEquip:
 				{
-					int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-					if (num != avatarManager.gameManager.ItemManager.assaultRifleItemId && num != avatarManager.gameManager.ItemManager.uziItemId)
+					int primaryWeaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+					if (primaryWeaponId != avatarManager.gameManager.ItemManager.assaultRifleItemId && primaryWeaponId != avatarManager.gameManager.ItemManager.uziItemId)
 					{
 						continue;
 					}
@@ -2101,12 +2101,12 @@ namespace Client.Game
 				}
 				case PassiveSkill.Condition.HealthDecreasedBy10Percent:
 				{
-					int num2 = (int)(10f - 10f * (float)health / (float)MaxHealth);
-					if (num2 <= 0)
+					int healthLossTenths = (int)(10f - 10f * health / MaxHealth);
+					if (healthLossTenths <= 0)
 					{
 						continue;
 					}
-					attributes.AddModifiers(data, num2);
+					attributes.AddModifiers(data, healthLossTenths);
 					AddLocalBuff(passiveSkill.localBuffType);
 					continue;
 				}
@@ -2144,17 +2144,17 @@ namespace Client.Game
 			}
 			if (TargetLocked && CurrentState != State.Knee)
 			{
-				Vector3 a = ((primaryWeapon.bulletSpawn != null) ? primaryWeapon.bulletSpawn.position : character.center.position);
-				direction = TargetPosition - a;
+				Vector3 shotOrigin = ((primaryWeapon.bulletSpawn != null) ? primaryWeapon.bulletSpawn.position : character.center.position);
+				direction = TargetPosition - shotOrigin;
 				direction.Normalize();
 			}
-			Vector3 vector = Vector3.RotateTowards(LookDirection, direction, TurnSpeed * Time.deltaTime, 0f);
-			LookDirection = vector;
-			vector.y = 0f;
-			Quaternion quaternion = Quaternion.LookRotation(vector, Vector3.up);
+			Vector3 turnedDirection = Vector3.RotateTowards(LookDirection, direction, TurnSpeed * Time.deltaTime, 0f);
+			LookDirection = turnedDirection;
+			turnedDirection.y = 0f;
+			Quaternion quaternion = Quaternion.LookRotation(turnedDirection, Vector3.up);
 			character.transform.rotation = Quaternion.Slerp(character.transform.rotation, quaternion, Time.deltaTime * 12f);
-			vector = character.transform.forward * vector.magnitude;
-			LookDirection = new Vector3(vector.x, LookDirection.y, vector.z).normalized;
+			turnedDirection = character.transform.forward * turnedDirection.magnitude;
+			LookDirection = new Vector3(turnedDirection.x, LookDirection.y, turnedDirection.z).normalized;
 		}
 
 		private void Gush()
@@ -2189,28 +2189,27 @@ namespace Client.Game
 					bulletSpawnPoint = primaryWeapon.bulletSpawn2.position;
 				}
 				direction = CalculateBulletDirection(direction, consumableAttributes.GetCalculatedValue(AttributeType.WeaponSpread));
-				Vector3 vector = bulletSpawnPoint;
 				Vector3 end;
-				float calculatedValue = consumableAttributes.GetCalculatedValue(AttributeType.WeaponRange);
-				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction, out var hitInfo, calculatedValue, hitMask))
+				float range = consumableAttributes.GetCalculatedValue(AttributeType.WeaponRange);
+				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction, out var hitInfo, range, hitMask))
 				{
 					end = hitInfo.point;
 					Vector3 position2 = hitInfo.point;
 					Quaternion rotation2 = Quaternion.LookRotation(hitInfo.normal);
-					float num = consumableAttributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
-					float num2 = consumableAttributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f;
+					float damage = consumableAttributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
+					float critChance = consumableAttributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f;
 					if (GetItemModifier(chosenConsumable, out var itemModifier))
 					{
-						num2 += itemModifier.critChance * 0.01f;
+						critChance += itemModifier.critChance * 0.01f;
 					}
-					bool flag = num2 >= UnityEngine.Random.value;
-					if (flag)
+					bool isCritical = critChance >= UnityEngine.Random.value;
+					if (isCritical)
 					{
-						num *= consumableAttributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
+						damage *= consumableAttributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
 					}
-					float calculatedValue2 = consumableAttributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
+					float piercing = consumableAttributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
 					AvatarController victimAvatar;
-					HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, chosenConsumable, num, calculatedValue2, flag, out victimAvatar);
+					HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, chosenConsumable, damage, piercing, isCritical, out victimAvatar);
 					if (hitResult != HitResult.Avatar)
 					{
 						PhysicMaterial sharedMaterial = hitInfo.collider.sharedMaterial;
@@ -2227,8 +2226,7 @@ namespace Client.Game
 				}
 				if (Visible || isLocalAvatar)
 				{
-					float magnitude = hitInfo.distance;
-					effectManager.Emit(primaryWeapon.tracerEffect, vector, end, 1, magnitude);
+					effectManager.Emit(primaryWeapon.tracerEffect, bulletSpawnPoint, end, 1, hitInfo.distance);
 				}
 				else
 				{
@@ -2245,10 +2243,9 @@ namespace Client.Game
 			{
 				return originalDirection;
 			}
-			float f = spread;
 			Vector3 insideUnitSphere = UnityEngine.Random.insideUnitSphere;
-			float d = 1f / Mathf.Tan(f * 0.5f * (Mathf.PI / 180f));
-			return (originalDirection * d + insideUnitSphere).normalized;
+			float cotHalfSpread = 1f / Mathf.Tan(spread * 0.5f * (Mathf.PI / 180f));
+			return (originalDirection * cotHalfSpread + insideUnitSphere).normalized;
 		}
 
 		private void Weapon()
@@ -2261,8 +2258,8 @@ namespace Client.Game
 			{
 				character.currentWeapon.transform.rotation = Quaternion.Slerp(character.currentWeapon.transform.rotation, character.transform.rotation, Time.deltaTime * 2f);
 			}
-			int num5 = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int key = ((num5 >= 0) ? Client.MonoBehaviours.Settings.Instance.itemSettings.Items[num5].baseItem : (-1));
+			int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			int key = ((weaponId >= 0) ? Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem : (-1));
 			if (!Clips.ContainsKey(key))
 			{
 				return;
@@ -2278,29 +2275,29 @@ namespace Client.Game
 				currentShot = 0;
 				return;
 			}
-			bool flag = (Buttons & Buttons.Fire) != 0;
+			bool fire = (Buttons & Buttons.Fire) != 0;
 			if (primaryWeapon.shotLoopAudioSource != null)
 			{
-				if (flag && !primaryWeapon.shotLoopAudioSource.isPlaying)
+				if (fire && !primaryWeapon.shotLoopAudioSource.isPlaying)
 				{
 					primaryWeapon.shotLoopAudioSource.Play();
 				}
-				else if (!flag)
+				else if (!fire)
 				{
 					primaryWeapon.shotLoopAudioSource.Stop();
 				}
 			}
 			if (weaponItemData.fireMode == FireMode.Semi)
 			{
-				flag &= !triggerState;
+				fire &= !triggerState;
 			}
 			triggerState = (Buttons & Buttons.Fire) != 0;
-			if (CurWeaponState == WeaponState.Ready && (flag || currentShot > 0) && nextShotTime <= Time.time)
+			if (CurWeaponState == WeaponState.Ready && (fire || currentShot > 0) && nextShotTime <= Time.time)
 			{
-				float calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponRange);
+				float range = attributes.GetCalculatedValue(AttributeType.WeaponRange);
 				AvatarController victimAvatar = null;
 				Vector3 direction = Vector3.zero;
-				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + LookDirection * 0.5f, LookDirection, out var hitInfo, calculatedValue, hitMask))
+				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + LookDirection * 0.5f, LookDirection, out var hitInfo, range, hitMask))
 				{
 					float distSqrToCamera = 0f;
 					avatarManager.CheckHitAvatar(hitInfo.collider.gameObject, id, key, ref distSqrToCamera, false, out victimAvatar, false, false);
@@ -2323,48 +2320,48 @@ namespace Client.Game
 					effectManager.Emit(primaryWeapon.muzzleEffect, position, rotation, 1);
 					effectManager.Emit(primaryWeapon.shellEffect, primaryWeapon.shellSpawn.position, primaryWeapon.shellSpawn.rotation, 1);
 				}
-				int calculatedValue2 = (int)attributes.GetCalculatedValue(AttributeType.WeaponBulletsCountPerShot);
-				for (int i = 0; i < calculatedValue2; i++)
+				int bulletsPerShot = (int)attributes.GetCalculatedValue(AttributeType.WeaponBulletsCountPerShot);
+				for (int i = 0; i < bulletsPerShot; i++)
 				{
 					direction = LookDirection;
-					float calculatedValue3 = attributes.GetCalculatedValue(AttributeType.WeaponSpread);
-					direction = CalculateBulletDirection(direction, calculatedValue3 + recoilController.Recoil);
+					float spread = attributes.GetCalculatedValue(AttributeType.WeaponSpread);
+					direction = CalculateBulletDirection(direction, spread + recoilController.Recoil);
 					Vector3 end;
-					float num = 10f;
-					if (Physics.Raycast(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction, out hitInfo, calculatedValue, hitMask))
+					float hitDistance = 10f;
+					if (Physics.Raycast(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction, out hitInfo, range, hitMask))
 					{
-						num = hitInfo.distance;
-						BulletReceiver component = hitInfo.transform.GetComponent<BulletReceiver>();
-						if (component != null)
+						hitDistance = hitInfo.distance;
+						BulletReceiver bulletReceiver = hitInfo.transform.GetComponent<BulletReceiver>();
+						if (bulletReceiver != null)
 						{
-							component.OnAvatarBulletReceived?.Invoke(this);
+							bulletReceiver.OnAvatarBulletReceived?.Invoke(this);
 						}
 						end = hitInfo.point;
 						Vector3 position2 = hitInfo.point;
 						Quaternion rotation2 = Quaternion.LookRotation(hitInfo.normal);
-						float num2 = attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
-						bool flag3 = attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
-						if (flag3)
+						float damage = attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
+						bool isCritical = attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
+						if (isCritical)
 						{
-							num2 *= attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
+							damage *= attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
 						}
-						float calculatedValue4 = attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
+						float piercing = attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
 						AvatarController victimAvatar2;
-						HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, key, num2, calculatedValue4, flag3, out victimAvatar2);
+						HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, key, damage, piercing, isCritical, out victimAvatar2);
 						if (hitResult != HitResult.Avatar)
 						{
 							PhysicMaterial physicMaterial = hitInfo.collider.sharedMaterial;
 							if (hitResult == HitResult.No && victimAvatar != null)
 							{
 								physicMaterial = null;
-								int num3 = 0;
-								Vector3 position3 = victimAvatar.character.transform.position;
+								int attempt = 0;
+								Vector3 victimPosition = victimAvatar.character.transform.position;
 								Vector3 bulletSpawnPoint = primaryWeapon.bulletSpawn.position + LookDirection * 0.5f;
-								while (num3++ < 10)
+								while (attempt++ < 10)
 								{
-									Vector2 vector2 = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((calculatedValue3 + recoilController.Recoil) / 30f) * 3f;
-									Vector3 normalized = (position3 + new Vector3(vector2.x, 0f, vector2.y) - bulletSpawnPoint).normalized;
-									if (!Physics.Raycast(bulletSpawnPoint, normalized, out var hitInfo2, calculatedValue, hitMask))
+									Vector2 scatter = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((spread + recoilController.Recoil) / 30f) * 3f;
+									Vector3 retryDirection = (victimPosition + new Vector3(scatter.x, 0f, scatter.y) - bulletSpawnPoint).normalized;
+									if (!Physics.Raycast(bulletSpawnPoint, retryDirection, out var hitInfo2, range, hitMask))
 									{
 										continue;
 									}
@@ -2374,7 +2371,7 @@ namespace Client.Game
 									{
 										continue;
 									}
-									num = hitInfo2.distance;
+									hitDistance = hitInfo2.distance;
 									end = hitInfo2.point;
 									physicMaterial = hitInfo2.collider.sharedMaterial;
 									break;
@@ -2392,14 +2389,14 @@ namespace Client.Game
 						end = primaryWeapon.bulletSpawn.position + direction * 40f;
 						if (victimAvatar != null)
 						{
-							int num4 = 0;
-							Vector3 position4 = victimAvatar.character.transform.position;
+							int attempt = 0;
+							Vector3 victimPosition = victimAvatar.character.transform.position;
 							Vector3 bulletSpawnPoint2 = primaryWeapon.bulletSpawn.position + LookDirection * 0.5f;
-							while (num4++ < 10)
+							while (attempt++ < 10)
 							{
-								Vector2 vector3 = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((calculatedValue3 + recoilController.Recoil) / 30f) * 1.5f;
-								Vector3 normalized2 = (position4 + new Vector3(vector3.x, 0f, vector3.y) - bulletSpawnPoint2).normalized;
-								if (!Physics.Raycast(bulletSpawnPoint2, normalized2, out var hitInfo3, calculatedValue, hitMask))
+								Vector2 scatter = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((spread + recoilController.Recoil) / 30f) * 1.5f;
+								Vector3 retryDirection = (victimPosition + new Vector3(scatter.x, 0f, scatter.y) - bulletSpawnPoint2).normalized;
+								if (!Physics.Raycast(bulletSpawnPoint2, retryDirection, out var hitInfo3, range, hitMask))
 								{
 									continue;
 								}
@@ -2407,7 +2404,7 @@ namespace Client.Game
 								AvatarController victimAvatar4 = null;
 								if (!avatarManager.CheckHitAvatar(hitInfo3.collider.gameObject, id, key, ref distSqrToCamera3, false, out victimAvatar4, false, false))
 								{
-									num = hitInfo3.distance;
+									hitDistance = hitInfo3.distance;
 									end = hitInfo3.point;
 									PhysicMaterial sharedMaterial = hitInfo3.collider.sharedMaterial;
 									avatarManager.gameManager.GameAudioManager.PlayHitSound((sharedMaterial == null) ? null : sharedMaterial.name, hitInfo3.point);
@@ -2422,7 +2419,7 @@ namespace Client.Game
 					}
 					if (Visible || isLocalAvatar)
 					{
-						effectManager.Emit(primaryWeapon.tracerEffect, position, end, 1, num);
+						effectManager.Emit(primaryWeapon.tracerEffect, position, end, 1, hitDistance);
 						recoilController.AddRecoil(attributes.GetCalculatedValue(AttributeType.WeaponRecoil));
 					}
 					else
@@ -2508,8 +2505,8 @@ namespace Client.Game
 
 		private void Melee()
 		{
-			int num = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
-			LoadWeapon(num);
+			int meleeWeaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+			LoadWeapon(meleeWeaponId);
 			animator.SetWeaponType(Client.Game.Items.WeaponType.Machete);
 			UpdateWeaponState();
 			if ((Buttons & Buttons.Melee) == 0 || !(nextShotTime <= Time.time))
@@ -2518,56 +2515,55 @@ namespace Client.Game
 			}
 			animator.PlayShot();
 			EffectManager effectManager = avatarManager.gameManager.EffectManager;
-			Collider[] array = Physics.OverlapSphere(character.center.position, Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeDistance, hitMask);
-			float num2 = Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeDistance;
-			num2 *= num2;
-			Vector3 vector = avatarManager.gameManager.CameraController.DirectionHorizontal;
-			vector.y = 0f;
-			vector.Normalize();
-			Collider[] array2 = array;
-			foreach (Collider collider in array2)
+			Collider[] colliders = Physics.OverlapSphere(character.center.position, Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeDistance, hitMask);
+			float maxDistanceSqr = Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeDistance;
+			maxDistanceSqr *= maxDistanceSqr;
+			Vector3 attackDirection = avatarManager.gameManager.CameraController.DirectionHorizontal;
+			attackDirection.y = 0f;
+			attackDirection.Normalize();
+			foreach (Collider collider in colliders)
 			{
-				Vector3 vector2 = collider.transform.position - character.transform.position;
-				if (vector2.sqrMagnitude > num2)
+				Vector3 toTarget = collider.transform.position - character.transform.position;
+				if (toTarget.sqrMagnitude > maxDistanceSqr)
 				{
 					continue;
 				}
-				vector2.y = 0f;
-				vector2.Normalize();
-				if (!(Vector3.Angle(vector, vector2) > Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeAngle))
+				toTarget.y = 0f;
+				toTarget.Normalize();
+				if (!(Vector3.Angle(attackDirection, toTarget) > Client.MonoBehaviours.Settings.Instance.playerSettings.maxKnifeAngle))
 				{
-					float calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
-					bool flag = attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
-					if (flag)
+					float damage = attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
+					bool isCritical = attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
+					if (isCritical)
 					{
-						calculatedValue *= attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
+						damage *= attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
 					}
-					if (avatarManager.CheckHitAvatar(collider.gameObject, id, Equipment.PeekItem(EquipmentSlotType.MeleeWeapon), ref calculatedValue, flag, out var victimAvatar, true, true))
+					if (avatarManager.CheckHitAvatar(collider.gameObject, id, Equipment.PeekItem(EquipmentSlotType.MeleeWeapon), ref damage, isCritical, out var victimAvatar, true, true))
 					{
-						Vector3 vector3 = victimAvatar.character.center.position;
-						Vector3 vector4 = character.center.transform.position - vector3;
-						Quaternion quat = Quaternion.LookRotation(vector4);
+						Vector3 hitPoint = victimAvatar.character.center.position;
+						Vector3 toAttacker = character.center.transform.position - hitPoint;
+						Quaternion quat = Quaternion.LookRotation(toAttacker);
 						if (victimAvatar.Visible || victimAvatar.isLocalAvatar)
 						{
 							if (victimAvatar.buffs[(int)BuffType.Shield].isActive)
 							{
-								vector3 += vector4;
-								effectManager.Emit(EffectManager.EffectType.ShieldHit, vector3, quat, 1);
-								effectManager.Emit(EffectManager.EffectType.ShieldHitGlow, vector3, quat, 1);
+								hitPoint += toAttacker;
+								effectManager.Emit(EffectManager.EffectType.ShieldHit, hitPoint, quat, 1);
+								effectManager.Emit(EffectManager.EffectType.ShieldHitGlow, hitPoint, quat, 1);
 							}
 							else
 							{
-								effectManager.EmitFromPool("Meat", vector3, quat);
+								effectManager.EmitFromPool("Meat", hitPoint, quat);
 								if (isLocalAvatar || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest)
 								{
-									effectManager.CreateDamageLabel(character.transform.position, collider.transform.position, (int)calculatedValue, flag);
+									effectManager.CreateDamageLabel(character.transform.position, collider.transform.position, (int)damage, isCritical);
 								}
 							}
 						}
 					}
 					else if (collider.gameObject != character.gameObject)
 					{
-						avatarManager.gameManager.mineManager.ProcessHit(collider.gameObject, id, calculatedValue);
+						avatarManager.gameManager.mineManager.ProcessHit(collider.gameObject, id, damage);
 					}
 				}
 			}
@@ -2593,21 +2589,21 @@ namespace Client.Game
 					else
 					{
 						effectManager.EmitFromPool("Meat", position, rotation);
-						float num = damage * piercing;
-						float num2 = damage - num;
+						float shownDamage = damage * piercing;
+						float armoredDamage = damage - shownDamage;
 						int armor = victimAvatar.Armor;
-						if (num2 > (float)armor)
+						if (armoredDamage > armor)
 						{
-							num += num2 - (float)armor;
+							shownDamage += armoredDamage - armor;
 						}
 						BuffInfo buffInfo = victimAvatar.GetBuffInfo(BuffType.Injury);
 						if (buffInfo.isActive)
 						{
-							num += buffInfo.amount;
+							shownDamage += buffInfo.amount;
 						}
 						if (isLocalAvatar || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest)
 						{
-							effectManager.CreateDamageLabel(character.transform.position, position, (int)num, isCritical);
+							effectManager.CreateDamageLabel(character.transform.position, position, (int)shownDamage, isCritical);
 						}
 					}
 				}
@@ -2776,10 +2772,10 @@ namespace Client.Game
 		{
 			if (parachuteAnim == null)
 			{
-				GameObject obj = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/parachute"), character.transform);
-				obj.transform.localPosition = Vector3.zero;
-				obj.SetActive(value: true);
-				parachuteAnim = obj.GetComponent<Animator>();
+				GameObject parachute = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/parachute"), character.transform);
+				parachute.transform.localPosition = Vector3.zero;
+				parachute.SetActive(value: true);
+				parachuteAnim = parachute.GetComponent<Animator>();
 			}
 			CurrentState = State.Parachute;
 		}
@@ -2876,8 +2872,8 @@ namespace Client.Game
 
 		private void ApplyReload()
 		{
-			int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int baseItem = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[num].baseItem;
+			int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			int baseItem = Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem;
 			currentShot = 0;
 			Clips[baseItem] = (int)attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
 			if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] > 1)
@@ -2904,21 +2900,21 @@ namespace Client.Game
 				return;
 			}
 			character.isPrimaryOnLeft = !character.isPrimaryOnLeft;
-			int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int num2 = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
-			if (num >= 0 || num2 >= 0)
+			int primaryWeaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			int secondaryWeaponId = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
+			if (primaryWeaponId >= 0 || secondaryWeaponId >= 0)
 			{
-				if (num2 < 0)
+				if (secondaryWeaponId < 0)
 				{
 					Equipment.UnequipItem(EquipmentSlotType.PrimaryWeapon);
 				}
 				else
 				{
-					Equipment.EquipItem(num2, EquipmentSlotType.None);
+					Equipment.EquipItem(secondaryWeaponId, EquipmentSlotType.None);
 				}
-				if (num >= 0)
+				if (primaryWeaponId >= 0)
 				{
-					Equipment.EquipItem(num, EquipmentSlotType.SecondaryWeapon);
+					Equipment.EquipItem(primaryWeaponId, EquipmentSlotType.SecondaryWeapon);
 				}
 				else
 				{
@@ -3052,15 +3048,15 @@ namespace Client.Game
 				Debug.LogError("Finishing opponent == null");
 				return;
 			}
-			int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			if (num < 0)
+			int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			if (weaponId < 0)
 			{
-				num = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+				weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
 			}
-			Client.Game.Items.WeaponItemData weaponItemData = Client.MonoBehaviours.Settings.Instance.itemSettings.GetItem(num) as Client.Game.Items.WeaponItemData;
+			Client.Game.Items.WeaponItemData weaponItemData = Client.MonoBehaviours.Settings.Instance.itemSettings.GetItem(weaponId) as Client.Game.Items.WeaponItemData;
 			if (weaponItemData == null)
 			{
-				Debug.LogError("Weapon = null, id: " + num);
+				Debug.LogError("Weapon = null, id: " + weaponId);
 			}
 			FinishingAnimWeapon finishingWeaponType = weaponItemData.finishingWeaponType;
 			finishingStateInfo.inited = true;
@@ -3085,15 +3081,15 @@ namespace Client.Game
 
 		public void PrepareFinishingVictim(AvatarController killer, FinishingAnimWeapon weaponType)
 		{
-			bool flag = CheckHasPlaceForFinishing(this);
-			Client.MonoBehaviours.Settings.FinishingAnimParams finishingAnimParams = (flag ? Client.MonoBehaviours.Settings.Instance.finishingAnimParams.GetParams(killer.CharacterType, weaponType) : Client.MonoBehaviours.Settings.Instance.finishingAnimParams.GetUniversalAnimParams());
+			bool hasPlace = CheckHasPlaceForFinishing(this);
+			Client.MonoBehaviours.Settings.FinishingAnimParams finishingAnimParams = (hasPlace ? Client.MonoBehaviours.Settings.Instance.finishingAnimParams.GetParams(killer.CharacterType, weaponType) : Client.MonoBehaviours.Settings.Instance.finishingAnimParams.GetUniversalAnimParams());
 			finishingStateInfo.inited = false;
 			finishingStateInfo.isKiller = false;
 			finishingStateInfo.isTargetPosition = true;
 			finishingStateInfo.weaponType = weaponType;
 			finishingStateInfo.animStarted = false;
 			finishingStateInfo.opponent = killer;
-			finishingStateInfo.universalAnim = !flag;
+			finishingStateInfo.universalAnim = !hasPlace;
 			finishingStateInfo.animLength = finishingAnimParams.animLength;
 			Physics.IgnoreCollision(characterController, finishingStateInfo.opponent.characterController, ignore: true);
 			navMeshAgent.enabled = finishingAnimParams.collisionEnabled;
@@ -3179,15 +3175,15 @@ namespace Client.Game
 
 		private int LoadCurrentWeapon()
 		{
-			int num = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int num2 = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
-			if (IsMeleeHit || num < 0)
+			int primaryWeaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+			int meleeWeaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+			if (IsMeleeHit || primaryWeaponId < 0)
 			{
-				LoadWeapon(num2);
-				return num2;
+				LoadWeapon(meleeWeaponId);
+				return meleeWeaponId;
 			}
-			LoadWeapon(num);
-			return num;
+			LoadWeapon(primaryWeaponId);
+			return primaryWeaponId;
 		}
 	}
 }
