@@ -3169,8 +3169,7 @@ namespace Client.Game
 			Vector3 center = victim.character.transform.position + Vector3.up * 0.3f;
 			Vector3 halfExtents = new Vector3(2f, 0f, 2f);
 			Quaternion orientation = Quaternion.Euler(Vector3.zero);
-			bool result = !Physics.CheckBox(center, halfExtents, orientation, mask);
-			return result;
+			return !Physics.CheckBox(center, halfExtents, orientation, mask);
 		}
 
 		private int LoadCurrentWeapon()
