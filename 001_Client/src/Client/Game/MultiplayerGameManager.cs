@@ -827,15 +827,15 @@
         if (!initMessageRecieved)
           return;        
         
-          int remainingPacketId = packet.ReadInt();
-          int packetId = packet.ReadInt();
-          int lostPackets = packetId - lastReceivedPacketDeathLog;
-          for (int i = 0; i < packetId; i++)
+          int logLength = packet.ReadInt();
+          int entryCount = packet.ReadInt();
+          int newEntryCount = entryCount - lastReceivedPacketDeathLog;
+          for (int i = 0; i < entryCount; i++)
           {
-              int flag = packet.ReadInt();
-              int victimPeerId = ((flag >> 20) & 0x3ff) - 10;
-              int killerPeerId = ((flag >> 8) & 0x3ff) - 10;
-              int remainingPackets = flag & 0xff;
+              int entry = packet.ReadInt();
+              int victimPeerId = ((entry >> 20) & 0x3ff) - 10;
+              int killerPeerId = ((entry >> 8) & 0x3ff) - 10;
+              int aliveCount = entry & 0xff;
               if (i >= lastReceivedPacketDeathLog)
               {
                   if (victimPeerId > 100 && victimPeerId < 200)
@@ -896,8 +896,8 @@
                         HUD.ShowKillMessage(victimName);
                       if (victimPeerId == gameNetwork.LocalPlayer && !localGameOver)
                       {
-                          if (!(lostPackets > 1 && remainingPackets <= 1 &&
-                                i == packetId - 1))
+                          if (!(newEntryCount > 1 && aliveCount <= 1 &&
+                                i == entryCount - 1))
                           {
                               AnalyticsSender.MatchFinishReason matchFinishReason =
                                   AnalyticsSender.MatchFinishReason.DeathByPlayer;
@@ -905,7 +905,7 @@
                               {
                                   DamageSource damageSource = (DamageSource) killerPeerId;
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowLoseMessage(damageSource, remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowLoseMessage(damageSource, aliveCount + 1);
                                   localGameOver = true;
                                   switch (damageSource)
                                   {
@@ -934,7 +934,7 @@
                               else if (killerPeerId == victimPeerId)
                               {
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowSuicideMessage(remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowSuicideMessage(aliveCount + 1);
                                   localGameOver = true;
                                   matchFinishReason =
                                       AnalyticsSender.MatchFinishReason.DeathBySuicide;
@@ -942,7 +942,7 @@
                               else
                               {
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowLoseMessage(killerName, remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowLoseMessage(killerName, aliveCount + 1);
                                   localGameOver = true;
                                   if (killerIsBot)
                                   {
@@ -953,10 +953,10 @@
                               
                               GameAudioManager.PlayLose();
                       
-                              analyticsSender.SetMatchFinished(remainingPackets + 1, LocalClient.kills, GameTime, matchFinishReason);
+                              analyticsSender.SetMatchFinished(aliveCount + 1, LocalClient.kills, GameTime, matchFinishReason);
                           }
                       }
-                      if (i == packetId - 1 && remainingPackets <= 1 && !localGameOver)
+                      if (i == entryCount - 1 && aliveCount <= 1 && !localGameOver)
                       {
                           HUD.matchFinishedScreen.ShowWinMessage();
                           localGameOver = true;
@@ -969,7 +969,7 @@
               }
           }
   
-          lastReceivedPacketDeathLog = remainingPacketId;
+          lastReceivedPacketDeathLog = logLength;
       }
   
       private void OnProjectile(IIncomingPacket packet)
