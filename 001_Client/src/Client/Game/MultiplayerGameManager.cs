@@ -637,18 +637,18 @@
         if (!IsReady || IsDisconnected)
             return;
   
-        int length = packet.ReadInt();
-        for (int i = 0; i < length; i++)
+        int playerCount = packet.ReadInt();
+        for (int i = 0; i < playerCount; i++)
         {
           int description1Packed = packet.ReadInt();
           int peerId = (description1Packed >> 24) & 0xFF;
-          int botKills = (description1Packed >> 16) & 0xFF;
+          int botDeaths = (description1Packed >> 16) & 0xFF;
           int kills = (description1Packed >> 8) & 0xFF;
           int botLives = (description1Packed >> 0) & 0xFF;
           int description2Packed = packet.ReadInt();
           int health = (description2Packed >> 20) & 0xFFF;
           int vehicleHealth = (description2Packed >> 8) & 0xFFF;
-          int selectedKnuckleId = description2Packed & 0xFF;
+          int armor = description2Packed & 0xFF;
   
           AvatarController playerController = AvatarManager.GetAvatar(peerId);
           if (playerController == null && health > 0 && peerId != LocalClientId)
@@ -741,7 +741,7 @@
           if (peerId == gameNetwork.LocalPlayer)
           {
             BotManager.BotCount = botLives;
-            lastAcknowledgedBotDeathLog = botKills;
+            lastAcknowledgedBotDeathLog = botDeaths;
           }
   
           if (playerController != null)
@@ -775,17 +775,17 @@
               }
             }
             playerController.Health = health;
-            playerController.Armor = selectedKnuckleId;
+            playerController.Armor = armor;
           }
         }
         lastReceivedPacketClient = packetNumber;
   
-        int length2 = packet.ReadInt();
+        int mineCount = packet.ReadInt();
         for (int i = 0; i < mineManager.mines.Count; i++)
         {
           mineManager.mines[i].health = 0;
         }
-        for (int i = 0; i < length2; i++)
+        for (int i = 0; i < mineCount; i++)
         {
           int id = packet.ReadInt();
           int health = packet.ReadInt();
