@@ -403,9 +403,9 @@
               if (avatarController.CurrentState == AvatarController.State.InVehicle)
                 avatarController.LeaveFromVehicle();
               Vector3 stunPosition = PacketTemplates.ReadWorldPosition(packet, MapOffset);
-              Vector3 wishDirection_ = GetDirectionFrom16BitAngle(packet.ReadInt());
+              Vector3 stunWishDirection = GetDirectionFrom16BitAngle(packet.ReadInt());
               playerNetworkPredictionManager.UpdateAvatarNetworkData(playerPeerId, time, stunPosition,
-                wishDirection_, Vector3.zero, buttons, state);
+                stunWishDirection, Vector3.zero, buttons, state);
               break;
             case AvatarController.State.Dash:
             case AvatarController.State.Roll:
@@ -493,14 +493,14 @@
             // обновляем баффы
             for (int i = 0; i < botController.buffs.Count; i++)
             {
-              int buffDescriptionPacked = packet.ReadInt();
-              if (buffDescriptionPacked == 0)
+              int remainingTicks = packet.ReadInt();
+              if (remainingTicks == 0)
               {
                 botController.buffs[i].isActive = false;
               }
               else
               {
-                botController.SetBuffDuration((BuffType)i, buffDescriptionPacked, 1f, 2f);
+                botController.SetBuffDuration((BuffType)i, remainingTicks, 1f, 2f);
               }
             }
   
@@ -578,8 +578,8 @@
                   botController.LeaveFromVehicle();
                 }
                 Vector3 stunPosition = PacketTemplates.ReadWorldPosition(packet, MapOffset);
-                Vector3 wishDirection_ = GetDirectionFrom16BitAngle(packet.ReadInt());
-                playerNetworkPredictionManager.UpdateAvatarNetworkData(botAvatarId, time, stunPosition, wishDirection_, Vector3.zero, buttons, state);
+                Vector3 stunWishDirection = GetDirectionFrom16BitAngle(packet.ReadInt());
+                playerNetworkPredictionManager.UpdateAvatarNetworkData(botAvatarId, time, stunPosition, stunWishDirection, Vector3.zero, buttons, state);
                 break;
               case AvatarController.State.Dash:
               case AvatarController.State.Roll:
@@ -601,10 +601,10 @@
             for (int i = 0; i < botController.buffs.Count; i++)
             {
               int newBuffPacked = packet.ReadInt();
-              int remainingTicks = newBuffPacked >> 16;
-              int timeAmountPacked = newBuffPacked & 0xFFFF;
-              BuffInfo buffInfo = botController.buffs[remainingTicks];
-              botController.SetBuffDuration(buffInfo.buffType, timeAmountPacked, buffInfo.period, buffInfo.amount);
+              int buffIndex = newBuffPacked >> 16;
+              int remainingTicks = newBuffPacked & 0xFFFF;
+              BuffInfo buffInfo = botController.buffs[buffIndex];
+              botController.SetBuffDuration(buffInfo.buffType, remainingTicks, buffInfo.period, buffInfo.amount);
             }
           }
           botController.Health = health;
