@@ -1139,7 +1139,7 @@
                       modifier.item, 0, true);
               }
           }
-          else if (shooterId == -4)
+          else if (shooterId == (int)DamageSource.VehicleExplosion)
           {
               PacketTemplates.SendHitPacket(gameNetwork, shooterId, victimInstance, weaponId, damage, buffApplied);
           }
@@ -1156,7 +1156,7 @@
   
                   if (botController.avatarController.peerId == AvatarManager.LocalAvatarId)
                   {
-                      if (weaponId == -6)
+                      if (weaponId == (int)DamageSource.Finishing)
                       {
                           PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, damage, 1,
                               weaponId, false);
@@ -1747,7 +1747,7 @@
           return;
         AvatarController botController = AvatarManager.GetAvatar(victimId);
         if (botController == null || !botController.IsBot) return;
-        if (botController.CurrentState == AvatarController.State.Finishing && weaponId != -6) return;
+        if (botController.CurrentState == AvatarController.State.Finishing && weaponId != (int)DamageSource.Finishing) return;
         if (shooterId == AvatarManager.LocalAvatarId)
         {
           analyticsSender.AddInflictedDamage(damage);
@@ -1804,7 +1804,7 @@
         {
           int damage = Mathf.Abs(Settings.Instance.kneeStateSettings.deathHealth)
                        + Settings.Instance.kneeStateSettings.kneeStateMaxHealth;
-          RequestHitBot(victimId, killerId, -6, damage, 1, false);
+          RequestHitBot(victimId, killerId, (int)DamageSource.Finishing, damage, 1, false);
         }
         
         AvatarController killerController = AvatarManager.GetAvatar(killerId);
