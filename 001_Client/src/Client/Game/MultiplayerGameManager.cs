@@ -1090,7 +1090,6 @@
           victimPlayer.OnDeath(victimPlayer.Velocity);
           if (victimPlayer == AvatarManager.LocalAvatar)
           {
-            var primaryWpn = victimPlayer.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
             RequestChestDrop(Rarity.Player, victimPlayer.character.transform.position + victimPlayer.character.transform.forward, victimPlayer.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon), victimPlayer.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon));
             AvatarManager.SetLocalAvatar(null);
           }
@@ -1171,7 +1170,7 @@
                       }
                       else
                       {
-                          float alivesRatio = (float) alivePlayersCount / (float) Settings.Instance.totalPlayerCount;
+                          float alivesRatio = (float) alivePlayersCount / Settings.Instance.totalPlayerCount;
                           float hitDamage = Mathf.Lerp(1f, 0.2f, alivesRatio) * damage;
                           PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId,
                               (int) hitDamage, 0, weaponId, buffApplied);
