@@ -202,7 +202,7 @@
   
         if (peerId == gameNetwork.LocalPlayer)
         {
-          List<Transform> localSpawnPoints = new List<Transform>(LatencyBufferSize);
+          List<Transform> localSpawnPoints = new List<Transform>(16);
           for (int i = 0; i < pointCount; i++)
           {
             SpawnPoint point = spawnPoints.GetChild(i).GetComponent<SpawnPoint>();
