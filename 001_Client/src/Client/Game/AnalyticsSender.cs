@@ -27,7 +27,6 @@ namespace Client.Game
 
         private const int botKilled = -100;
         private const int playerKilled = -200;
-        private const int explosionBarrelSource = -6;
 
         private float nextSendTime = sendInterval;
 
@@ -84,7 +83,7 @@ namespace Client.Game
             int data;
             if (killedByLocalPlayer.TryGetValue(victimId, out data))
             {
-                if (data > -1 || data == explosionBarrelSource)
+                if (data > -1 || data == (int)DamageSource.Finishing)
                 {
                     SendPlayerKill(data, isBot);
                     killedByLocalPlayer.Remove(victimId);
@@ -226,7 +225,6 @@ namespace Client.Game
 
         string GetItemName(int itemId)
         {
-            var settings = Settings.Instance.itemSettings.Items;
             ItemData itemData = Settings.Instance.itemSettings.GetItem(itemId);
             if (itemData != null)
                 return itemData.name;
