@@ -240,9 +240,9 @@
   
       private void SendSecurePacket(IOutgoingPacket packet)
       {
-        var oldPacket = new SecurePacket {packet = packet, sendCount = 2};
-        oldPacket.packet.SendWithoutDispose();
-        securePackets.Add(oldPacket);
+        var securePacket = new SecurePacket {packet = packet, sendCount = 2};
+        securePacket.packet.SendWithoutDispose();
+        securePackets.Add(securePacket);
       }      
   
       private void OnEchoPos(IIncomingPacket packet)
