@@ -202,7 +202,7 @@
   
         if (peerId == gameNetwork.LocalPlayer)
         {
-          List<Transform> localSpawnPoints = new List<Transform>(LatencyBufferSize);
+          List<Transform> localSpawnPoints = new List<Transform>(16);
           for (int i = 0; i < pointCount; i++)
           {
             SpawnPoint point = spawnPoints.GetChild(i).GetComponent<SpawnPoint>();
@@ -240,9 +240,9 @@
   
       private void SendSecurePacket(IOutgoingPacket packet)
       {
-        var oldPacket = new SecurePacket {packet = packet, sendCount = 2};
-        oldPacket.packet.SendWithoutDispose();
-        securePackets.Add(oldPacket);
+        var securePacket = new SecurePacket {packet = packet, sendCount = 2};
+        securePacket.packet.SendWithoutDispose();
+        securePackets.Add(securePacket);
       }      
   
       private void OnEchoPos(IIncomingPacket packet)
@@ -403,9 +403,9 @@
               if (avatarController.CurrentState == AvatarController.State.InVehicle)
                 avatarController.LeaveFromVehicle();
               Vector3 stunPosition = PacketTemplates.ReadWorldPosition(packet, MapOffset);
-              Vector3 wishDirection_ = GetDirectionFrom16BitAngle(packet.ReadInt());
+              Vector3 stunWishDirection = GetDirectionFrom16BitAngle(packet.ReadInt());
               playerNetworkPredictionManager.UpdateAvatarNetworkData(playerPeerId, time, stunPosition,
-                wishDirection_, Vector3.zero, buttons, state);
+                stunWishDirection, Vector3.zero, buttons, state);
               break;
             case AvatarController.State.Dash:
             case AvatarController.State.Roll:
@@ -493,14 +493,14 @@
             // обновляем баффы
             for (int i = 0; i < botController.buffs.Count; i++)
             {
-              int buffDescriptionPacked = packet.ReadInt();
-              if (buffDescriptionPacked == 0)
+              int remainingTicks = packet.ReadInt();
+              if (remainingTicks == 0)
               {
                 botController.buffs[i].isActive = false;
               }
               else
               {
-                botController.SetBuffDuration((BuffType)i, buffDescriptionPacked, 1f, 2f);
+                botController.SetBuffDuration((BuffType)i, remainingTicks, 1f, 2f);
               }
             }
   
@@ -578,8 +578,8 @@
                   botController.LeaveFromVehicle();
                 }
                 Vector3 stunPosition = PacketTemplates.ReadWorldPosition(packet, MapOffset);
-                Vector3 wishDirection_ = GetDirectionFrom16BitAngle(packet.ReadInt());
-                playerNetworkPredictionManager.UpdateAvatarNetworkData(botAvatarId, time, stunPosition, wishDirection_, Vector3.zero, buttons, state);
+                Vector3 stunWishDirection = GetDirectionFrom16BitAngle(packet.ReadInt());
+                playerNetworkPredictionManager.UpdateAvatarNetworkData(botAvatarId, time, stunPosition, stunWishDirection, Vector3.zero, buttons, state);
                 break;
               case AvatarController.State.Dash:
               case AvatarController.State.Roll:
@@ -601,10 +601,10 @@
             for (int i = 0; i < botController.buffs.Count; i++)
             {
               int newBuffPacked = packet.ReadInt();
-              int remainingTicks = newBuffPacked >> 16;
-              int timeAmountPacked = newBuffPacked & 0xFFFF;
-              BuffInfo buffInfo = botController.buffs[remainingTicks];
-              botController.SetBuffDuration(buffInfo.buffType, timeAmountPacked, buffInfo.period, buffInfo.amount);
+              int buffIndex = newBuffPacked >> 16;
+              int remainingTicks = newBuffPacked & 0xFFFF;
+              BuffInfo buffInfo = botController.buffs[buffIndex];
+              botController.SetBuffDuration(buffInfo.buffType, remainingTicks, buffInfo.period, buffInfo.amount);
             }
           }
           botController.Health = health;
@@ -637,18 +637,18 @@
         if (!IsReady || IsDisconnected)
             return;
   
-        int length = packet.ReadInt();
-        for (int i = 0; i < length; i++)
+        int playerCount = packet.ReadInt();
+        for (int i = 0; i < playerCount; i++)
         {
           int description1Packed = packet.ReadInt();
           int peerId = (description1Packed >> 24) & 0xFF;
-          int botKills = (description1Packed >> 16) & 0xFF;
+          int botDeaths = (description1Packed >> 16) & 0xFF;
           int kills = (description1Packed >> 8) & 0xFF;
           int botLives = (description1Packed >> 0) & 0xFF;
           int description2Packed = packet.ReadInt();
           int health = (description2Packed >> 20) & 0xFFF;
           int vehicleHealth = (description2Packed >> 8) & 0xFFF;
-          int selectedKnuckleId = description2Packed & 0xFF;
+          int armor = description2Packed & 0xFF;
   
           AvatarController playerController = AvatarManager.GetAvatar(peerId);
           if (playerController == null && health > 0 && peerId != LocalClientId)
@@ -741,7 +741,7 @@
           if (peerId == gameNetwork.LocalPlayer)
           {
             BotManager.BotCount = botLives;
-            lastAcknowledgedBotDeathLog = botKills;
+            lastAcknowledgedBotDeathLog = botDeaths;
           }
   
           if (playerController != null)
@@ -775,17 +775,17 @@
               }
             }
             playerController.Health = health;
-            playerController.Armor = selectedKnuckleId;
+            playerController.Armor = armor;
           }
         }
         lastReceivedPacketClient = packetNumber;
   
-        int length2 = packet.ReadInt();
+        int mineCount = packet.ReadInt();
         for (int i = 0; i < mineManager.mines.Count; i++)
         {
           mineManager.mines[i].health = 0;
         }
-        for (int i = 0; i < length2; i++)
+        for (int i = 0; i < mineCount; i++)
         {
           int id = packet.ReadInt();
           int health = packet.ReadInt();
@@ -827,15 +827,15 @@
         if (!initMessageRecieved)
           return;        
         
-          int remainingPacketId = packet.ReadInt();
-          int packetId = packet.ReadInt();
-          int lostPackets = packetId - lastReceivedPacketDeathLog;
-          for (int i = 0; i < packetId; i++)
+          int logLength = packet.ReadInt();
+          int entryCount = packet.ReadInt();
+          int newEntryCount = entryCount - lastReceivedPacketDeathLog;
+          for (int i = 0; i < entryCount; i++)
           {
-              int flag = packet.ReadInt();
-              int victimPeerId = ((flag >> 20) & 0x3ff) - 10;
-              int killerPeerId = ((flag >> 8) & 0x3ff) - 10;
-              int remainingPackets = flag & 0xff;
+              int entry = packet.ReadInt();
+              int victimPeerId = ((entry >> 20) & 0x3ff) - 10;
+              int killerPeerId = ((entry >> 8) & 0x3ff) - 10;
+              int aliveCount = entry & 0xff;
               if (i >= lastReceivedPacketDeathLog)
               {
                   if (victimPeerId > 100 && victimPeerId < 200)
@@ -896,8 +896,8 @@
                         HUD.ShowKillMessage(victimName);
                       if (victimPeerId == gameNetwork.LocalPlayer && !localGameOver)
                       {
-                          if (!(lostPackets > 1 && remainingPackets <= 1 &&
-                                i == packetId - 1))
+                          if (!(newEntryCount > 1 && aliveCount <= 1 &&
+                                i == entryCount - 1))
                           {
                               AnalyticsSender.MatchFinishReason matchFinishReason =
                                   AnalyticsSender.MatchFinishReason.DeathByPlayer;
@@ -905,7 +905,7 @@
                               {
                                   DamageSource damageSource = (DamageSource) killerPeerId;
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowLoseMessage(damageSource, remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowLoseMessage(damageSource, aliveCount + 1);
                                   localGameOver = true;
                                   switch (damageSource)
                                   {
@@ -934,7 +934,7 @@
                               else if (killerPeerId == victimPeerId)
                               {
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowSuicideMessage(remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowSuicideMessage(aliveCount + 1);
                                   localGameOver = true;
                                   matchFinishReason =
                                       AnalyticsSender.MatchFinishReason.DeathBySuicide;
@@ -942,7 +942,7 @@
                               else
                               {
                                   CameraController.DeathCamMode = true;
-                                  HUD.matchFinishedScreen.ShowLoseMessage(killerName, remainingPackets + 1);
+                                  HUD.matchFinishedScreen.ShowLoseMessage(killerName, aliveCount + 1);
                                   localGameOver = true;
                                   if (killerIsBot)
                                   {
@@ -953,10 +953,10 @@
                               
                               GameAudioManager.PlayLose();
                       
-                              analyticsSender.SetMatchFinished(remainingPackets + 1, LocalClient.kills, GameTime, matchFinishReason);
+                              analyticsSender.SetMatchFinished(aliveCount + 1, LocalClient.kills, GameTime, matchFinishReason);
                           }
                       }
-                      if (i == packetId - 1 && remainingPackets <= 1 && !localGameOver)
+                      if (i == entryCount - 1 && aliveCount <= 1 && !localGameOver)
                       {
                           HUD.matchFinishedScreen.ShowWinMessage();
                           localGameOver = true;
@@ -969,7 +969,7 @@
               }
           }
   
-          lastReceivedPacketDeathLog = remainingPacketId;
+          lastReceivedPacketDeathLog = logLength;
       }
   
       private void OnProjectile(IIncomingPacket packet)
@@ -1090,7 +1090,6 @@
           victimPlayer.OnDeath(victimPlayer.Velocity);
           if (victimPlayer == AvatarManager.LocalAvatar)
           {
-            var primaryWpn = victimPlayer.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
             RequestChestDrop(Rarity.Player, victimPlayer.character.transform.position + victimPlayer.character.transform.forward, victimPlayer.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon), victimPlayer.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon));
             AvatarManager.SetLocalAvatar(null);
           }
@@ -1139,7 +1138,7 @@
                       modifier.item, 0, true);
               }
           }
-          else if (shooterId == -4)
+          else if (shooterId == (int)DamageSource.VehicleExplosion)
           {
               PacketTemplates.SendHitPacket(gameNetwork, shooterId, victimInstance, weaponId, damage, buffApplied);
           }
@@ -1156,7 +1155,7 @@
   
                   if (botController.avatarController.peerId == AvatarManager.LocalAvatarId)
                   {
-                      if (weaponId == -6)
+                      if (weaponId == (int)DamageSource.Finishing)
                       {
                           PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, damage, 1,
                               weaponId, false);
@@ -1171,7 +1170,7 @@
                       }
                       else
                       {
-                          float alivesRatio = (float) alivePlayersCount / (float) Settings.Instance.totalPlayerCount;
+                          float alivesRatio = (float) alivePlayersCount / Settings.Instance.totalPlayerCount;
                           float hitDamage = Mathf.Lerp(1f, 0.2f, alivesRatio) * damage;
                           PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId,
                               (int) hitDamage, 0, weaponId, buffApplied);
@@ -1747,7 +1746,7 @@
           return;
         AvatarController botController = AvatarManager.GetAvatar(victimId);
         if (botController == null || !botController.IsBot) return;
-        if (botController.CurrentState == AvatarController.State.Finishing && weaponId != -6) return;
+        if (botController.CurrentState == AvatarController.State.Finishing && weaponId != (int)DamageSource.Finishing) return;
         if (shooterId == AvatarManager.LocalAvatarId)
         {
           analyticsSender.AddInflictedDamage(damage);
@@ -1804,7 +1803,7 @@
         {
           int damage = Mathf.Abs(Settings.Instance.kneeStateSettings.deathHealth)
                        + Settings.Instance.kneeStateSettings.kneeStateMaxHealth;
-          RequestHitBot(victimId, killerId, -6, damage, 1, false);
+          RequestHitBot(victimId, killerId, (int)DamageSource.Finishing, damage, 1, false);
         }
         
         AvatarController killerController = AvatarManager.GetAvatar(killerId);
