@@ -29,16 +29,16 @@ namespace Client.MainMenu.UI.Leaderboard
         public void Init(LeaderboardParticipant[] participants)
         {
             localPlayerIndex = -1;
-            string ranks, names, places;
-            GetPartisipantsString(participants, 0, 3, out ranks, out names, out places);
+            string ranks, names, points;
+            GetPartisipantsString(participants, 0, 3, out ranks, out names, out points);
             firstPlacesRanks.Text = ranks;
             firstPlacesNames.Text = names;
-            firstPlacesPoints.Text = places;
+            firstPlacesPoints.Text = points;
 
-            GetPartisipantsString(participants, 3, participants.Length, out ranks, out names, out places);
+            GetPartisipantsString(participants, 3, participants.Length, out ranks, out names, out points);
             otherPlacesRanks.Text = ranks;
             otherPlacesNames.Text = names;
-            otherPlacesPoints.Text = places;
+            otherPlacesPoints.Text = points;
         }
 
         public int GetLocalPlayerIndex()
@@ -47,24 +47,24 @@ namespace Client.MainMenu.UI.Leaderboard
         }
 
         void GetPartisipantsString(LeaderboardParticipant[] participants, int startIdx, int endIdx, 
-                                   out string ranks, out string names, out string places)
+                                   out string ranks, out string names, out string points)
         {
             ranks = string.Empty;
             names = string.Empty;
-            places = string.Empty;
+            points = string.Empty;
             for (int i = startIdx; i < endIdx && i < participants.Length; i++)
             {
                 if(!participants[i].isLocalPlayer && i > 2)
                 {
                     ranks += string.Format("{0}.\n", participants[i].rank.ToString());
                     names += string.Format("{0}\n", participants[i].displayName);
-                    places += string.Format("{0}\n", participants[i].score);
+                    points += string.Format("{0}\n", participants[i].score);
                 }
                 else
                 {
                     ranks += string.Format("<color=white>{0}.</color>\n", participants[i].rank.ToString());
                     names += string.Format("<color=white>{0}</color>\n", participants[i].displayName);
-                    places += string.Format("<color=white>{0}</color>\n", participants[i].score);
+                    points += string.Format("<color=white>{0}</color>\n", participants[i].score);
                 }
                 if (participants[i].isLocalPlayer)
                 {
