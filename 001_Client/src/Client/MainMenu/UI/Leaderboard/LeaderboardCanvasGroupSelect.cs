@@ -45,12 +45,12 @@ namespace Client.MainMenu.UI.Leaderboard
         {
             for(int i = 0; i < icons.Length; i++)
             {
-                var iconImg = icons[i];
-                if (iconImg == null)
+                var iconGroup = icons[i];
+                if (iconGroup == null)
                 {
                     continue;
                 }
-                iconImg.alpha = (i == index)?alphaSelected:alphaNotSelected;
+                iconGroup.alpha = (i == index)?alphaSelected:alphaNotSelected;
             }
         }
     }
