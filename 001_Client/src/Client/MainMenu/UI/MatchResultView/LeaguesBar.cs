@@ -285,11 +285,11 @@ namespace Client.MainMenu.UI.MatchResultView
         void SetParticlesPosition(float value)
         {
             float pos = (value) * width - width * 0.5f;
-            Transform bgEnd = progressParticleObj.transform;
-            Transform bgStart = regressParticleObj.transform;
+            Transform progressParticleTransform = progressParticleObj.transform;
+            Transform regressParticleTransform = regressParticleObj.transform;
             Vector3 localPosition = new Vector3(pos, 0, -1);
-            bgStart.localPosition = localPosition;
-            bgEnd.localPosition = localPosition;
+            regressParticleTransform.localPosition = localPosition;
+            progressParticleTransform.localPosition = localPosition;
         }
 
         void SetActiveParticles(ParticleSystem[] particles, bool active)
