@@ -90,9 +90,9 @@ namespace Client.MainMenu.UI.SkillsWindow
                 }
             }
 
-            var moddiffers = MonoBehaviours.Settings.Instance.GetCharacterSettings(characterType).passiveAbilities;
+            var passiveAbilities = MonoBehaviours.Settings.Instance.GetCharacterSettings(characterType).passiveAbilities;
             var collection = new Game.Attributes.AttributesContainer();
-            collection.AddModifiers(moddiffers, 1);
+            collection.AddModifiers(passiveAbilities, 1);
             movSpeed = collection.GetCalculatedValue(Game.Attributes.AttributeType.PlayerVelocity);
 
             if (maxHP == -1)
