@@ -209,7 +209,7 @@ namespace Client.MainMenu.UI.SkillsWindow
             private GameObject progressbarObj;
             private bool expanded, showUpgradeButton, wasInsideRect;
             private int skillLevel;
-            private Color32 unlockedTextColor = (Color32)Color.white, lockedTextColor = new Color32(255, 255, 255, 127);
+            private Color32 unlockedTextColor = Color.white, lockedTextColor = new Color32(255, 255, 255, 127);
             public Network.Lobby.Skills.Skill Skill { get; private set; }
 
             void OnUpgradeSkillPressed()
@@ -329,7 +329,6 @@ namespace Client.MainMenu.UI.SkillsWindow
             {
                 wasInsideRect = false;
                 var markerItemInfo = Skill.GetPossessionInfo();
-                var cardsObtained = (markerItemInfo.CurrentCount - markerItemInfo.LastCount);
                 if (!markerItemInfo.IsNew)
                     DisableMarkerNew();
             }
