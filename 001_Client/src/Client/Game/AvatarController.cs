@@ -1109,10 +1109,10 @@ namespace Client.Game
 
 		internal void AddLocalBuff(LocalBuffType localBuffType)
 		{
-			int num = (int)localBuffType;
-			if (LocalBuffs[num] != null)
+			int localBuffIndex = (int)localBuffType;
+			if (LocalBuffs[localBuffIndex] != null)
 			{
-				LocalBuffInfo localBuffInfo = LocalBuffs[num];
+				LocalBuffInfo localBuffInfo = LocalBuffs[localBuffIndex];
 				if (localBuffInfo.cooldownTimer <= 0f)
 				{
 					localBuffInfo.count = Mathf.Min(localBuffInfo.count + 1, localBuffInfo.maxCount);
@@ -1461,13 +1461,13 @@ namespace Client.Game
 				if (consumableUseEndTime <= avatarManager.gameManager.GameTime)
 				{
 					LookDirection = WishDirection;
-					ConsumableItemData consumableItemData2 = (ConsumableItemData)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[chosenConsumable].data;
+					ConsumableItemData usedConsumableData = (ConsumableItemData)Client.MonoBehaviours.Settings.Instance.itemSettings.Items[chosenConsumable].data;
 					if (!delayAfterUsage)
 					{
 						if (isLocalAvatar)
 						{
-							avatarManager.gameManager.SendAnalyticsUseConsumable(consumableItemData2);
-							if (!consumableItemData2.Skill)
+							avatarManager.gameManager.SendAnalyticsUseConsumable(usedConsumableData);
+							if (!usedConsumableData.Skill)
 							{
 								Inventory[chosenConsumable]--;
 							}
@@ -1478,11 +1478,11 @@ namespace Client.Game
 							}
 							avatarManager.gameManager.HUD.consumables.SetCooldown(chosenConsumable, cooldown);
 						}
-						if (consumableItemData2.DelayAfterUsage > 0f)
+						if (usedConsumableData.DelayAfterUsage > 0f)
 						{
-							consumableUseEndTime = avatarManager.gameManager.GameTime + consumableItemData2.DelayAfterUsage;
+							consumableUseEndTime = avatarManager.gameManager.GameTime + usedConsumableData.DelayAfterUsage;
 							delayAfterUsage = true;
-							if (consumableItemData2.name == "Rocket")
+							if (usedConsumableData.name == "Rocket")
 							{
 								PlayRocketEffects();
 							}
@@ -1496,39 +1496,39 @@ namespace Client.Game
 					{
 						StopUsingConsumable();
 					}
-					if (consumableItemData2.effect == ConsumableEffect.Gush)
+					if (usedConsumableData.effect == ConsumableEffect.Gush)
 					{
-						ApplyGush(chosenConsumable, consumableUseEndTime + consumableItemData2.EffectDuration);
+						ApplyGush(chosenConsumable, consumableUseEndTime + usedConsumableData.EffectDuration);
 					}
-					if (consumableItemData2.target == ConsumableTarget.Self && (isLocalAvatar || IsBot))
+					if (usedConsumableData.target == ConsumableTarget.Self && (isLocalAvatar || IsBot))
 					{
-						if (consumableItemData2.buff != BuffType.None && consumableItemData2.effect == ConsumableEffect.Healing)
+						if (usedConsumableData.buff != BuffType.None && usedConsumableData.effect == ConsumableEffect.Healing)
 						{
 							if (isLocalAvatar)
 							{
 								avatarManager.gameManager.RequestApplyBuff(chosenConsumable);
-								if (GetItemModifier(chosenConsumable, out var itemModifier2) && itemModifier2.buff != BuffType.None)
+								if (GetItemModifier(chosenConsumable, out var itemModifier) && itemModifier.buff != BuffType.None)
 								{
-									avatarManager.gameManager.RequestApplyBuff(itemModifier2.item);
+									avatarManager.gameManager.RequestApplyBuff(itemModifier.item);
 								}
 							}
 							else if (IsBot)
 							{
-								SetBuffDuration(consumableItemData2.buff, consumableItemData2.buffTicks, consumableItemData2.buffPeriod, consumableItemData2.buffAmount);
+								SetBuffDuration(usedConsumableData.buff, usedConsumableData.buffTicks, usedConsumableData.buffPeriod, usedConsumableData.buffAmount);
 							}
 						}
-						else if (consumableItemData2.effect == ConsumableEffect.Explosion)
+						else if (usedConsumableData.effect == ConsumableEffect.Explosion)
 						{
-							avatarManager.gameManager.RequestExplosion(id, chosenConsumable, character.transform.localPosition, consumableItemData2.EffectRadius, (int)consumableItemData2.EffectHealth, id, consumableItemData2.buff != BuffType.None);
-							avatarManager.gameManager.BotManager.ExplodeBots(id, character.transform.localPosition, consumableItemData2.EffectRadius, (int)consumableItemData2.EffectHealth, consumableItemData2.buff, consumableItemData2.buffAmount, consumableItemData2.buffPeriod, consumableItemData2.buffTicks, consumableItemData2.buffMaxAmount);
+							avatarManager.gameManager.RequestExplosion(id, chosenConsumable, character.transform.localPosition, usedConsumableData.EffectRadius, (int)usedConsumableData.EffectHealth, id, usedConsumableData.buff != BuffType.None);
+							avatarManager.gameManager.BotManager.ExplodeBots(id, character.transform.localPosition, usedConsumableData.EffectRadius, (int)usedConsumableData.EffectHealth, usedConsumableData.buff, usedConsumableData.buffAmount, usedConsumableData.buffPeriod, usedConsumableData.buffTicks, usedConsumableData.buffMaxAmount);
 						}
 					}
-					if (consumableItemData2.target == ConsumableTarget.Direction && consumableItemData2.effect == ConsumableEffect.Explosion && !consumableItemData2.Projectile)
+					if (usedConsumableData.target == ConsumableTarget.Direction && usedConsumableData.effect == ConsumableEffect.Explosion && !usedConsumableData.Projectile)
 					{
-						Shoot(chosenConsumable, (int)consumableItemData2.EffectHealth, consumableItemData2.ReachDistance, character.center.transform.position, HitType.Bow);
+						Shoot(chosenConsumable, (int)usedConsumableData.EffectHealth, usedConsumableData.ReachDistance, character.center.transform.position, HitType.Bow);
 						animator.WeaponState = CurWeaponState;
 					}
-					if (consumableItemData2.target == ConsumableTarget.Self && consumableItemData2.effect == ConsumableEffect.Drone && isLocalAvatar)
+					if (usedConsumableData.target == ConsumableTarget.Self && usedConsumableData.effect == ConsumableEffect.Drone && isLocalAvatar)
 					{
 						avatarManager.gameManager.RequestApplyBuff(chosenConsumable);
 					}
@@ -1727,13 +1727,13 @@ namespace Client.Game
 
 		internal void SetBuffDuration(BuffType type, int remainingTicks, float period, float amount)
 		{
-			int num = (int)type;
-			buffs[num].isActive = remainingTicks > 0;
-			buffs[num].buffType = type;
-			buffs[num].period = period;
-			buffs[num].amount = amount;
-			int lastRemainingTicks = buffs[num].remainingTicks;
-			buffs[num].remainingTicks = remainingTicks;
+			int buffIndex = (int)type;
+			buffs[buffIndex].isActive = remainingTicks > 0;
+			buffs[buffIndex].buffType = type;
+			buffs[buffIndex].period = period;
+			buffs[buffIndex].amount = amount;
+			int lastRemainingTicks = buffs[buffIndex].remainingTicks;
+			buffs[buffIndex].remainingTicks = remainingTicks;
 			ShowBuffEffect(type, (int)amount, remainingTicks, lastRemainingTicks);
 		}
 
@@ -1743,21 +1743,21 @@ namespace Client.Game
 			{
 				return;
 			}
-			int num = (int)type;
-			if (!buffs[num].isActive)
+			int buffIndex = (int)type;
+			if (!buffs[buffIndex].isActive)
 			{
-				buffs[num].amount = 0f;
+				buffs[buffIndex].amount = 0f;
 			}
-			buffs[num].isActive = remainingTicks > 0;
-			buffs[num].buffType = type;
-			buffs[num].period = period;
+			buffs[buffIndex].isActive = remainingTicks > 0;
+			buffs[buffIndex].buffType = type;
+			buffs[buffIndex].period = period;
 			if (maxAmount < amount)
 			{
 				maxAmount = amount;
 			}
-			buffs[num].amount = Mathf.Min(buffs[num].amount + amount, maxAmount);
-			int lastRemainingTicks = buffs[num].remainingTicks;
-			buffs[num].remainingTicks = remainingTicks;
+			buffs[buffIndex].amount = Mathf.Min(buffs[buffIndex].amount + amount, maxAmount);
+			int lastRemainingTicks = buffs[buffIndex].remainingTicks;
+			buffs[buffIndex].remainingTicks = remainingTicks;
 			ShowBuffEffect(type, (int)amount, remainingTicks, lastRemainingTicks);
 		}
 
