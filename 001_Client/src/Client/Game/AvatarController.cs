@@ -2129,10 +2129,10 @@ namespace Client.Game
 		private void ConfigureAnimator()
 		{
 			float modifiedVelocityAttribute = GetModifiedVelocityAttribute();
-			float calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
-			float calculatedValue2 = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
+			float preparationTime = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
+			float disarmamentTime = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
 			float kneeStateRiseTime = Client.MonoBehaviours.Settings.Instance.kneeStateSettings.riseFromKneeTime;
-			animator.Configure(modifiedVelocityAttribute, calculatedValue, calculatedValue2, kneeStateRiseTime);
+			animator.Configure(modifiedVelocityAttribute, preparationTime, disarmamentTime, kneeStateRiseTime);
 		}
 
 		private void Look()
@@ -2814,33 +2814,33 @@ namespace Client.Game
 				return;
 			}
 			timeSinceWeaponStateStart += Time.deltaTime;
-			float calculatedValue;
+			float stateDuration;
 			switch (CurWeaponState)
 			{
 			case WeaponState.NotReady:
 				return;
 			case WeaponState.Reload:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponReloadDuration);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponReloadDuration);
 				break;
 			case WeaponState.Preparation:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
 				break;
 			case WeaponState.Disarmament:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
 				break;
 			case WeaponState.Ready:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponReadinessDelay);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponReadinessDelay);
 				break;
 			case WeaponState.SwitchDisarment:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponDisarmamentTime);
 				break;
 			case WeaponState.SwitchPreparation:
-				calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
+				stateDuration = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
 				break;
 			default:
 				return;
 			}
-			weaponStateProgress = Mathf.Clamp01(timeSinceWeaponStateStart / calculatedValue);
+			weaponStateProgress = Mathf.Clamp01(timeSinceWeaponStateStart / stateDuration);
 			if (weaponStateProgress == 1f)
 			{
 				switch (CurWeaponState)
@@ -2960,8 +2960,7 @@ namespace Client.Game
 				case WeaponState.Disarmament:
 				{
 					CurWeaponState = WeaponState.Preparation;
-					float calculatedValue = attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
-					timeSinceWeaponStateStart = (1f - weaponStateProgress) * calculatedValue;
+					timeSinceWeaponStateStart = (1f - weaponStateProgress) * attributes.GetCalculatedValue(AttributeType.WeaponPreparationTime);
 					break;
 				}
 				case WeaponState.Ready:
