@@ -2194,8 +2194,8 @@ namespace Client.Game
 				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction, out var hitInfo, range, hitMask))
 				{
 					end = hitInfo.point;
-					Vector3 position2 = hitInfo.point;
-					Quaternion rotation2 = Quaternion.LookRotation(hitInfo.normal);
+					Vector3 hitPoint = hitInfo.point;
+					Quaternion hitRotation = Quaternion.LookRotation(hitInfo.normal);
 					float damage = consumableAttributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
 					float critChance = consumableAttributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f;
 					if (GetItemModifier(chosenConsumable, out var itemModifier))
@@ -2209,7 +2209,7 @@ namespace Client.Game
 					}
 					float piercing = consumableAttributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
 					AvatarController victimAvatar;
-					HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, chosenConsumable, damage, piercing, isCritical, out victimAvatar);
+					HitResult hitResult = ProcessHit(hitInfo, hitPoint, hitRotation, chosenConsumable, damage, piercing, isCritical, out victimAvatar);
 					if (hitResult != HitResult.Avatar)
 					{
 						PhysicMaterial sharedMaterial = hitInfo.collider.sharedMaterial;
@@ -2337,8 +2337,8 @@ namespace Client.Game
 							bulletReceiver.OnAvatarBulletReceived?.Invoke(this);
 						}
 						end = hitInfo.point;
-						Vector3 position2 = hitInfo.point;
-						Quaternion rotation2 = Quaternion.LookRotation(hitInfo.normal);
+						Vector3 hitPoint = hitInfo.point;
+						Quaternion hitRotation = Quaternion.LookRotation(hitInfo.normal);
 						float damage = attributes.GetCalculatedValue(AttributeType.WeaponBulletDamage);
 						bool isCritical = attributes.GetCalculatedValue(AttributeType.CriticalDamageChance) * 0.01f >= UnityEngine.Random.value;
 						if (isCritical)
@@ -2346,8 +2346,8 @@ namespace Client.Game
 							damage *= attributes.GetCalculatedValue(AttributeType.CriticalDamageModifier) * 0.01f;
 						}
 						float piercing = attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
-						AvatarController victimAvatar2;
-						HitResult hitResult = ProcessHit(hitInfo, position2, rotation2, key, damage, piercing, isCritical, out victimAvatar2);
+						AvatarController bulletVictim;
+						HitResult hitResult = ProcessHit(hitInfo, hitPoint, hitRotation, key, damage, piercing, isCritical, out bulletVictim);
 						if (hitResult != HitResult.Avatar)
 						{
 							PhysicMaterial physicMaterial = hitInfo.collider.sharedMaterial;
@@ -2361,19 +2361,19 @@ namespace Client.Game
 								{
 									Vector2 scatter = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((spread + recoilController.Recoil) / 30f) * 3f;
 									Vector3 retryDirection = (victimPosition + new Vector3(scatter.x, 0f, scatter.y) - bulletSpawnPoint).normalized;
-									if (!Physics.Raycast(bulletSpawnPoint, retryDirection, out var hitInfo2, range, hitMask))
+									if (!Physics.Raycast(bulletSpawnPoint, retryDirection, out var retryHitInfo, range, hitMask))
 									{
 										continue;
 									}
-									float distSqrToCamera2 = 0f;
-									AvatarController victimAvatar3 = null;
-									if (avatarManager.CheckHitAvatar(hitInfo2.collider.gameObject, id, key, ref distSqrToCamera2, false, out victimAvatar3, false, false))
+									float retryDistSqrToCamera = 0f;
+									AvatarController retryVictim = null;
+									if (avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, key, ref retryDistSqrToCamera, false, out retryVictim, false, false))
 									{
 										continue;
 									}
-									hitDistance = hitInfo2.distance;
-									end = hitInfo2.point;
-									physicMaterial = hitInfo2.collider.sharedMaterial;
+									hitDistance = retryHitInfo.distance;
+									end = retryHitInfo.point;
+									physicMaterial = retryHitInfo.collider.sharedMaterial;
 									break;
 								}
 							}
@@ -2391,23 +2391,23 @@ namespace Client.Game
 						{
 							int attempt = 0;
 							Vector3 victimPosition = victimAvatar.character.transform.position;
-							Vector3 bulletSpawnPoint2 = primaryWeapon.bulletSpawn.position + LookDirection * 0.5f;
+							Vector3 bulletSpawnPoint = primaryWeapon.bulletSpawn.position + LookDirection * 0.5f;
 							while (attempt++ < 10)
 							{
 								Vector2 scatter = UnityEngine.Random.insideUnitCircle * Mathf.Clamp01((spread + recoilController.Recoil) / 30f) * 1.5f;
-								Vector3 retryDirection = (victimPosition + new Vector3(scatter.x, 0f, scatter.y) - bulletSpawnPoint2).normalized;
-								if (!Physics.Raycast(bulletSpawnPoint2, retryDirection, out var hitInfo3, range, hitMask))
+								Vector3 retryDirection = (victimPosition + new Vector3(scatter.x, 0f, scatter.y) - bulletSpawnPoint).normalized;
+								if (!Physics.Raycast(bulletSpawnPoint, retryDirection, out var retryHitInfo, range, hitMask))
 								{
 									continue;
 								}
-								float distSqrToCamera3 = 0f;
-								AvatarController victimAvatar4 = null;
-								if (!avatarManager.CheckHitAvatar(hitInfo3.collider.gameObject, id, key, ref distSqrToCamera3, false, out victimAvatar4, false, false))
+								float retryDistSqrToCamera = 0f;
+								AvatarController retryVictim = null;
+								if (!avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, key, ref retryDistSqrToCamera, false, out retryVictim, false, false))
 								{
-									hitDistance = hitInfo3.distance;
-									end = hitInfo3.point;
-									PhysicMaterial sharedMaterial = hitInfo3.collider.sharedMaterial;
-									avatarManager.gameManager.GameAudioManager.PlayHitSound((sharedMaterial == null) ? null : sharedMaterial.name, hitInfo3.point);
+									hitDistance = retryHitInfo.distance;
+									end = retryHitInfo.point;
+									PhysicMaterial sharedMaterial = retryHitInfo.collider.sharedMaterial;
+									avatarManager.gameManager.GameAudioManager.PlayHitSound((sharedMaterial == null) ? null : sharedMaterial.name, retryHitInfo.point);
 									if (sharedMaterial != null)
 									{
 										effectManager.EmitFromPool(sharedMaterial.name, end, primaryWeapon.bulletSpawn.rotation);
@@ -2497,9 +2497,9 @@ namespace Client.Game
 			}
 			if (hitType == HitType.Weapon && (Visible || isLocalAvatar))
 			{
-				float magnitude = hitInfo.distance;
-				effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, point, 1, magnitude);
-				effectManager.Emit(EffectManager.EffectType.TracerGlow, bulletSpawnPosition - new Vector3(0f, 1.5f, 0f), point, 1, magnitude);
+				float hitDistance = hitInfo.distance;
+				effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, point, 1, hitDistance);
+				effectManager.Emit(EffectManager.EffectType.TracerGlow, bulletSpawnPosition - new Vector3(0f, 1.5f, 0f), point, 1, hitDistance);
 			}
 		}
 
@@ -2542,18 +2542,18 @@ namespace Client.Game
 					{
 						Vector3 hitPoint = victimAvatar.character.center.position;
 						Vector3 toAttacker = character.center.transform.position - hitPoint;
-						Quaternion quat = Quaternion.LookRotation(toAttacker);
+						Quaternion hitRotation = Quaternion.LookRotation(toAttacker);
 						if (victimAvatar.Visible || victimAvatar.isLocalAvatar)
 						{
 							if (victimAvatar.buffs[(int)BuffType.Shield].isActive)
 							{
 								hitPoint += toAttacker;
-								effectManager.Emit(EffectManager.EffectType.ShieldHit, hitPoint, quat, 1);
-								effectManager.Emit(EffectManager.EffectType.ShieldHitGlow, hitPoint, quat, 1);
+								effectManager.Emit(EffectManager.EffectType.ShieldHit, hitPoint, hitRotation, 1);
+								effectManager.Emit(EffectManager.EffectType.ShieldHitGlow, hitPoint, hitRotation, 1);
 							}
 							else
 							{
-								effectManager.EmitFromPool("Meat", hitPoint, quat);
+								effectManager.EmitFromPool("Meat", hitPoint, hitRotation);
 								if (isLocalAvatar || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest)
 								{
 									effectManager.CreateDamageLabel(character.transform.position, collider.transform.position, (int)damage, isCritical);
