@@ -1087,10 +1087,10 @@ namespace Client.Game
 
 		private RagdollObject InstantiateNewRagdoll()
 		{
-			Transform transform = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/Characters/Ragdoll/" + CharacterType));
-			ApplyCharacterMaterialVariant(transform.GetComponentInChildren<SkinnedMeshRenderer>(), CharacterType, characterMaterialVariant);
-			transform.name = "CharacterRagdoll";
-			return new RagdollObject(transform);
+			Transform ragdollRoot = UnityEngine.Object.Instantiate(Resources.Load<Transform>("Prefabs/Characters/Ragdoll/" + CharacterType));
+			ApplyCharacterMaterialVariant(ragdollRoot.GetComponentInChildren<SkinnedMeshRenderer>(), CharacterType, characterMaterialVariant);
+			ragdollRoot.name = "CharacterRagdoll";
+			return new RagdollObject(ragdollRoot);
 		}
 
 		private void CopyObjTransformParams(Transform copyFrom, Transform copyTo)
@@ -1099,10 +1099,10 @@ namespace Client.Game
 			copyTo.localRotation = copyFrom.localRotation;
 			for (int i = 0; i < copyFrom.transform.childCount; i++)
 			{
-				Transform transform = copyTo.Find(copyFrom.GetChild(i).name);
-				if (!(transform == null))
+				Transform targetChild = copyTo.Find(copyFrom.GetChild(i).name);
+				if (!(targetChild == null))
 				{
-					CopyObjTransformParams(copyFrom.GetChild(i), transform);
+					CopyObjTransformParams(copyFrom.GetChild(i), targetChild);
 				}
 			}
 		}
@@ -1630,8 +1630,8 @@ namespace Client.Game
 				{
 					Vector3 forward = finishingStateInfo.opponent.character.transform.position - character.transform.position;
 					forward.y = 0f;
-					Quaternion quaternion = Quaternion.LookRotation(forward);
-					character.transform.rotation = Quaternion.Slerp(character.transform.rotation, quaternion, Time.deltaTime * 10f);
+					Quaternion towardOpponent = Quaternion.LookRotation(forward);
+					character.transform.rotation = Quaternion.Slerp(character.transform.rotation, towardOpponent, Time.deltaTime * 10f);
 					float forwardSpeed = Vector3.Dot(navMeshAgent.velocity, character.transform.forward);
 					float sideSpeed = Vector3.Dot(navMeshAgent.velocity, character.transform.right);
 					animator.SetMovement(forwardSpeed, sideSpeed);
@@ -2057,9 +2057,9 @@ namespace Client.Game
 				characterController.SimpleMove(Velocity);
 			}
 			Vector3 horizontalVelocity = new Vector3(Velocity.x, 0f, Velocity.z);
-			float z = Vector3.Dot(character.transform.forward, horizontalVelocity);
-			float x = Vector3.Dot(character.transform.right, horizontalVelocity);
-			animator.SetMovement(z, x);
+			float forwardSpeed = Vector3.Dot(character.transform.forward, horizontalVelocity);
+			float sideSpeed = Vector3.Dot(character.transform.right, horizontalVelocity);
+			animator.SetMovement(forwardSpeed, sideSpeed);
 		}
 
 		public void CalculateAttributes()
@@ -2151,8 +2151,8 @@ namespace Client.Game
 			Vector3 turnedDirection = Vector3.RotateTowards(LookDirection, direction, TurnSpeed * Time.deltaTime, 0f);
 			LookDirection = turnedDirection;
 			turnedDirection.y = 0f;
-			Quaternion quaternion = Quaternion.LookRotation(turnedDirection, Vector3.up);
-			character.transform.rotation = Quaternion.Slerp(character.transform.rotation, quaternion, Time.deltaTime * 12f);
+			Quaternion targetRotation = Quaternion.LookRotation(turnedDirection, Vector3.up);
+			character.transform.rotation = Quaternion.Slerp(character.transform.rotation, targetRotation, Time.deltaTime * 12f);
 			turnedDirection = character.transform.forward * turnedDirection.magnitude;
 			LookDirection = new Vector3(turnedDirection.x, LookDirection.y, turnedDirection.z).normalized;
 		}
@@ -2626,9 +2626,9 @@ namespace Client.Game
 
 		private void UpdateInVehicle()
 		{
-			Transform transform = avatarManager.gameManager.VehicleManager.GetVehicle(VehicleId).GetSeat(VehicleSeatId).transform;
-			character.transform.position = transform.position;
-			character.transform.rotation = transform.rotation;
+			Transform seatTransform = avatarManager.gameManager.VehicleManager.GetVehicle(VehicleId).GetSeat(VehicleSeatId).transform;
+			character.transform.position = seatTransform.position;
+			character.transform.rotation = seatTransform.rotation;
 		}
 
 		internal void TryEnterInNearestVehicle()
@@ -2663,20 +2663,20 @@ namespace Client.Game
 			}
 			else
 			{
-				Client.Game.Vehicle.Vehicle.Seat seat2 = vehicle.GetSeat(seatId);
-				if (seat2.avatarId == 0)
+				Client.Game.Vehicle.Vehicle.Seat seat = vehicle.GetSeat(seatId);
+				if (seat.avatarId == 0)
 				{
-					seat2.avatarId = id;
+					seat.avatarId = id;
 					VehicleSeatId = seatId;
 				}
 				else
 				{
-					if (seat2.avatarId > id)
+					if (seat.avatarId > id)
 					{
 						return;
 					}
-					avatarManager.GetAvatar(seat2.avatarId).LeaveFromVehicle();
-					seat2.avatarId = id;
+					avatarManager.GetAvatar(seat.avatarId).LeaveFromVehicle();
+					seat.avatarId = id;
 					VehicleSeatId = seatId;
 				}
 			}
@@ -3033,9 +3033,9 @@ namespace Client.Game
 
 		internal bool HasItem(int item)
 		{
-			if (Inventory.TryGetValue(item, out var value))
+			if (Inventory.TryGetValue(item, out var count))
 			{
-				return value > 0;
+				return count > 0;
 			}
 			return false;
 		}
