@@ -701,7 +701,7 @@ namespace Client.Game
 		{
 			get
 			{
-				return (float)((!HasKneeStateBuff) ? health : (health - Math.Abs(Client.MonoBehaviours.Settings.Instance.kneeStateSettings.deathHealth))) / (float)MaxHealth;
+				return (float)((!HasKneeStateBuff) ? health : (health - Math.Abs(Client.MonoBehaviours.Settings.Instance.kneeStateSettings.deathHealth))) / MaxHealth;
 			}
 		}
 
@@ -711,7 +711,7 @@ namespace Client.Game
 
 		internal int Armor { get; set; }
 
-		internal float ArmorRelative => (float)Armor / (float)MaxArmor;
+		internal float ArmorRelative => (float)Armor / MaxArmor;
 
 		internal void Destroy()
 		{
@@ -2111,7 +2111,7 @@ namespace Client.Game
 					continue;
 				}
 				case PassiveSkill.Condition.HealthDecreasedBy70Percent:
-					if (!((float)health <= (float)MaxHealth * 0.3f))
+					if (!(health <= MaxHealth * 0.3f))
 					{
 						continue;
 					}
