@@ -2259,18 +2259,18 @@ namespace Client.Game
 				character.currentWeapon.transform.rotation = Quaternion.Slerp(character.currentWeapon.transform.rotation, character.transform.rotation, Time.deltaTime * 2f);
 			}
 			int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-			int key = ((weaponId >= 0) ? Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem : (-1));
-			if (!Clips.ContainsKey(key))
+			int baseItemId = ((weaponId >= 0) ? Client.MonoBehaviours.Settings.Instance.itemSettings.Items[weaponId].baseItem : (-1));
+			if (!Clips.ContainsKey(baseItemId))
 			{
 				return;
 			}
-			if (((avatarManager.LocalAvatar == this || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest) || (IsBot && peerId == avatarManager.LocalAvatarId)) && CurWeaponState == WeaponState.Ready && Clips[key] == 0)
+			if (((avatarManager.LocalAvatar == this || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest) || (IsBot && peerId == avatarManager.LocalAvatarId)) && CurWeaponState == WeaponState.Ready && Clips[baseItemId] == 0)
 			{
 				ReloadWeapon();
 				return;
 			}
 			recoilController.SetRecoilParams(attributes.GetCalculatedValue(AttributeType.WeaponRecoilReturn), attributes.GetCalculatedValue(AttributeType.WeaponRecoilMaxError));
-			if ((isLocalAvatar || (IsBot && peerId == avatarManager.LocalAvatarId)) && Clips[key] == 0)
+			if ((isLocalAvatar || (IsBot && peerId == avatarManager.LocalAvatarId)) && Clips[baseItemId] == 0)
 			{
 				currentShot = 0;
 				return;
@@ -2300,7 +2300,7 @@ namespace Client.Game
 				if (Physics.Raycast(primaryWeapon.bulletSpawn.position + LookDirection * 0.5f, LookDirection, out var hitInfo, range, hitMask))
 				{
 					float distSqrToCamera = 0f;
-					avatarManager.CheckHitAvatar(hitInfo.collider.gameObject, id, key, ref distSqrToCamera, false, out victimAvatar, false, false);
+					avatarManager.CheckHitAvatar(hitInfo.collider.gameObject, id, baseItemId, ref distSqrToCamera, false, out victimAvatar, false, false);
 				}
 				if (TargetLocked && victimAvatar == null)
 				{
@@ -2347,7 +2347,7 @@ namespace Client.Game
 						}
 						float piercing = attributes.GetCalculatedValue(AttributeType.ArmorPiercing) * 0.01f;
 						AvatarController bulletVictim;
-						HitResult hitResult = ProcessHit(hitInfo, hitPoint, hitRotation, key, damage, piercing, isCritical, out bulletVictim);
+						HitResult hitResult = ProcessHit(hitInfo, hitPoint, hitRotation, baseItemId, damage, piercing, isCritical, out bulletVictim);
 						if (hitResult != HitResult.Avatar)
 						{
 							PhysicMaterial physicMaterial = hitInfo.collider.sharedMaterial;
@@ -2367,7 +2367,7 @@ namespace Client.Game
 									}
 									float retryDistSqrToCamera = 0f;
 									AvatarController retryVictim = null;
-									if (avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, key, ref retryDistSqrToCamera, false, out retryVictim, false, false))
+									if (avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, baseItemId, ref retryDistSqrToCamera, false, out retryVictim, false, false))
 									{
 										continue;
 									}
@@ -2402,7 +2402,7 @@ namespace Client.Game
 								}
 								float retryDistSqrToCamera = 0f;
 								AvatarController retryVictim = null;
-								if (!avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, key, ref retryDistSqrToCamera, false, out retryVictim, false, false))
+								if (!avatarManager.CheckHitAvatar(retryHitInfo.collider.gameObject, id, baseItemId, ref retryDistSqrToCamera, false, out retryVictim, false, false))
 								{
 									hitDistance = retryHitInfo.distance;
 									end = retryHitInfo.point;
@@ -2429,7 +2429,7 @@ namespace Client.Game
 				}
 				if (isLocalAvatar || (IsBot && peerId == avatarManager.LocalAvatarId) || avatarManager.gameManager.gameMode == GameManager.GameMode.BalanceTest)
 				{
-					Clips[key]--;
+					Clips[baseItemId]--;
 				}
 				currentShot++;
 				if (currentShot >= (int)attributes.GetCalculatedValue(AttributeType.WeaponBurstLength))
