@@ -2979,15 +2979,15 @@ namespace Client.Game
 			{
 				TransparencyManager.MakeTransparent(secondaryWeapon.materials);
 			}
-			Weapon weaponOnBackLeft = character.WeaponOnBackLeft;
-			if (weaponOnBackLeft)
+			Weapon weaponOnBack = character.WeaponOnBackLeft;
+			if (weaponOnBack)
 			{
-				TransparencyManager.MakeTransparent(weaponOnBackLeft.materials);
+				TransparencyManager.MakeTransparent(weaponOnBack.materials);
 			}
-			weaponOnBackLeft = character.WeaponOnBackRight;
-			if (weaponOnBackLeft)
+			weaponOnBack = character.WeaponOnBackRight;
+			if (weaponOnBack)
 			{
-				TransparencyManager.MakeTransparent(weaponOnBackLeft.materials);
+				TransparencyManager.MakeTransparent(weaponOnBack.materials);
 			}
 		}
 
@@ -2999,15 +2999,15 @@ namespace Client.Game
 			{
 				TransparencyManager.SetOpacity(secondaryWeapon.materials, opacity);
 			}
-			Weapon weaponOnBackLeft = character.WeaponOnBackLeft;
-			if (weaponOnBackLeft)
+			Weapon weaponOnBack = character.WeaponOnBackLeft;
+			if (weaponOnBack)
 			{
-				TransparencyManager.SetOpacity(weaponOnBackLeft.materials, opacity);
+				TransparencyManager.SetOpacity(weaponOnBack.materials, opacity);
 			}
-			weaponOnBackLeft = character.WeaponOnBackRight;
-			if (weaponOnBackLeft)
+			weaponOnBack = character.WeaponOnBackRight;
+			if (weaponOnBack)
 			{
-				TransparencyManager.SetOpacity(weaponOnBackLeft.materials, opacity);
+				TransparencyManager.SetOpacity(weaponOnBack.materials, opacity);
 			}
 		}
 
@@ -3019,15 +3019,15 @@ namespace Client.Game
 			{
 				TransparencyManager.MakeOpaque(secondaryWeapon.materials);
 			}
-			Weapon weaponOnBackLeft = character.WeaponOnBackLeft;
-			if (weaponOnBackLeft)
+			Weapon weaponOnBack = character.WeaponOnBackLeft;
+			if (weaponOnBack)
 			{
-				TransparencyManager.MakeOpaque(weaponOnBackLeft.materials);
+				TransparencyManager.MakeOpaque(weaponOnBack.materials);
 			}
-			weaponOnBackLeft = character.WeaponOnBackRight;
-			if (weaponOnBackLeft)
+			weaponOnBack = character.WeaponOnBackRight;
+			if (weaponOnBack)
 			{
-				TransparencyManager.MakeOpaque(weaponOnBackLeft.materials);
+				TransparencyManager.MakeOpaque(weaponOnBack.materials);
 			}
 		}
 
